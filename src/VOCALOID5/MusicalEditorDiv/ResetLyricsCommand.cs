@@ -1,0 +1,60 @@
+using System.Windows;
+using System.Windows.Input;
+
+namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
+{
+    public class ResetLyricsCommand : DelegateCommand
+    {
+        public ResetLyricsCommand()
+        {
+            Set(CanExecuteBody, ExecuteBody);
+        }
+
+        /// <summary>
+        /// Enabled only when the piano roll holds logical focus and at least one note is selected.
+        /// </summary>
+        private bool CanExecuteBody(object parameter)
+        {
+            var mainWindow = Application.Current?.MainWindow as MainWindow;
+            var mehvm = mainWindow?.xMusicalEditorDiv?.DataContext as MusicalEditorViewModel;
+            if (mehvm == null)
+            {
+                return false;
+            }
+
+            var focusedElement = FocusManager.GetFocusedElement(mainWindow);
+            if (focusedElement == null)
+            {
+                return false;
+            }
+
+            if (focusedElement is PianorollView && mehvm.HasSelectedNote())
+            {
+                return true;
+            }
+
+            return false;
+        }
+
+        private void ExecuteBody(object parameter)
+        {
+            var mainWindow = Application.Current?.MainWindow as MainWindow;
+            if (mainWindow == null)
+            {
+                return;
+            }
+
+            var focusedElement = FocusManager.GetFocusedElement(mainWindow);
+            // Execute also requires keyboard focus inside the piano roll before resetting the
+            // lyrics.
+            if (focusedElement.IsKeyboardFocusWithin)
+            {
+                if (focusedElement is PianorollView)
+                {
+                    var mehvm = mainWindow.xMusicalEditorDiv?.DataContext as MusicalEditorViewModel;
+                    mehvm?.ResetLyrics();
+                }
+            }
+        }
+    }
+}

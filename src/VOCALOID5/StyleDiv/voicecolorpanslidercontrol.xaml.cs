@@ -1,0 +1,13 @@
+namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
+{
+	public partial class VoiceColorPanSliderControl : ExpressionSliderBase
+	{
+		/// <summary>
+		/// Layout and event wiring come from the XAML; behaviour lives in ExpressionSliderBase.
+		/// </summary>
+		public VoiceColorPanSliderControl()
+		{
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,15 @@
+namespace Ralleria.VOCALOID.VOCALOID5
+{
+    /// <summary>
+    /// Values are sequential, not bits: Model (3) equals Sequence | ActiveTrack.
+    /// </summary>
+    public enum UpdateViewTypeFlag : ulong
+    {
+        Null = 0,
+        Sequence = 1,
+        ActiveTrack = 2,
+        Model = 3,
+        ShowMusicalEditor = 4,
+        ShowWaveEditor = 5,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ralleria.VOCALOID.VSM
+{
+    /// <summary>
+    /// The only parameter so far; its value zero selects the mode setting.
+    /// </summary>
+    public enum VSMRobotVoiceParameterType
+    {
+        Mode = 0,
+    }
+}
