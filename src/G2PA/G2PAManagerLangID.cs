@@ -6,6 +6,6 @@ namespace Ralleria.VOCALOID.G2PA
     /// </summary>
     public enum G2PAManagerLangID
     {
-        JPN, ENG, KOR, ESP, CHS,
+        JPN, ENG, KOR, ESP, CHS, NUL,
     };
 }

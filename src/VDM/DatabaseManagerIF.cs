@@ -29,7 +29,7 @@ namespace Ralleria.VOCALOID.VDM
                 // into null. A non-zero handle with an error code also yields null, but the
                 // wrapper is not disposed.
                 DatabaseManager databaseManager = new DatabaseManager(DatabaseManagerIF.VDM_createDatabaseManager(appID, expDBDirPath, ref result));
-                return ((result != VDMError.NoErr) ? null : databaseManager);
+                return ((result != VDMError.None) ? null : databaseManager);
             }
             catch
             {

@@ -1,5 +1,3 @@
-using Ralleria.VOCALOID.UTIL;
-
 namespace Ralleria.VOCALOID.VDM
 {
     /// <summary>

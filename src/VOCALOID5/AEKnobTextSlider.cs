@@ -5,6 +5,7 @@ using System.Windows.Data;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
+using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.VOCALOID5
 {

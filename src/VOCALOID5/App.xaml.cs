@@ -1,4 +1,3 @@
-using MetroRadiance.Interop.Win32;
 using MetroRadiance.UI;
 using System;
 using System.Collections.Generic;
@@ -381,7 +380,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
 						System.IO.Directory.CreateDirectory(FolderLocation.PathUserStylePreset);
 					}
 
-					VSStyle.VSStyleError serr1 = VSStyle.VSStyleError.Unknown;
+					VSStyle.VSStyleError serr1 = VSStyle.VSStyleError.None;
 					VSStyle.StyleManager styleManager = VSStyle.StyleManagerIF.CreateStyleManager("voc5", FolderLocation.PathSystemStylePreset, FolderLocation.PathUserStylePreset, out serr1);
 					if (styleManager == null || serr1 != VSStyle.VSStyleError.None)
 					{

@@ -1743,7 +1743,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
                             {
                                 continue;
                             }
-                            else if (error != WORError.OK)
+                            else if (error != WORError.ErrorNone)
                             {
                                 // Any other error discards all parts collected so far, but later
                                 // parts are still processed and may be applied.

@@ -7,7 +7,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
-using Microsoft.Expression.Interactivity.Core;
 using System.Windows.Media.Imaging;
 using System.ComponentModel;
 using System.Windows.Interactivity;
@@ -91,7 +90,6 @@ namespace Ralleria.VOCALOID.VOCALOID5
         private bool _allowClose;
 
         private bool _System_Windows_Interactivity_Loaded { get; set; }
-        private bool _Microsoft_Expression_Interactivity_Core_DataTrigger_Loaded { get; set; }
 
         public MainWindow()
         {
@@ -99,7 +97,6 @@ namespace Ralleria.VOCALOID.VOCALOID5
             // loads the assemblies that hold Interaction and DataTrigger before
             // InitializeComponent parses the XAML.
             _System_Windows_Interactivity_Loaded = (typeof(Interaction) != null);
-            _Microsoft_Expression_Interactivity_Core_DataTrigger_Loaded = (typeof(Microsoft.Expression.Interactivity.Core.DataTrigger) != null);
             this.InitializeComponent();
             this.Icon = new BitmapImage(new Uri("pack://application:,,,/VOCALOID5;component/Assets/Icon.ico", UriKind.Absolute));
             _vm.UpdateViewEvent += UpdateView;

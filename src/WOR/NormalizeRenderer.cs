@@ -85,13 +85,12 @@ namespace Ralleria.VOCALOID.WOR
 		/// except ApplicationException オブジェクトアンマネージコール失敗
 		public WORError RenderAudioFile(string inFilePath, string outFilePath, RendererObserver observer)
 		{
-			// The observer is converted by its explicit cast, so a null observer throws
-			// NullReferenceException before any native call.
-			WORError sts = VIS_WOR_Normalize_renderAudioFile(_cppObjPtr, inFilePath, outFilePath, (System.IntPtr)observer);
+			IntPtr pObserver = (observer == null) ? IntPtr.Zero : (System.IntPtr)observer;
+			WORError sts = VIS_WOR_Normalize_renderAudioFile(_cppObjPtr, inFilePath, outFilePath, pObserver);
 
 			// Only UNKNOWN becomes an exception. Every other status, including failures, goes back
 			// to the caller.
-			if (sts == WORError.UNKNOWN) { throw new ApplicationException("オフラインレンダリングオブジェクトのアンマネージコール失敗"); }
+			if (sts == WORError.ResampleUnknown) { throw new ApplicationException("オフラインレンダリングオブジェクトのアンマネージコール失敗"); }
 
 			return sts;
 		}

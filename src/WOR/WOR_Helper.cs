@@ -128,6 +128,17 @@ namespace Ralleria.VOCALOID.WOR
         }
         #endregion
 
+        #region メソッド
+
+        /// <summary>
+        /// ファイル書き出し
+        /// </summary>
+        public WORError RenderAudioFile(string inFilePath, string outFilePath, RendererObserver observer)
+        {
+            IntPtr pObserver = (observer == null) ? IntPtr.Zero : (IntPtr)observer;
+            return VIS_WOR_Resample_renderAudioFile(_cppObjPtr, inFilePath, outFilePath, pObserver);
+        }
+        #endregion
     }
 
 
@@ -251,6 +262,17 @@ namespace Ralleria.VOCALOID.WOR
         }
         #endregion
 
+        #region メソッド
+
+        /// <summary>
+        /// ファイル書き出し
+        /// </summary>
+        public WORError RenderAudioFile(string inFilePath, string outFilePath, RendererObserver observer)
+        {
+            IntPtr pObserver = (observer == null) ? IntPtr.Zero : (IntPtr)observer;
+            return VIS_WOR_Reverse_renderAudioFile(_cppObjPtr, inFilePath, outFilePath, pObserver);
+        }
+        #endregion
 
     }
 
@@ -401,6 +423,17 @@ namespace Ralleria.VOCALOID.WOR
         }
         #endregion
 
+        #region メソッド
+
+        /// <summary>
+        /// ファイル書き出し
+        /// </summary>
+        public WORError RenderAudioFile(string inFilePath, string outFilePath, float bpmMag, float pitchShift, RendererObserver callback)
+        {
+            IntPtr pObserver = (callback == null) ? IntPtr.Zero : (IntPtr)callback;
+            return VIS_WOR_TimeStretch_renderAudioFile(_cppObjPtr, inFilePath, outFilePath, bpmMag, pitchShift, pObserver);
+        }
+        #endregion
         #region プロパティ
 
 

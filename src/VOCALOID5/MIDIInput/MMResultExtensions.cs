@@ -10,7 +10,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MIDIInput
         /// </summary>
         public static void Throw(this MMResult result)
         {
-            if (result == MMResult.MMSYSERR_NOERROR)
+            if (result == MMResult.NoError)
                 return;
 
             throw new Exception(String.Format("MIDIInput error. [{0}]", result));

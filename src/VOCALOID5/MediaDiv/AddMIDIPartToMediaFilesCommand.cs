@@ -359,8 +359,8 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
             {
                 return false;
             }
-            VOCALOID.VMM.LanguageID langID = musicalEditorDiv.GetLangID(part.VoiceBankID);
-            if (VOCALOID.VMM.LanguageID.NOTHING == langID)
+            VOCALOID.G2PA.G2PAManagerLangID langID = musicalEditorDiv.GetLangID(part.VoiceBankID);
+            if (VOCALOID.G2PA.G2PAManagerLangID.NUL == langID)
             {
                 return false;
             }
@@ -525,8 +525,8 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
             {
                 return false;
             }
-            VOCALOID.VMM.LanguageID langID = musicalEditorDiv.GetLangID(voiceBankID);
-            if (VOCALOID.VMM.LanguageID.NOTHING == langID)
+            VOCALOID.G2PA.G2PAManagerLangID langID = musicalEditorDiv.GetLangID(voiceBankID);
+            if (VOCALOID.G2PA.G2PAManagerLangID.NUL == langID)
             {
                 return false;
             }

@@ -587,7 +587,7 @@ public int KeyOffset(Key clipKey)
 {
 	// Without the main window or combo box, or for a clip with CLIP_KEY_A, no shift is applied.
 	var selectKeyComboBox =  (Application.Current?.MainWindow as MainWindow)?.xMediaDiv?.xMediaInsertKeyComboBox;
-	if(selectKeyComboBox == null || clipKey == Key.CLIP_KEY_A) {
+	if(selectKeyComboBox == null || clipKey == Key.None) {
 		return 0;
 	}
 
@@ -691,8 +691,8 @@ int PrimitiveCompare(SortRule rule, MediaInfo infoL, MediaInfo infoR)
 		// CLIP_KEY_A is mapped past the last key when ascending and to 0 when descending; after
 		// the sign flip it lands last in both orders.
 		int offset = rule.Order == SortOrder.Asc ? Enum.GetValues(typeof(Key)).Length : 0;
-		Key keyL = infoL.PartKey == Key.CLIP_KEY_A ? (Key)offset : infoL.PartKey;
-		Key keyR = infoR.PartKey == Key.CLIP_KEY_A ? (Key)offset : infoR.PartKey;
+		Key keyL = infoL.PartKey == Key.None ? (Key)offset : infoL.PartKey;
+		Key keyR = infoR.PartKey == Key.None ? (Key)offset : infoR.PartKey;
 		val = keyL - keyR;
 		break;
 	case SortType.Tempo:

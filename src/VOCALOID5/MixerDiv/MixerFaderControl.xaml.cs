@@ -258,7 +258,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MixerDiv
             AudioEngine engine = App.AudioEngine;
             // Only the master strip in StandAlone mode shows the device name. Track strips show
             // "Master" there instead.
-            if (engine == null || engine.ConnectMode != AudioEngine.VEC.eVEAudioEngineConnectMode.StandAlone || Track != null)
+            if (engine == null || engine.ConnectMode != Ralleria.VOCALOID.AudioEngine.VEC.eVEAudioEngineConnectMode.StandAlone || Track != null)
             {
                 return;
             }
@@ -314,7 +314,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MixerDiv
 
                 // Master uses the same visibility switch as a StandAlone track, but shows the
                 // device name instead of "Master".
-                if (App.AudioEngine != null && App.AudioEngine.ConnectMode == AudioEngine.VEC.eVEAudioEngineConnectMode.StandAlone)
+                if (App.AudioEngine != null && App.AudioEngine.ConnectMode == Ralleria.VOCALOID.AudioEngine.VEC.eVEAudioEngineConnectMode.StandAlone)
                 {
                     OnAudioDeviceChanged();
                 }
@@ -639,7 +639,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MixerDiv
             AudioEngine engine = App.AudioEngine;
             // In StandAlone mode a track can't pick its own output bus, so it shows a fixed label
             // instead of the combo.
-            if (engine != null && engine.ConnectMode == AudioEngine.VEC.eVEAudioEngineConnectMode.StandAlone)
+            if (engine != null && engine.ConnectMode == Ralleria.VOCALOID.AudioEngine.VEC.eVEAudioEngineConnectMode.StandAlone)
             {
                 xOutputComboBox.Visibility = Visibility.Collapsed;
                 xOutputTextBlock.Visibility = Visibility.Visible;
@@ -742,7 +742,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MixerDiv
             }
 
             // In StandAlone mode the per-track output can't be set, so a selection is not stored.
-            if (engine.ConnectMode == AudioEngine.VEC.eVEAudioEngineConnectMode.StandAlone)
+            if (engine.ConnectMode == Ralleria.VOCALOID.AudioEngine.VEC.eVEAudioEngineConnectMode.StandAlone)
             {
                 //Aliveのスタンドアロンはトラック単位の出力設定不可
                 return;

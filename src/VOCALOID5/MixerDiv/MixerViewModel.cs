@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using Ralleria.VOCALOID.VOCALOID5;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.AudioEngine.VEC;
+using static Ralleria.VOCALOID.AudioEngine.VEC;
 
 namespace Ralleria.VOCALOID.VOCALOID5.MixerDiv
 {

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
 {

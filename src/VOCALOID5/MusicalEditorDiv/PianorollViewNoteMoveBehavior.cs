@@ -272,7 +272,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                     // assumed to have merged or split, so the phonemes are recomputed.
                     if (offsetTick != 0 && ((int)part.NumNotes != AssociatedObject.xCanvasThumbnail.Children.Count)) {
                         // ノートの個数に変化がある
-                        IG2PAManager g2PAManager = vm.GetG2PAManager(part);
+                        G2PA.G2PAManager g2PAManager = vm.GetG2PAManager(part);
                         g2PAManager?.ResetPhonemes((IntPtr)part);
                     }
                     // The curves at the target range must be removed before moving, otherwise the

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Interactivity;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using Ralleria.VOCALOID.AudioEngine.VEC;
+using static Ralleria.VOCALOID.AudioEngine.VEC;
 using Ralleria.VOCALOID.VOCALOID5.Properties;
 using Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv;
 using Ralleria.VOCALOID.VSM;

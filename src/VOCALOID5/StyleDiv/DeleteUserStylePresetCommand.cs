@@ -60,7 +60,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
             {
                 // A failed delete throws instead of returning, so the views are only refreshed
                 // after a successful removal.
-                if (userStyle.Remove() != Connected.Style.StyleApiStatus.Succeeded)
+                if (userStyle.Remove() != VSStyleError.None)
                 {
                     throw new ApplicationException("ユーザクリップの削除に失敗");
                 }

@@ -657,7 +657,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
 
                 if (parameter.Name == "Bypass")
                 {
-                    if (parameter.Type != VSStyleParameterType.Int)
+                    if (parameter.Type != VSStyleEffectParameterType.Int)
                     {
                         return false;
                     }
@@ -678,7 +678,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
         {
             var vendor = "";
             // The vendor is shown only for presets of type VSStyleType.Style.
-            if ((style != null) && (style.Type == VSStyleType.Style) && !string.IsNullOrEmpty(style.Vendor))
+            if ((style != null) && (style.Type == VSStyleType.System) && !string.IsNullOrEmpty(style.Vendor))
             {
                 vendor = style.Vendor;
             }

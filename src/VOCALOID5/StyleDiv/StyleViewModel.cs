@@ -686,7 +686,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
                 return false;
             }
 
-            VSStyleError error = VSStyleError.NoneError;
+            VSStyleError error = VSStyleError.None;
             UserStyle userStyle = null;
             switch (saveType)
             {
@@ -724,7 +724,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
 
             // Both checks are needed, because the save can return an object and still report an
             // error through the ref value.
-            if (error != VSStyleError.NoneError)
+            if (error != VSStyleError.None)
             {
                 return false;
             }

@@ -1,4 +1,5 @@
 using System.Windows;
+using Ralleria.VOCALOID.VSM;
 namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
 {
 	using Convenient = Ralleria.VOCALOID.VSM.Convenient;

@@ -1768,7 +1768,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 						// リサンプリング不要
 						wavFilePath = filePath;
 					}
-					else if (error == WORError.Success)
+					else if (error == WORError.ErrorNone)
 					{
 						wavFilePath = tempFilePath;
 					}

@@ -225,7 +225,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 
             // Generate a resized wave file.
             WORError worErr = this._timestretch.RenderAudioFile(srcFilePath, dstFilePath, scale, 0, callback: null);
-            if (worErr != WORError.noError) {
+            if (worErr != WORError.ErrorNone) {
                 string msg = Ralleria.VOCALOID.VOCALOID5.Properties.Resources.MsgBox_Wave_TimeStretch_Error
                               + string.Format("[{0}]", worErr);
                 MessageBoxDeliverer.GeneralError(Application.Current.MainWindow, msg);

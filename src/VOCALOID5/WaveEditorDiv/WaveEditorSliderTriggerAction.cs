@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 
 using System.Windows.Interactivity;
+using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv
 {

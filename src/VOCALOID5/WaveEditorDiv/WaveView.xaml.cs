@@ -318,7 +318,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv
                 // レンダリングとプレビューの挙動が一致しなくなるので固定値にした
                 float pitch = (float)pitchshift * 100.0f;          // 半音 => セント
                 WORError err = renderer.RenderAudioFile(src, dst, 1.0f, pitch, null);
-                if (err != WORError.EnumStart)
+                if (err != WORError.ErrorNone)
                 {
                     MessageBoxDeliverer.GeneralError(Application.Current.MainWindow, string.Format("{0} [{1}]", Properties.Resources.MsgBox_Wave_PitchShift_Error, err));
                     return;
@@ -387,7 +387,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv
                 string dst = System.IO.Path.Combine(tmp, System.IO.Path.GetFileName(src));
 
                 WORError err = renderer.RenderAudioFile(src, dst, null);
-                if (err != WORError.EnumStart)
+                if (err != WORError.ErrorNone)
                 {
                     MessageBoxDeliverer.GeneralError(Application.Current.MainWindow, string.Format("{0} [{1}]", Properties.Resources.MsgBox_Wave_Reverse_Error, err));
                     return;
@@ -443,7 +443,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv
             WaveReader reader = new WaveReader();
             if (reader == null) { return 0; }
 
-            if (reader.ReadWave(part.GetWaveFilePath()) != WORError.EnumStart) { return 0; }
+            if (reader.ReadWave(part.GetWaveFilePath()) != WaveReadError.None) { return 0; }
             
             // 波形全体の長さ(プレビュー再生する際にちゃんと聞けるところまで)を算出(波形の場所関係なく0からの長さ)
             int length = sequence.GetTickFromMillisec(part.AbsPosition, reader.GetPlayTime());

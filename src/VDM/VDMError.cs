@@ -1,0 +1,9 @@
+namespace Ralleria.VOCALOID.VDM
+{
+    public enum VDMError : int
+    {
+        None,
+        Unknown,
+        VoiceBankNotFound,
+    }
+}

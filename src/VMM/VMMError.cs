@@ -1,0 +1,8 @@
+namespace Ralleria.VOCALOID.VMM
+{
+    public enum VMMError : int
+    {
+        None,
+        Unknown,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ralleria.VOCALOID.VMM
+{
+    public enum VMMPartType : int
+    {
+        Midi,
+        Audio,
+        Unknown,
+    }
+}

@@ -1,0 +1,34 @@
+// Small replacement of the System.Windows.Interactivity library, written from its callers in the
+// editor: only the members they use.
+namespace System.Windows.Interactivity
+{
+    public abstract class Behavior : DependencyObject
+    {
+        protected DependencyObject AssociatedObject { get; private set; }
+
+        public void Attach(DependencyObject dependencyObject)
+        {
+            AssociatedObject = dependencyObject;
+            OnAttached();
+        }
+
+        public void Detach()
+        {
+            OnDetaching();
+            AssociatedObject = null;
+        }
+
+        protected virtual void OnAttached()
+        {
+        }
+
+        protected virtual void OnDetaching()
+        {
+        }
+    }
+
+    public abstract class Behavior<T> : Behavior where T : DependencyObject
+    {
+        protected new T AssociatedObject => (T)base.AssociatedObject;
+    }
+}
