@@ -93,8 +93,8 @@ namespace Ralleria.VOCALOID.VOCALOID5
 
         public MainWindow()
         {
-            // typeof on these types is never null, so both flags are always true. Evaluating them
-            // loads the assemblies that hold Interaction and DataTrigger before
+            // typeof on this type is never null, so the flag is always true. Evaluating it
+            // loads the assembly that holds Interaction before
             // InitializeComponent parses the XAML.
             _System_Windows_Interactivity_Loaded = (typeof(Interaction) != null);
             this.InitializeComponent();

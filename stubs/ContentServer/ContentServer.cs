@@ -14,12 +14,12 @@ using System.Web.Script.Serialization;
 
 namespace ContentServer
 {
-    public class ContentServer
+    public class Server
     {
         public static void Main(string[] args)
         {
             string dataDir = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ContentServerData");
-            var server = new ContentServer();
+            var server = new Server();
             // The client's default base URL names localhost, so both host names are answered.
             server.Start(dataDir, "http://127.0.0.1:3000/", "http://localhost:3000/");
             Console.WriteLine("content server on http://127.0.0.1:3000/, data: " + Path.GetFullPath(dataDir) + "; Enter stops it");
