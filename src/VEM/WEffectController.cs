@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using Ralleria.VOCALOID.VOCALOID5;
+using AudioEffect = Ralleria.VOCALOID.VOCALOID5.AudioEffect;
 
 namespace Ralleria.VOCALOID.VEM
 {

@@ -90,7 +90,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
         /// <param name="styleAudioEffect">設定を行うAudio Effectの規定値が入っているデータ</param>
         /// <param name="vsmAudioEffect">設定を行うAudio EffectのVSMフォーマットでのデータ</param>
         /// <returns></returns>
-        public static bool SetAudioEffectByStyle(this WIVSMEffectManager effectMgr, AudioEffect styleAudioEffect, WIVSMAudioEffect vsmAudioEffect)
+        public static bool SetAudioEffectByStyle(this WIVSMEffectManager effectMgr, VSStyle.AudioEffect styleAudioEffect, WIVSMAudioEffect vsmAudioEffect)
         {
             if (effectMgr == null) return false;
             if (App.EffectEngine == null) return false;
@@ -151,7 +151,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
         /// </summary>
         /// <param name="effect"></param>
         /// <returns></returns>
-        private static bool PrepareSetStyle(AudioEffect effect, WEffectController controller)
+        private static bool PrepareSetStyle(VSStyle.AudioEffect effect, WEffectController controller)
         {
             if (effect == null) return false;
             if (controller == null) return false;
@@ -312,7 +312,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
             // Audio Effectsの追加
             for (ulong i = 0; i < vsstyle.NumAudioEffect; ++i)
             {
-                AudioEffect e = vsstyle.AudioEffect(i) as AudioEffect;
+                VSStyle.AudioEffect e = vsstyle.AudioEffect(i) as VSStyle.AudioEffect;
                 if (string.IsNullOrEmpty(e?.Id)) return false;
                 if (!updIDList.Contains(e.Id))
                 {

@@ -22,9 +22,8 @@ namespace ContentServer
             var server = new Server();
             // The client's default base URL names localhost, so both host names are answered.
             server.Start(dataDir, "http://127.0.0.1:3000/", "http://localhost:3000/");
-            Console.WriteLine("content server on http://127.0.0.1:3000/, data: " + Path.GetFullPath(dataDir) + "; Enter stops it");
-            Console.ReadLine();
-            server.Stop();
+            Console.WriteLine("content server on http://127.0.0.1:3000/, data: " + Path.GetFullPath(dataDir) + "; Ctrl+C stops it");
+            Thread.Sleep(Timeout.Infinite);
         }
 
         HttpListener listener;

@@ -63,7 +63,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.AudioEffect
 
         /// <summary>
         /// Handles both Checked and Unchecked, so the slot follows IsChecked: SELECTED when
-        /// checked, NOT_SELECTED otherwise.
+        /// checked, NULL otherwise.
         /// </summary>
         private void OnCheckedAddEffectButton(object sender, RoutedEventArgs args)
         {
@@ -81,7 +81,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.AudioEffect
                 {
                     throw new ApplicationException("エフェクトが既に追加されている");
                 }
-                this.EffectStatusList[(int)effType] = effectButton.IsChecked == true ? AddEffectListStatus.SELECTED : AddEffectListStatus.NOT_SELECTED;
+                this.EffectStatusList[(int)effType] = effectButton.IsChecked == true ? AddEffectListStatus.SELECTED : AddEffectListStatus.NULL;
             }
         }
 

@@ -183,7 +183,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.AudioEffect
             {
                 case ParamIndex.ShapeType:
                     {
-                        uint shapeType =
+                        int shapeType =
                             EffectController.NormalizedParamToPlain((uint)index, valueNormalized);
                         if (0 == shapeType)
                             TypeBtnSine.IsChecked = true;
@@ -202,7 +202,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.AudioEffect
                 // share a grid cell and only one is shown at a time.
                 case ParamIndex.TempoSyncSw:
                     {
-                        uint osc =
+                        int osc =
                             EffectController.NormalizedParamToPlain((uint)index, valueNormalized);
                         if (0 == osc)
                         {

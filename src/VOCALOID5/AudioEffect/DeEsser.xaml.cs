@@ -2,9 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using VSM = Ralleria.VOCALOID.VSM;
 using VEM = Ralleria.VOCALOID.VEM;
-using Ralleria.VOCALOID.VOCALOID5.Logic;
-using Ralleria.VOCALOID.VOCALOID5.Logic.AudioEffect;
-using Ralleria.VOCALOID.VOCALOID5.Logic.AudioEffect.ParameterValueConverter;
 using System.Windows.Threading;
 using System;
 

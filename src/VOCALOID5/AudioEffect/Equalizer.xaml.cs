@@ -305,27 +305,27 @@ namespace Ralleria.VOCALOID.VOCALOID5.AudioEffect
 			AddParameterDictionary((int)ParamIndex.LSHGain);
 
 			// Add Custom SliderAttribute
-			LowFreqSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (uint)ParamIndex.LSHFreq);
+			LowFreqSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (int)ParamIndex.LSHFreq);
 			// CtlDefValue is taken from the controller in normalized form, the same scale the
 			// sliders and the Value properties use.
 			LowFreqSlider.CtlDefValue = EffectController.DefaultParamNormalized((uint)ParamIndex.LSHFreq);
-			LowGainSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (uint)ParamIndex.LSHGain);
+			LowGainSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (int)ParamIndex.LSHGain);
 			LowGainSlider.CtlDefValue = EffectController.DefaultParamNormalized((uint)ParamIndex.LSHGain);
-			LowMidFreqSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (uint)ParamIndex.LMFreq);
+			LowMidFreqSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (int)ParamIndex.LMFreq);
 			LowMidFreqSlider.CtlDefValue = EffectController.DefaultParamNormalized((uint)ParamIndex.LMFreq);
-			LowMidGainSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (uint)ParamIndex.LMGain);
+			LowMidGainSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (int)ParamIndex.LMGain);
 			LowMidGainSlider.CtlDefValue = EffectController.DefaultParamNormalized((uint)ParamIndex.LMGain);
-			LowMidQSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (uint)ParamIndex.LMQ);
+			LowMidQSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (int)ParamIndex.LMQ);
 			LowMidQSlider.CtlDefValue = EffectController.DefaultParamNormalized((uint)ParamIndex.LMQ);
-			HighMidFreqSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (uint)ParamIndex.HMFreq);
+			HighMidFreqSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (int)ParamIndex.HMFreq);
 			HighMidFreqSlider.CtlDefValue = EffectController.DefaultParamNormalized((uint)ParamIndex.HMFreq);
-			HighMidGainSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (uint)ParamIndex.HMGain);
+			HighMidGainSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (int)ParamIndex.HMGain);
 			HighMidGainSlider.CtlDefValue = EffectController.DefaultParamNormalized((uint)ParamIndex.HMGain);
-			HighMidQSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (uint)ParamIndex.HMQ);
+			HighMidQSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (int)ParamIndex.HMQ);
 			HighMidQSlider.CtlDefValue = EffectController.DefaultParamNormalized((uint)ParamIndex.HMQ);
-			HighFreqSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (uint)ParamIndex.HSHFreq);
+			HighFreqSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (int)ParamIndex.HSHFreq);
 			HighFreqSlider.CtlDefValue = EffectController.DefaultParamNormalized((uint)ParamIndex.HSHFreq);
-			HighGainSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (uint)ParamIndex.HSHGain);
+			HighGainSlider.ValueTextboxConverter = new EffectParameterValueConverter(this, (int)ParamIndex.HSHGain);
 			HighGainSlider.CtlDefValue = EffectController.DefaultParamNormalized((uint)ParamIndex.HSHGain);
 
 			// Copies every stored parameter into the panel once, so the knobs, the switch and the

@@ -353,7 +353,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
                 return false;
             }
             // The language comes from the musical editor view model, so this needs the main window
-            // and its editor panel to be live. LanguageID.NOTHING is treated as failure.
+            // and its editor panel to be live. G2PAManagerLangID.NUL is treated as failure.
             VOCALOID.VOCALOID5.MusicalEditorDiv.MusicalEditorViewModel musicalEditorDiv = (System.Windows.Application.Current?.MainWindow as MainWindow)?.xMusicalEditorDiv?.DataContext as VOCALOID.VOCALOID5.MusicalEditorDiv.MusicalEditorViewModel;
             if (null == musicalEditorDiv)
             {

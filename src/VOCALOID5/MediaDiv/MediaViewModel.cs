@@ -585,7 +585,7 @@ public void PasteClipToTrack(Clip clip)
 
 public int KeyOffset(Key clipKey)
 {
-	// Without the main window or combo box, or for a clip with CLIP_KEY_A, no shift is applied.
+	// Without the main window or combo box, or for a clip with Key.None, no shift is applied.
 	var selectKeyComboBox =  (Application.Current?.MainWindow as MainWindow)?.xMediaDiv?.xMediaInsertKeyComboBox;
 	if(selectKeyComboBox == null || clipKey == Key.None) {
 		return 0;
@@ -688,7 +688,7 @@ int PrimitiveCompare(SortRule rule, MediaInfo infoL, MediaInfo infoR)
 		}
 		break;
 	case SortType.Key:
-		// CLIP_KEY_A is mapped past the last key when ascending and to 0 when descending; after
+		// Key.None is mapped past the last key when ascending and to 0 when descending; after
 		// the sign flip it lands last in both orders.
 		int offset = rule.Order == SortOrder.Asc ? Enum.GetValues(typeof(Key)).Length : 0;
 		Key keyL = infoL.PartKey == Key.None ? (Key)offset : infoL.PartKey;

@@ -10,7 +10,11 @@ namespace Ralleria.VOCALOID.VOCALOID5.MixerDiv
         Null = 0,
         Sequence = 1,
         Model = 2,
-        SongPositon = 3
+        SongPositon = 3,
+        AudioEffect = 4,
+        None = Null,
+        Tracks = Model,
+        Position = SongPositon
     }
 
     public delegate void UpdateViewEventHandler(

@@ -677,7 +677,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
         private bool UpdateStyleInfoVendorName(Style style)
         {
             var vendor = "";
-            // The vendor is shown only for presets of type VSStyleType.Style.
+            // The vendor is shown only for presets of type VSStyleType.System.
             if ((style != null) && (style.Type == VSStyleType.System) && !string.IsNullOrEmpty(style.Vendor))
             {
                 vendor = style.Vendor;

@@ -12,6 +12,14 @@ namespace Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv
         Model              = 4,
         ForceDrawWave      = 5,
         PartSelection      = 6,
+        TimeScaleLength    = 7,
+        InitializeAfterLoaded = 8,
+        None               = Null,
+        Active             = ActivePart,
+        ActiveChange       = ActivePart,
+        Selection          = PartSelection,
+        Property           = Model,
+        Updated            = ForceDrawWave,
     }
 
     public delegate void UpdateViewEventHandler(
