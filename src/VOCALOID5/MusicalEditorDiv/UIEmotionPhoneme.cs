@@ -1,0 +1,6 @@
+namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
+{
+    public class UIEmotionPhoneme : UIControl
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Windows;
+
+namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
+{
+    public class TrackEditorViewModel : DependencyObject
+    {
+    }
+}
