@@ -137,6 +137,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
 		private void OnApplicationCurrentDomainUnhandledException(object sender, UnhandledExceptionEventArgs args)
 		{
 			MessageBox.Show(
+				this.MainWindow,
 				"An unexpected error has occurred. VOCALOID5 Editor will close.",
 				"UnhandledException",
 				MessageBoxButton.OK,
@@ -451,7 +452,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
 						var contentsList = UserFileContents.shared().contentsList;
 						var lang = GetVCSLangFromCurrentCulture();
 						var contentsManager = new VSGContentsManager(contentsList, lang, DeviceID, DictComponent);
-						var hasCertifiedUserFileContents = contentsManager.executeContentsCheck(VSGContentsManager.CheckType.launch, DRPs, splash, (needResetup, list) => {
+						contentsManager.executeContentsCheck(VSGContentsManager.CheckType.launch, DRPs, splash, (needResetup, list) => {
 							// A null list means nothing changed, so the saved contents list is
 							// left as it is.
 							if (list != null)
@@ -693,7 +694,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
 			return true;
 		}
 
-		private void InitAudioEngine(AudioEngine.VEC.eVEAudioEngineConnectMode connectMode, Window window)
+		private void InitAudioEngine(Ralleria.VOCALOID.AudioEngine.VEC.eVEAudioEngineConnectMode connectMode, Window window)
 		{
 			AudioEngine = new AudioEngine(connectMode, window);
 		}
@@ -725,7 +726,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
 					splash.Message = "Initializing audio engine ...";
 					DoEvents();
 				}
-				var v5CubaseConnectMode = AudioEngine.VEC.eVEAudioEngineConnectMode.VSTRequest;
+				var v5CubaseConnectMode = Ralleria.VOCALOID.AudioEngine.VEC.eVEAudioEngineConnectMode.VSTRequest;
 				InitAudioEngine(v5CubaseConnectMode, splash);
 			}
 			catch (DllNotFoundException)

@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows;
-using Ralleria.VOCALOID.VPR;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.VOCALOID5

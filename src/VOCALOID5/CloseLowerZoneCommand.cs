@@ -14,7 +14,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
                 return false;
             }
             // Enabled only while some lower panel is shown.
-            return mainwin.LowerZoneKind != LowerZone.Kind.None;
+            return mainwin.LowerZoneKind != LowerZoneKindEnum.None;
         }
 
         private void ExecuteBody(object parameter) {

@@ -53,7 +53,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
         }
 
         /// <summary>
-        /// Controller type of a control parameter; Velocity and Mouth have none and give -1.
+        /// Controller type of a control parameter; Velocity and Mouth have none and give Unknown.
         /// </summary>
         public static VSMControllerType CtrlParamTypeToVSMControllerType(ControlParameterTypeEnum type)
         {
@@ -70,7 +70,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
                 case ControlParameterTypeEnum.Brightness: return VSMControllerType.Brightness;
                 case ControlParameterTypeEnum.Clearness: return VSMControllerType.Clearness;
                 case ControlParameterTypeEnum.PortamentoTiming: return VSMControllerType.Portamento;
-                default: return (VSMControllerType)(-1);
+                default: return VSMControllerType.Unknown;
             }
         }
 

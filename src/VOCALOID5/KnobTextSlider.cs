@@ -9,7 +9,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
     /// <summary>
     /// A Slider drawn as a knob with a text box. Dragging the template thumb moves ValuePreview,
     /// and Value takes it when the mouse or key is released. Subclasses bind the text box and
-    /// handle its keys and focus loss.
+    /// handle its keys and focus loss. The template comes from the theme (style key KnobTextSlider).
     /// </summary>
     [TemplatePart(Name = _c_nameDrugThumb, Type = typeof(Thumb))]
     [TemplatePart(Name = _c_nameValueTextbox, Type = typeof(TextBox))]

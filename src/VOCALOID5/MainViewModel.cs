@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Ralleria.VOCALOID.AudioEngine.VEC;
+using static Ralleria.VOCALOID.AudioEngine.VEC;
 using Ralleria.VOCALOID.VDM;
 using Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv;
 using Ralleria.VOCALOID.VOCALOID5.Properties;

@@ -780,13 +780,4 @@ namespace Ralleria.VOCALOID.VOCALOID5
             }
         }
     }
-
-    /// <summary>
-    /// Header is kept only when it is a string, and is null otherwise.
-    /// </summary>
-    internal class MenuShortCut {
-        public string MenuItem;
-        public string KeyText;
-        public DelegateCommand Command;
-    }
 }

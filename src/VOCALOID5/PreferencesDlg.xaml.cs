@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Ralleria.UIBase;
 using Ralleria.VOCALOID.AudioEngine;
 using Ralleria.VOCALOID.VDM;
 using Ralleria.VOCALOID.VOCALOID5.Controls;

@@ -5,7 +5,7 @@ using System.Reflection;
 
 using Ralleria.VOCALOID.VSM;
 using Ralleria.VOCALOID.VEM;
-using Ralleria.VOCALOID.AudioEngine.VEC;
+using static Ralleria.VOCALOID.AudioEngine.VEC;
 using Ralleria.VOCALOID.VSStyle;
 using Ralleria.VOCALOID.VOCALOID5.Properties;
 
@@ -82,7 +82,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
 
             // The Lua controller is set before master volume interpolation and any event is
             // inserted.
-            newSequence.SetLuaController(App.LuaController);   // new された時のハンドルを渡す
+            newSequence.SetLuaController((IntPtr)App.LuaController);   // new された時のハンドルを渡す
             if (!newSequence.InterpolatedMasterVolume())
             {
                 throw new ApplicationException("マスターボリューム補間処理に失敗した");
@@ -199,7 +199,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
             try
             {
                 // シーケンスに LuaController を渡す
-                sequence.SetLuaController(App.LuaController);
+                sequence.SetLuaController((IntPtr)App.LuaController);
 
                 // AudioEngine との接続モードによってシーケンスのリピート再生区間を調整する
                 AudioEngine audioEngine = App.AudioEngine;

@@ -1,7 +1,6 @@
 using System.Windows.Media;
 using Ralleria.VOCALOID.VDM;
 using Ralleria.VOCALOID.VEM;
-using Ralleria.VOCALOID.VSExpression;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.VOCALOID5

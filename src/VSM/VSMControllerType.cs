@@ -19,5 +19,6 @@ namespace Ralleria.VOCALOID.VSM
         Exciter,
         Air,
         Character,
+        Unknown = -1,
     }
 }

@@ -10,5 +10,6 @@ namespace Ralleria.VOCALOID.VSM
         Korean,
         Spanish,
         Chinese,
+        Unknown = -1,
     }
 }

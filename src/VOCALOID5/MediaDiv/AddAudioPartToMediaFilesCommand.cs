@@ -16,8 +16,8 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
         public AddAudioPartToMediaFilesCommand()
         {
             Set(
-                CanExecuteMethod: new Func<object, bool>(this.CanExecuteBody),
-                ExecuteMethod: new Action<object>(this.ExecuteBody)
+                new Func<object, bool>(this.CanExecuteBody),
+                new Action<object>(this.ExecuteBody)
                 );
         }
 

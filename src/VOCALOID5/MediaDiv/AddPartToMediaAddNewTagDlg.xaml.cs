@@ -52,7 +52,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
                 // 名前を入力するように促す
                 MessageBoxDeliverer.GeneralInformation(
                     Application.Current.MainWindow,
-                    Resources.MsgBox_Name_Null);
+                    Properties.Resources.MsgBox_Name_Null);
                 return;
             }
 
@@ -63,7 +63,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
                 // 名前に不適切な文字があることを教える
                 MessageBoxDeliverer.GeneralInformation(
                     Application.Current.MainWindow,
-                    Resources.MsgBox_Name_Invalid);
+                    Properties.Resources.MsgBox_Name_Invalid);
                 return;
             }
 

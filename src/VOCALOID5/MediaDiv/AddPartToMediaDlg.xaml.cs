@@ -158,7 +158,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
 						//リソースを7.0から持ってきているために、6.x系クリップには"なし"が無い
 						if (parameter.Key == 0)
 						{
-							str = Resources.Media_PartKey_None;
+							str = Properties.Resources.Media_PartKey_None;
 						}
 
 						KeyValuePair<Key, string> arg = new KeyValuePair<Key, string>(parameter.Key, str);
@@ -537,7 +537,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
 			// displayedMessageBox.
 			if (phraseNameTextBox.Text == String.Empty)
 			{
-				MessageBoxDeliverer.GeneralInformation(App.Current.MainWindow, Resources.MsgBox_Name_Null);
+				MessageBoxDeliverer.GeneralInformation(App.Current.MainWindow, Properties.Resources.MsgBox_Name_Null);
 				displayedMessageBox = true;
 				return true;
 			}

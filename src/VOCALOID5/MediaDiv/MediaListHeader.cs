@@ -32,9 +32,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
         /// </summary>
         public static readonly DependencyProperty NameSortOrdinalIconProperty =
             DependencyProperty.Register(
-            "NameOrdinalIcon",
+            "NameSortOrdinalIcon",
             typeof(object),
-            typeof(MediaSortButton)
+            typeof(MediaListHeader)
             );
         public object NameSortOrdinalIcon
         {
@@ -51,7 +51,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
             DependencyProperty.Register(
             "NameSortReverseIcon",
             typeof(object),
-            typeof(MediaSortButton)
+            typeof(MediaListHeader)
             );
         public object NameSortReverseIcon
         {
@@ -68,7 +68,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
             DependencyProperty.Register(
             "NameUnselectedIcon",
             typeof(object),
-            typeof(MediaSortButton)
+            typeof(MediaListHeader)
             );
         public object NameUnselectedIcon
         {
@@ -87,9 +87,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
         /// </summary>
         public static readonly DependencyProperty KeySortOrdinalIconProperty =
             DependencyProperty.Register(
-            "KeyOrdinalIcon",
+            "KeySortOrdinalIcon",
             typeof(object),
-            typeof(MediaSortButton)
+            typeof(MediaListHeader)
             );
         public object KeySortOrdinalIcon
         {
@@ -106,7 +106,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
             DependencyProperty.Register(
             "KeySortReverseIcon",
             typeof(object),
-            typeof(MediaSortButton)
+            typeof(MediaListHeader)
             );
         public object KeySortReverseIcon
         {
@@ -123,7 +123,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
             DependencyProperty.Register(
             "KeyUnselectedIcon",
             typeof(object),
-            typeof(MediaSortButton)
+            typeof(MediaListHeader)
             );
         public object KeyUnselectedIcon
         {
@@ -142,9 +142,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
         /// </summary>
         public static readonly DependencyProperty TempoSortOrdinalIconProperty =
             DependencyProperty.Register(
-            "TempoOrdinalIcon",
+            "TempoSortOrdinalIcon",
             typeof(object),
-            typeof(MediaSortButton)
+            typeof(MediaListHeader)
             );
         public object TempoSortOrdinalIcon
         {
@@ -161,7 +161,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
             DependencyProperty.Register(
             "TempoSortReverseIcon",
             typeof(object),
-            typeof(MediaSortButton)
+            typeof(MediaListHeader)
             );
         public object TempoSortReverseIcon
         {
@@ -178,7 +178,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
             DependencyProperty.Register(
             "TempoUnselectedIcon",
             typeof(object),
-            typeof(MediaSortButton)
+            typeof(MediaListHeader)
             );
         public object TempoUnselectedIcon
         {
@@ -197,9 +197,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
         /// </summary>
         public static readonly DependencyProperty TypeSortOrdinalIconProperty =
         DependencyProperty.Register(
-        "TypeOrdinalIcon",
+        "TypeSortOrdinalIcon",
         typeof(object),
-        typeof(MediaSortButton)
+        typeof(MediaListHeader)
         );
         public object TypeSortOrdinalIcon
         {
@@ -216,7 +216,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
             DependencyProperty.Register(
             "TypeSortReverseIcon",
             typeof(object),
-            typeof(MediaSortButton)
+            typeof(MediaListHeader)
             );
         public object TypeSortReverseIcon
         {
@@ -233,7 +233,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
             DependencyProperty.Register(
             "TypeUnselectedIcon",
             typeof(object),
-            typeof(MediaSortButton)
+            typeof(MediaListHeader)
             );
         public object TypeUnselectedIcon
         {
@@ -252,9 +252,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
         /// </summary>
         public static readonly DependencyProperty VendorSortOrdinalIconProperty =
             DependencyProperty.Register(
-            "VendorOrdinalIcon",
+            "VendorSortOrdinalIcon",
             typeof(object),
-            typeof(MediaSortButton)
+            typeof(MediaListHeader)
             );
         public object VendorSortOrdinalIcon
         {
@@ -271,7 +271,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
             DependencyProperty.Register(
             "VendorSortReverseIcon",
             typeof(object),
-            typeof(MediaSortButton)
+            typeof(MediaListHeader)
             );
         public object VendorSortReverseIcon
         {
@@ -288,7 +288,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
             DependencyProperty.Register(
             "VendorUnselectedIcon",
             typeof(object),
-            typeof(MediaSortButton)
+            typeof(MediaListHeader)
             );
         public object VendorUnselectedIcon
         {
@@ -450,7 +450,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
 
             // ソートルールを書き換え
             MediaViewModel.SortOrder order = (((!button.IsChecked) ?? true) ?
-                MediaViewModel.SortOrder.Ascending : MediaViewModel.SortOrder.Descending);
+                MediaViewModel.SortOrder.Asc : MediaViewModel.SortOrder.Desc);
             MediaViewModel.SortRule rule = new MediaViewModel.SortRule()
             {
                 Type = ButtonTypeToSortType(buttonType),

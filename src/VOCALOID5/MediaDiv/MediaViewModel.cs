@@ -8,10 +8,6 @@ using System.Windows;
 using Ralleria.VOCALOID;
 using Ralleria.VOCALOID.VSM;
 using Ralleria.VOCALOID.VMM;
-using Ralleria.VOCALOID.Bee;
-using Ralleria.VOCALOID.VOCALOID5.MediaDiv.Options;
-using Ralleria.VOCALOID.VOCALOID5.Commands;
-using Ralleria.VOCALOID.VOCALOID5.Windows;
 
 //*
 //* Define additional namespace for this file
@@ -405,6 +401,12 @@ static List<string> CreateGenreTagList(IEnumerable<Filter> filters)
 	sortedList.Sort(StringComparer.OrdinalIgnoreCase);
 
 	return sortedList;
+}
+
+
+public List<Clip> GetAllClipFiles(MediaManager mediaManager)
+{
+	return mediaManager?.AllClipEnumerator().ToList();
 }
 
 

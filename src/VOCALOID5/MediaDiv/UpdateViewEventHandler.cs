@@ -10,7 +10,11 @@ namespace Ralleria.VOCALOID.VOCALOID5.MediaDiv
         InitializeMediaView = 1,
         MediaList           = 2,
         Model               = 3,
-        Sequence            = 4
+        Sequence            = 4,
+        SoundFinished       = 5,
+        None                = Null,
+        LoadVMMFile         = InitializeMediaView,
+        DetailSortChanged   = MediaList,
     }
 
     public delegate void UpdateViewEventHandler(

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 
-using Ralleria.VOCALOID.VOCALOID5.Utils;
 
 namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
 {

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Input;
 
 
-using Utl = Ralleria.VOCALOID.VOCALOID5.Utils;
 
 namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
 {

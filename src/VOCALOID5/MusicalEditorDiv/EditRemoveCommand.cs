@@ -1,7 +1,7 @@
 using System.Windows;
 
 
-using Utl = Ralleria.VOCALOID.VOCALOID5.Utils;
+using Utl = Ralleria.VOCALOID.VOCALOID5;
 
 namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 
-using Ralleria.VOCALOID.VOCALOID5.Utils;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv

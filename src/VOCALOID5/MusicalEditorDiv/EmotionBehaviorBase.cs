@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interactivity;
-using Ralleria.VOCALOID.VOCALOID5.Foundation;
-using Ralleria.VOCALOID.VOCALOID5.Foundation.Properties;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
@@ -366,7 +364,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                             double singing_presend_msec = sequence.GetMillisecFromTick(VSMAbsTick.Zero, vmMusicalEditor.ActivePart.AbsPosition) - sequence.PresendTime;
                             var durations = vmMusicalEditor.FindPhonemeDurationByNote(note);
                             PhonemeDuration last = durations[durations.Count - 1];
-                            int numSampleInFrame = sequence.NumSampleInFrame;
+                            long numSampleInFrame = sequence.NumSampleInFrame;
                             double singing_postsend_msec = sequence.GetMillisecFromSample(last.EndFrame * numSampleInFrame, sequence.GetSamplingRate());
                             int releaseDvqmMaxPosition = sequence.GetTickFromMillisec(VSMAbsTick.Zero, singing_presend_msec + singing_postsend_msec);
                             if (up_tick < releaseDvqmMinPosition)
@@ -397,7 +395,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                             double singing_presend_msec = sequence.GetMillisecFromTick(VSMAbsTick.Zero, vmMusicalEditor.ActivePart.AbsPosition) - sequence.PresendTime;
                             var durations = vmMusicalEditor.FindPhonemeDurationByNote(note);
                             PhonemeDuration last = durations[durations.Count - 1];
-                            int numSampleInFrame = sequence.NumSampleInFrame;
+                            long numSampleInFrame = sequence.NumSampleInFrame;
                             double singing_postsend_msec = sequence.GetMillisecFromSample(last.EndFrame * numSampleInFrame, note.Sequence.GetSamplingRate());
                             int vibratoMaxPosition = sequence.GetTickFromMillisec(VSMAbsTick.Zero, singing_presend_msec + singing_postsend_msec);
                             if (up_tick < vibratoMinPosition)

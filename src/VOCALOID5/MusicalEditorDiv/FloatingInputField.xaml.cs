@@ -501,7 +501,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
 
                 this._syllablesList.Clear();
                 // A null or empty result hides the list.
-                this._syllablesList = g2paManager.CandidatePhonemes(this.Note, this.xTextBox.Text);
+                this._syllablesList = g2paManager.CandidatePhonemes((IntPtr)this.Note, this.xTextBox.Text);
                 if (this._syllablesList != null)
                 {
                     if (this._syllablesList.Count != 0)
@@ -697,7 +697,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
 
                 using (Transaction transaction = new Transaction(musicalEditorViewModel.Sequence))
                 {
-                    transaction.Result = g2paManager.SetLyrics(Note, sentence);
+                    transaction.Result = g2paManager.SetLyrics((IntPtr)Note, sentence);
                 }
             }
         }
@@ -748,7 +748,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                             d.setSyllableData(syllableData, i);
                         }
 
-                        transaction.Result = g2paManager.SetSyllables(this.Note, d, d.dataSize());
+                        transaction.Result = g2paManager.SetSyllables((IntPtr)this.Note, d, d.dataSize());
 
                         if (transaction.Result == false)
                         {

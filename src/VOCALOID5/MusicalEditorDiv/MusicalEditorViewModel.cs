@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using Ralleria.VOCALOID.G2PA;
 using Ralleria.VOCALOID.VDM;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.VSS;
 using Ralleria.VOCALOID.VOCALOID5.Properties;
 using Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv;
 using MessageBox = System.Windows.MessageBox;
@@ -448,7 +447,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
         /// <summary>
         /// 編集モード
         /// </summary>
-        public EditorModeME EditorMode { get; set; }
+        public EditorModeME EditorMode { get; set; } = new EditorModeME();
         
         /// <summary>
         /// Quantize

@@ -1540,7 +1540,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                     }
 
                     // tail
-                    WIVSMMidiController tail = part.GetController(type2, part.GetNumController(type2) - 1);
+                    WIVSMMidiController tailController = part.GetController(type2, part.GetNumController(type2) - 1);
 
                     #region ブレーキポイント追加
                     // ブレイクポイント追加
@@ -1551,7 +1551,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                         UIBreakPoint bp = new UIBreakPoint()
                         {
                             Controller = controller, IsSelected = controller.Selected, Time = part.AbsPosition.Tick + controller.RelPosition.Tick, Value = controller.Value, ToolTip = $"{controller.Value}",
-                            Minimum = controller.GetMinValue(), Maximum = controller.GetMaxValue(), IsLast = controller.Equals(tail),
+                            Minimum = controller.GetMinValue(), Maximum = controller.GetMaxValue(), IsLast = controller.Equals(tailController),
                             Background = controller.Selected == true ? this._brushControlParameterSelectedFill : this._brushControlParameterFill,
                             WidthPerTick = vm.WidthPerTick, ViewHeight = vm.ParameterControlHeight
                         };
@@ -1561,7 +1561,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                         this.xCanvasBreakPoint.AddElement(bp);
 
                         // Stops at the last controller, which was looked up before the loop.
-                        if (controller.Equals(tail))
+                        if (controller.Equals(tailController))
                         {
                             controller = null;
                         }

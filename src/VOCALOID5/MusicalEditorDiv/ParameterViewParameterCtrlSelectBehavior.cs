@@ -55,7 +55,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
             var ptOnMouseUp = args.GetPosition(AssociatedObject);
 
             // コントロールタイプで対象のコントロールが異なる
-            if (AssociatedObject.ControlParameterType == ControlParameterTypeEnum.Pitch ||
+            if (AssociatedObject.ControlParameterType == ControlParameterTypeEnum.PitchBend ||
                 AssociatedObject.ControlParameterType == ControlParameterTypeEnum.Mouth)
             {
                 var target = _s_targetControl as UIBar;

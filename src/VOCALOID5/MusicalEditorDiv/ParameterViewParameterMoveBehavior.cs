@@ -163,7 +163,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
             else
             {
                 VSMControllerType cttype = Common.CtrlParamTypeToVSMControllerType(this.AssociatedObject.ControlParameterType);
-                if (cttype != (VSMControllerType.Invalid))
+                if (cttype != (VSMControllerType.Unknown))
                 {
                     // 選択されているコントローラーリストも取得
                     var selectedControllerList = new List<WIVSMMidiController>();

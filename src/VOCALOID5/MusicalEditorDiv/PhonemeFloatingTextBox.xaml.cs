@@ -196,7 +196,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
 
                     if (string.IsNullOrEmpty(this.Text) == true)
                     {
-                        transaction.Result = g2paManager.SetLyrics(Note, Note.Lyric);
+                        transaction.Result = g2paManager.SetLyrics((IntPtr)Note, Note.Lyric);
                         if (transaction.Result == false)
                         {
                             return;
@@ -208,7 +208,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                             return;
                         }
 
-                        transaction.Result = g2paManager.ResetPhonemes(part);
+                        transaction.Result = g2paManager.ResetPhonemes((IntPtr)part);
                         if (transaction.Result == false)
                         {
                             return;
@@ -216,7 +216,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                     }
                     else
                     {
-                        transaction.Result = g2paManager.SetPhonemes(this.Note, this.Text);
+                        transaction.Result = g2paManager.SetPhonemes((IntPtr)this.Note, this.Text);
                         if (transaction.Result == false)
                         {
                             return;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using Ralleria.VOCALOID.VOCALOID5.Utils;
 
 namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
 {
@@ -127,7 +126,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
 
                     if (string.IsNullOrEmpty(this.Text))
                     {
-                        transaction.Result = g2paManager.SetLyrics(note, note.Lyric);
+                        transaction.Result = g2paManager.SetLyrics((IntPtr)note, note.Lyric);
                         if (!transaction.Result)
                         {
                             return;
@@ -141,7 +140,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                             return;
                         }
 
-                        transaction.Result = g2paManager.ResetPhonemes(midiPart);
+                        transaction.Result = g2paManager.ResetPhonemes((IntPtr)midiPart);
                         if (!transaction.Result)
                         {
                             return;
@@ -149,7 +148,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                     }
                     else
                     {
-                        transaction.Result = g2paManager.SetPhonemes(note, this.Text);
+                        transaction.Result = g2paManager.SetPhonemes((IntPtr)note, this.Text);
                         if (!transaction.Result)
                         {
                             return;

@@ -2404,8 +2404,8 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
             // was cleared by the caller.
             WaveReader waveReader = new WaveReader();
 
-            WaveReader.Error readRslt = waveReader.ReadWave(midiPart.GetRenderedFilePath(), false);
-            if (WaveReader.Error.Success != readRslt) { return; }
+            WaveReadError readRslt = waveReader.ReadWave(midiPart.GetRenderedFilePath(), false);
+            if (WaveReadError.None != readRslt) { return; }
 
             var wave = new UIRenderedWave() { Part = midiPart, RenderedWavePen = _penRenderedWave };
 

@@ -44,7 +44,7 @@ public class PianorollViewIsDoubleClickBehavior:PianorollViewBehaviorBase
 
     		if(_lastClickInfo.IsDoubleClick(ptScreen,args.Timestamp)) { 
 				if (PianorollViewBehaviorBase._s_targetNote != null && PianorollViewBehaviorBase._s_HitObjectType == PianorollView.HitObjectTypeEnum.Lyric) {
-					if (vm.LyricInputMode == LyricInputModeEnum.Lyrics) {
+					if (vm.LyricInputMode == LyricInputModeEnum.Letter) {
 						//標準InputFiledにstate委譲。
 						this.AssociatedObject.xLyricInputField.Note = PianorollViewBehaviorBase._s_targetNote.Note;
 						vm.SelectAllNotes(false);

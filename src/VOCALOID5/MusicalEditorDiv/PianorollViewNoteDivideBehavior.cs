@@ -122,7 +122,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                     {
                         // Without a G2PA manager the second half keeps the lyric copied from the
                         // original.
-                        trans.Result = g2paMgr.SetLyrics(note, "-");
+                        trans.Result = g2paMgr.SetLyrics((IntPtr)note, "-");
                         if (trans.Result == false)
                         {
                             error();

@@ -165,7 +165,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                     G2PAManager g2paMgr = viewmodel.GetG2PAManager(part);
                     // A missing G2PA manager counts as a failure, so the whole insert is rolled
                     // back.
-                    if (g2paMgr == null || g2paMgr.SetLyrics(insertedNote, lyric) == false)
+                    if (g2paMgr == null || g2paMgr.SetLyrics((IntPtr)insertedNote, lyric) == false)
                     {
                         error();
                         trans.Result = false;

@@ -147,7 +147,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                     // 言語解析の実行
                     G2PAManager g2paMgr = viewmodel.GetG2PAManager(part);
                     // A missing G2PA manager fails the insert and rolls the transaction back.
-                    if (g2paMgr == null || g2paMgr.SetLyrics(insertedNote, lyric) == false)
+                    if (g2paMgr == null || g2paMgr.SetLyrics((IntPtr)insertedNote, lyric) == false)
                     {
                         error();
                         trans.Result = false;

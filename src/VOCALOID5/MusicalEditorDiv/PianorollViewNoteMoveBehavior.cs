@@ -168,7 +168,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                                     break;
                                 default:
                                     VSMControllerType vsmType = Common.CtrlParamTypeToVSMControllerType(paramType);
-                                    if(vsmType == VSMControllerType.Invalid) {
+                                    if(vsmType == VSMControllerType.Unknown) {
                                         continue;
                                     }
                                     ulong numController = part.GetNumController(vsmType);

@@ -173,7 +173,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                     {
                         if (part.AbsBegin.Tick <= tick && tick <= part.AbsEnd.Tick)
                         {
-                            model.ChangeActivePart(part);
+                            model.ChangeActivePart(part as WIVSMMidiPart);
                             break;
                         }
                     }

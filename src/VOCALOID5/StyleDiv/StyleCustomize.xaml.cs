@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 
-using Ralleria.VOCALOID.VOCALOID5.Models;
 using Ralleria.VOCALOID.VOCALOID5.AudioEffect;
-using Ralleria.VOCALOID.VOCALOID5.VSStyleProcessor;
 using Ralleria.VOCALOID.VOCALOID5.Controls;
 using Ralleria.VOCALOID.VOCALOID5.Properties;
 using Ralleria.VOCALOID.VSM;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Ralleria.VOCALOID.VOCALOID5.Controls;
-using Ralleria.VOCALOID.VOCALOID5.Models;
 
 #endregion
 

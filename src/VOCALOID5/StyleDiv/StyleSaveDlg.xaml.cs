@@ -8,9 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 
 using Ralleria.VOCALOID.VOCALOID5.Controls;
-using Ralleria.VOCALOID.VOCALOID5.Models;
 using Ralleria.VOCALOID.VOCALOID5.Properties;
-using Ralleria.VOCALOID.VOCALOID5.VSSgr;
 using Ralleria.VOCALOID.VSStyle;
 using Ralleria.VOCALOID.VSM;
 
@@ -149,7 +147,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
 
             if (xStyleNameTextBox.Text == "")
             {
-                MessageBoxDeliverer.GeneralInformation(System.Windows.Application.Current.MainWindow, Resources.MsgBox_Name_Null);
+                MessageBoxDeliverer.GeneralInformation(System.Windows.Application.Current.MainWindow, Properties.Resources.MsgBox_Name_Null);
                 return;
             }
 
@@ -160,7 +158,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
             // DialogResult true.
             if (IsSameToUserStylePresetName(xStyleNameTextBox.Text))
             {
-                if (MessageBoxDeliverer.GeneralOKQuestion(System.Windows.Application.Current.MainWindow, Resources.StyleSaveAsDlg_UserStyleOverwriteInfo)
+                if (MessageBoxDeliverer.GeneralOKQuestion(System.Windows.Application.Current.MainWindow, Properties.Resources.StyleSaveAsDlg_UserStyleOverwriteInfo)
                         == MessageBoxResult.OK)
                 {
                     isNewSave = true;
@@ -194,7 +192,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
 
                 if (!isNoErrorDetected)
                 {
-                    MessageBoxDeliverer.GeneralError(System.Windows.Application.Current.MainWindow, Resources.MsgBox_Save_Style_Error);
+                    MessageBoxDeliverer.GeneralError(System.Windows.Application.Current.MainWindow, Properties.Resources.MsgBox_Save_Style_Error);
                 }
             }
 

@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using Ralleria.VOCALOID.VSM;
 using Ralleria.VOCALOID.VSStyle;
 using System.Windows;
-using Ralleria.VOCALOID.VOCALOID5.Globalization;
-using Ralleria.VOCALOID.VOCALOID5.Tool;
 
 namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
 {

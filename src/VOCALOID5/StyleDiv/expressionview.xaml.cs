@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using Ralleria.VOCALOID.VSM;
-using PeakCore.Common;
 
 namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
 {

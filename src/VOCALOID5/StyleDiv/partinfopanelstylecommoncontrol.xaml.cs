@@ -1,8 +1,5 @@
 using System;
 using System.Windows;
-using Ralleria.VOCALOID.VOCALOID5.Commands;
-using Ralleria.VOCALOID.VOCALOID5.Controls.CommandBehaviors.Buttons;
-using Ralleria.VOCALOID.VOCALOID5.Loader;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv

@@ -45,7 +45,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
 			// An empty name shows a message and keeps the dialog open.
 			if (this.xNewTagTextBox.Text == "")
 			{
-				MessageBoxDeliverer.GeneralInformation(System.Windows.Application.Current.MainWindow, Resources.MsgBox_Name_Null);
+				MessageBoxDeliverer.GeneralInformation(System.Windows.Application.Current.MainWindow, Properties.Resources.MsgBox_Name_Null);
 				return;
 			}
 
@@ -53,7 +53,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
 			// character; trailing spaces are allowed.
 			if (this.xNewTagTextBox.Text.StartsWith(" ") || this.xNewTagTextBox.Text.StartsWith("　"))
 			{
-				MessageBoxDeliverer.GeneralInformation( System.Windows.Application.Current.MainWindow, Resources.MsgBox_Name_Invalid);
+				MessageBoxDeliverer.GeneralInformation( System.Windows.Application.Current.MainWindow, Properties.Resources.MsgBox_Name_Invalid);
 				return;
 			}
 			_newTagName = this.xNewTagTextBox.Text;

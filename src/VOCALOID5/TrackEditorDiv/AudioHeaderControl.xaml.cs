@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using Ralleria.VOCALOID.VOCALOID5.GUIWidget;
 using Ralleria.VOCALOID.VOCALOID5.Properties;
 using Ralleria.VOCALOID.VSM;
-using Ralleria.VOCALOID.VSM.WPF;
 
 namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 {

@@ -10,7 +10,6 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
     using System.Windows.Media;
     using System.Windows.Threading;
 
-    using VOCALOID5.Adapter.Interop.Services;
 
     using Ralleria.VOCALOID.VSM;
 

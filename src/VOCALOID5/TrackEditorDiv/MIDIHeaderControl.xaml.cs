@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
 using Ralleria.VOCALOID.VSM;
-using VOCALOID.Framework.NET.VOCALOID.VOCALOID5;
 
 namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 {

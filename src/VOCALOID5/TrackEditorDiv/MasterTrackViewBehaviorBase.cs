@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interactivity;
-using Ralleria.VOCALOID.VOCALOID5.Editor.Utility;
 
 namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 {

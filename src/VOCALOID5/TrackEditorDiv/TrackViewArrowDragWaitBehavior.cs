@@ -5,7 +5,6 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
     using Ralleria.VOCALOID;
     using Ralleria.VOCALOID.VOCALOID5;
     using Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv;
-    using Ralleria.VOCALOID.VOCALOIDSequencer;
 
     /// <summary>
     /// Behaviour of TrackView before start the drag operation.

@@ -7,9 +7,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
     using Ralleria.VOCALOID;
     using Ralleria.VOCALOID.VOCALOID5;
 
-    using Ralleria.VOCALOID.VOCALOIDSequencer;
     using Ralleria.VOCALOID.VSM;
-    using Ralleria.VOCALOID.VSM.Common;
     using System.Windows.Interactivity;
 
     /// <summary>

@@ -6,7 +6,6 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
     using Ralleria.VOCALOID;
     using Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv;
     using Ralleria.VOCALOID.VSM;
-    using Ralleria.VOCALOID.VSM.Common;
 
     /// <summary>
     /// Behaviour of TrackView to insert, select or remove a break point for Track Editor.

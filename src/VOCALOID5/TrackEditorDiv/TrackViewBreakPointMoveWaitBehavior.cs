@@ -6,9 +6,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
     using Ralleria.VOCALOID;
     using Ralleria.VOCALOID.VOCALOID5;
     using Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv;
-    using Ralleria.VOCALOID.VOCALOIDSequencer;
     using Ralleria.VOCALOID.VSM;
-    using Ralleria.VOCALOID.VSM.Common;
 
     /// <summary>
     /// Behaviour of TrackView before moving a break point.

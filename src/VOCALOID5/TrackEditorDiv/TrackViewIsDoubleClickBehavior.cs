@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv;
 using Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv;
-using Ralleria.VOCALOID.VOCALOSONG.VOC;
 using Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv

@@ -8,13 +8,6 @@ using Ralleria.VOCALOID.VCSLib;
 
 namespace Ralleria.VOCALOID.VOCALOID5.VSGKit
 {
-    public interface VSGContentsInstallerDelegate
-    {
-        void contentsInstallProgressNotification(VSGContentsInstaller presenter, float progress);
-        void contentsInstallDidComplete(VSGContentsInstaller presenter, List<VSGInstallItem> items);
-        VCSContentDetailKey contentsInstallGetDetailKey(string drp);
-    }
-
     public class VSGContentsInstaller
     {
         VSGContentsInstallerDelegate _d;

@@ -25,6 +25,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv
             xAudioEffectView._vm.NotifyResponse = NotifyResponseType.AudioPart;
 
             _vm.UpdateViewEvent += UpdateView;
+            xWaveViewer.ScrollChanged += (sender, args) => UpdateViewport();
         }
 
         public void UpdateViewport()

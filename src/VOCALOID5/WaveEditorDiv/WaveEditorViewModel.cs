@@ -116,6 +116,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv
                     ActivePart = null;
                     WaveReader = null;
                     UpdateAudioEffect?.Invoke(UpdateAudioEffectKind.UITargetEffectManager, null);
+                    DoUpdateView(this, UpdateViewTypeFlag.Active);
                     break;
             }
         }
@@ -145,7 +146,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv
         {
             MainViewModel mainVM = (Application.Current?.MainWindow as MainWindow)?.DataContext as MainViewModel;
             WIVSMAudioPart part = mainVM?.ActivePart as WIVSMAudioPart;
-            if (part == null) { WaveReader = null; }
+            if (part == null || !part.Equals(ActivePart)) { WaveReader = null; }
             ActivePart = part;
 
             UpdateAudioEffect?.Invoke(UpdateAudioEffectKind.UITargetEffectManager, ActivePart?.EffectManager);
