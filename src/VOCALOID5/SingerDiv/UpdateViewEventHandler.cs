@@ -13,6 +13,14 @@ namespace Ralleria.VOCALOID.VOCALOID5.SingerDiv
         Style                    = 3,
         Model                    = 4,
         PartSelection            = 5,
+
+        // Names the views read, joined to the values the view model raises.
+        None                     = Null,
+        Reconstruct              = ActivePart,
+        LoadedReconstruct        = PartSelection,
+        Update                   = Singer,
+        UpdateStyle              = Style,
+        UpdateTarget             = Model,
     }
 
     public delegate void UpdateViewEventHandler(

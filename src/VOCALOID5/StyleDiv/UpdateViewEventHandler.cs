@@ -20,6 +20,20 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
         DeleteStylePresetStyleCustomizeView = 10,
         PartSelection                       = 11,
         Model                           = 12,
+
+        // Names the views read, joined to the values the view model raises.
+        None                                = Null,
+        NewDocument                         = InitializeStyleSelectView,
+        SaveStylePreset                     = SaveStylePresetStyleSelectView,
+        SaveStyle                           = SaveStylePresetStyleCustomizeView,
+        DeleteStylePreset                   = DeleteStylePresetStyleSelectView,
+        DeleteStyle                         = DeleteStylePresetStyleCustomizeView,
+        UpdateEditorModeAll                 = PartSelection,
+        MidiPartChangeProperties            = Model,
+        ObserveNotifyEvent                  = Model,
+        UpdateView                          = 13,
+        UpdateDocWindowTitle                = 14,
+        UpdateEditorModeArticulation        = 15,
     }
 
     /// <summary>

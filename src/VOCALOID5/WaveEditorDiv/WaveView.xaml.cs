@@ -326,6 +326,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv
 
                 using (Transaction transaction = new Transaction(sequence))
                 {
+                    transaction.Result = false;
                     // A failed set throws from inside the using block. The transaction is then
                     // disposed with Result still false, so neither the new file nor the new value
                     // is stored.
@@ -395,6 +396,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv
 
                 using (Transaction transaction = new Transaction(sequence))
                 {
+                    transaction.Result = false;
                     // The file swap and the flag toggle run inside one transaction. Result stays
                     // false if either fails, so the move and trim below are skipped.
                     if (part.SetWaveFile(dst)) { transaction.Result = SetReverse(part, !IsReverse(part)); }

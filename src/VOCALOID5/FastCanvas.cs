@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
+namespace Ralleria.VOCALOID.VOCALOID5
 {
     /// <summary>
     /// Canvas that holds all its elements in VirtualChildren and puts into Children only those
