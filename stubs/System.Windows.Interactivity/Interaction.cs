@@ -1,5 +1,5 @@
 // Small replacement of the System.Windows.Interactivity library, written from its callers in the
-// editor: each element's behavior collection, kept in an attached property.
+// editor: each element's behavior and trigger collections, kept in attached properties.
 namespace System.Windows.Interactivity
 {
     public static class Interaction
@@ -16,6 +16,20 @@ namespace System.Windows.Interactivity
                 obj.SetValue(BehaviorsProperty, behaviors);
             }
             return behaviors;
+        }
+
+        private static readonly DependencyProperty TriggersProperty =
+            DependencyProperty.RegisterAttached("ShadowTriggers", typeof(TriggerCollection), typeof(Interaction), new PropertyMetadata(null));
+
+        public static TriggerCollection GetTriggers(DependencyObject obj)
+        {
+            var triggers = (TriggerCollection)obj.GetValue(TriggersProperty);
+            if (triggers == null)
+            {
+                triggers = new TriggerCollection(obj);
+                obj.SetValue(TriggersProperty, triggers);
+            }
+            return triggers;
         }
     }
 }

@@ -17,6 +17,8 @@ namespace System.Windows.Interactivity
         }
 
         protected abstract void Invoke(object parameter);
+
+        internal void CallInvoke(object parameter) => Invoke(parameter);
     }
 
     public abstract class TriggerAction<T> : TriggerAction where T : DependencyObject

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Interactivity;
 using System.Windows.Media.Media3D;
 using Ralleria.VOCALOID.VSM;
 
@@ -81,6 +82,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv
             _horizontalZoomSlider.Minimum = _vm.HorizontalZoomMinimum;
             _horizontalZoomSlider.Maximum = _vm.HorizontalZoomMaximum;
             _horizontalZoomSlider.SmallChange = 1;
+            Interaction.GetTriggers(_horizontalZoomSlider).Add(new System.Windows.Interactivity.EventTrigger { EventName = "ValueChanged", Actions = { new WaveEditorHorizontalSliderTriggerAction() } });
         }
         #endregion オーバーライドされたメソッド
 
