@@ -259,6 +259,49 @@ namespace Ralleria.VOCALOID.VOCALOID5
         }
 
         /// <summary>
+        /// Shows the time-signature, tempo and master tracks (View menu). The state is the
+        /// sequence's fold flag; a change redraws the track editor.
+        /// </summary>
+        public static readonly DependencyProperty IsShowTimeSigTrackProperty =
+            DependencyProperty.Register(
+                "IsShowTimeSigTrack", typeof(bool), typeof(MainViewModel),
+                new PropertyMetadata(true, (d, e) => (d as MainViewModel)?.FoldTrack(
+                    sequence => sequence.IsTimeSigTrackFolded = !(bool)e.NewValue, TrackEditorDiv.UpdateViewTypeFlag.TimeSigTrackHeight))
+            );
+
+        public bool IsShowTimeSigTrack
+        {
+            get { return (bool)GetValue(IsShowTimeSigTrackProperty); }
+            set { SetValue(IsShowTimeSigTrackProperty, value); }
+        }
+
+        public static readonly DependencyProperty IsShowTempoTrackProperty =
+            DependencyProperty.Register(
+                "IsShowTempoTrack", typeof(bool), typeof(MainViewModel),
+                new PropertyMetadata(true, (d, e) => (d as MainViewModel)?.FoldTrack(
+                    sequence => sequence.IsTempoTrackFolded = !(bool)e.NewValue, TrackEditorDiv.UpdateViewTypeFlag.TempoTrackHeight))
+            );
+
+        public bool IsShowTempoTrack
+        {
+            get { return (bool)GetValue(IsShowTempoTrackProperty); }
+            set { SetValue(IsShowTempoTrackProperty, value); }
+        }
+
+        public static readonly DependencyProperty IsShowMasterTrackProperty =
+            DependencyProperty.Register(
+                "IsShowMasterTrack", typeof(bool), typeof(MainViewModel),
+                new PropertyMetadata(true, (d, e) => (d as MainViewModel)?.FoldTrack(
+                    sequence => sequence.IsMasterVolumeTrackFolded = !(bool)e.NewValue, TrackEditorDiv.UpdateViewTypeFlag.MasterTrackHeight))
+            );
+
+        public bool IsShowMasterTrack
+        {
+            get { return (bool)GetValue(IsShowMasterTrackProperty); }
+            set { SetValue(IsShowMasterTrackProperty, value); }
+        }
+
+        /// <summary>
         /// 現在のシーケンス (内部使用)
         /// </summary>
         private VocSequence vocSequence { get; set; }
@@ -322,6 +365,16 @@ namespace Ralleria.VOCALOID.VOCALOID5
             UpdateViewModelEvent?.Invoke(kind, addition);
         }
 
+        private void FoldTrack(Action<WIVSMSequence> fold, TrackEditorDiv.UpdateViewTypeFlag trackHeightFlag)
+        {
+            if (Sequence == null)
+            {
+                return;
+            }
+            fold(Sequence);
+            (Application.Current?.MainWindow as MainWindow)?.xTrackEditorDiv?._vm?.DoUpdateView(this, trackHeightFlag);
+        }
+
         /// <summary>
         /// View更新
         /// </summary>
@@ -342,6 +395,12 @@ namespace Ralleria.VOCALOID.VOCALOID5
                 case UpdateViewModelKind.Sequence:
                     AutoScrollMode = AutoScrollMode.On;
                     UpdateViewEvent?.Invoke(this, UpdateViewTypeFlag.Sequence);
+                    if (Sequence != null)
+                    {
+                        IsShowTimeSigTrack = !Sequence.IsTimeSigTrackFolded;
+                        IsShowTempoTrack = !Sequence.IsTempoTrackFolded;
+                        IsShowMasterTrack = !Sequence.IsMasterVolumeTrackFolded;
+                    }
                     break;
 
                 case UpdateViewModelKind.ActiveTrack:

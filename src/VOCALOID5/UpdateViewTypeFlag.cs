@@ -11,5 +11,10 @@ namespace Ralleria.VOCALOID.VOCALOID5
         Model = 3,
         ShowMusicalEditor = 4,
         ShowWaveEditor = 5,
+        // MainWindow reads under these names what the view models raise under the ones above.
+        TrackSelectChange = ActiveTrack,
+        MidiPart = ShowMusicalEditor,
+        AudioPart = ShowWaveEditor,
+        TrackNoneSelectChange = 6,
     }
 }

@@ -9,6 +9,29 @@ using Newtonsoft.Json;
 namespace Ralleria.VOCALOID.VOCALOID5
 {
     /// <summary>
+    /// Install status of the editor and of the AR effects.
+    /// </summary>
+    public partial class CheckInstallStatusDlg : Controls.DialogBase
+    {
+        public CheckInstallStatus[] CheckInstallStatusEditor { get; set; }
+
+        public CheckInstallStatus[] CheckInstallStatusAREffect { get; set; }
+
+        public CheckInstallStatusDlg()
+        {
+            InitializeComponent();
+            Icon = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/VOCALOID5;component/Assets/Icon.ico", System.UriKind.Absolute));
+        }
+
+        private void OnCheckInstallStatusDlgLoaded(object sender, RoutedEventArgs args)
+        {
+            // The lists are set by the caller after construction.
+            xEditorListView.ItemsSource = CheckInstallStatusEditor;
+            xAREffectListView.ItemsSource = CheckInstallStatusAREffect;
+        }
+    }
+
+    /// <summary>
     /// Opens the install-status dialog with an editor list and an AR effect list.
     /// </summary>
     public class ShowCheckInstallStatusCommand : DelegateCommand

@@ -148,7 +148,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv {
             WIVSMMidiEffect midiEffect = dataContext?.GetEffectManagerInActivePart()?.GetMidiEffectByType(VSMMidiEffectType.SingingSkill);
             if (midiEffect == null)
                 return;
-            LuaScriptManager luaManager = App.LuaManager;
+            LuaManager luaManager = App.LuaManager;
             if (luaManager == null)
                 return;
             string str1 = (string)this.SingingSkillListBox.SelectedItem;
@@ -266,7 +266,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv {
             if (flag)
                 return false;
             StyleViewModel dataContext = (StyleViewModel)this.DataContext;
-            LuaScriptManager luaManager = App.LuaManager;
+            LuaManager luaManager = App.LuaManager;
             if (luaManager == null)
                 return false;
             string skillName = luaManager.GetSingingSkillNameByGuid(parameter);
@@ -343,7 +343,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv {
 
         private List<string> GetAllGenres() {
             StyleViewModel dataContext = (StyleViewModel)this.DataContext;
-            LuaScriptManager luaManager = App.LuaManager;
+            LuaManager luaManager = App.LuaManager;
             if (luaManager == null)
                 return null;
             List<string> genreTags = luaManager.GetGenreTags();
@@ -357,7 +357,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv {
 
         private List<string> GetAllSingingSkillNames() {
             StyleViewModel dataContext = (StyleViewModel)this.DataContext;
-            LuaScriptManager luaManager = App.LuaManager;
+            LuaManager luaManager = App.LuaManager;
             if (luaManager == null)
                 return null;
             List<string> singingSkillNames = luaManager.GetSingingSkillNames();
@@ -474,7 +474,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv {
             if (singingSkillNames == null)
                 return false;
             StyleViewModel dataContext = (StyleViewModel)this.DataContext;
-            LuaScriptManager luaManager = App.LuaManager;
+            LuaManager luaManager = App.LuaManager;
             if (luaManager == null)
                 return false;
             // Genres combine as AND: a skill stays only if it has every selected genre. With no

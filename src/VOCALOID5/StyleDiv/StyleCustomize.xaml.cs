@@ -245,7 +245,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
 
                             // Values whose parent is not a MIDI effect are not handled, and the
                             // loop stops at the first one.
-                            if (effectValue.Parent.Type != WIVSMEffectParentType.MidiEffect)
+                            if (effectValue.Parent.Type != VSMEffectType.Midi)
                             {
                                 break;
                             }

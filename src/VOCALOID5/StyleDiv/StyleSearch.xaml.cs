@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using Ralleria.VOCALOID.VSM;
 using Ralleria.VOCALOID.VSStyle;
 using System.Windows;
+using Style = Ralleria.VOCALOID.VSStyle.Style;
 
 namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
 {

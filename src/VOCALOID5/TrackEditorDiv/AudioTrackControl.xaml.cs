@@ -120,7 +120,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 
                     // Difference in screen coordinates between the part and the canvas, converted
                     // with App.DpiScaleFactor to the units pt uses.
-                    Point ptdiff = hitPart.PointToScreen(new Point(0, 0)) - this.xAudioCanvas.PointToScreen(new Point(0, 0));
+                    Vector ptdiff = hitPart.PointToScreen(new Point(0, 0)) - this.xAudioCanvas.PointToScreen(new Point(0, 0));
 
                     double unitAnglePixel = ptdiff.X * App.DpiScaleFactor.X;
 
@@ -571,7 +571,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
               FlowDirection.LeftToRight,
               typeface,
               AudioTrackControl._partFontSize,
-              AudioTrackControl._foregroundBrush
+              this._foregroundBrush
               );
             uiPart.InvalidateVisual();
         }
@@ -698,7 +698,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             }
 
             // WaveFileの存在確認
-            if (waveReader.ReadWave(part.GetWaveFilePath(), headerOnly: false) != 0)
+            if (waveReader.ReadWave(part.GetWaveFilePath(), onlyFmtChunk: false) != 0)
             {
                 return;
             }

@@ -249,7 +249,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                     // Otherwise null is passed.
                     WIVSMTrack selectedTrack = vm.Sequence.SelectedTracks.Count == 1 &&
                         vm.Clipboard.HasCopiedOneTrackObjects() &&
-                        ((vm.Sequence.SelectedTracks[0].Type == VSMTrackType.MIDI && 0 < vm.Clipboard.NumMidiPart) ||
+                        ((vm.Sequence.SelectedTracks[0].Type == VSMTrackType.Midi && 0 < vm.Clipboard.NumMidiPart) ||
                         (vm.Sequence.SelectedTracks[0].Type == VSMTrackType.Audio && 0 < vm.Clipboard.NumAudioPart) ||
                         (0 == vm.Clipboard.NumMidiPart && 0 == vm.Clipboard.NumAudioPart)) ?
                         vm.Sequence.SelectedTracks[0] : null;

@@ -345,7 +345,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                                 break;
                             case VSMNotifyType.DidUpdateName:
                             {
-                                Object[] objects = observer.Objects;
+                                var objects = observer.Objects;
                                 foreach (var o in objects)
                                 {
                                     var track = o as WIVSMMidiTrack;
@@ -359,7 +359,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                             }
                             case VSMNotifyType.DidUpdateColor:
                             {
-                                Object[] objects = observer.Objects;
+                                var objects = observer.Objects;
                                 foreach (var o in objects)
                                 {
                                     var track = o as WIVSMMidiTrack;
@@ -374,7 +374,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                             }
                             case VSMNotifyType.DidUpdateMidiIn:
                             {
-                                Object[] objects = observer.Objects;
+                                var objects = observer.Objects;
                                 foreach (var o in objects)
                                 {
                                     WIVSMMidiTrack track = o as WIVSMMidiTrack;

@@ -813,7 +813,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             xMIDICanvas.Children.Clear();
 
             // トラックにあるフレーズ挿入
-            foreach (var part in Track.Parts)
+            foreach (WIVSMMidiPart part in Track.Parts)
                 InsertPart(vm, part);
 
         }
@@ -882,7 +882,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         private void RedrawColorChangedTrackCanvas(TrackEditorViewModel vm)
         {
 
-            foreach (var part in Track.Parts)
+            foreach (WIVSMMidiPart part in Track.Parts)
             {
                 RedrawSelectChangedColorChangedPart(part);
             }

@@ -112,8 +112,8 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 
                 // 重ね打ちしている可変点を削除する
                 transaction.Result = this.AssociatedObject.RemoveMasterVolume(
-                    tickAbsFrom: (int)pt.X,
-                    tickAbsTo: (int)pt.X,
+                    start: (int)pt.X,
+                    end: (int)pt.X,
                     isAllDelete: true);
                 if (!transaction.Result)
                 {

@@ -58,16 +58,16 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                 VSMAbsTick songPosition = (VSMAbsTick)Math.Max(
                     0,
                     _vm.CalcViewPositionToTick(
-                        viewLeft: pt.X,
-                        isDurationSnap: false));
+                        pt.X,
+                        isQuantize: false));
 
                 // VSMAbstick -> monosecond -> second
                 _vm.SongPosition = songPosition;
                 // The tick is converted to milliseconds from zero, then to seconds for the audio
                 // engine, e.g. 1500 ms gives 1.5.
                 double monosecond = _vm.Sequence.GetMillisecFromTick(
-                    begin: VSMAbsTick.Zero,
-                    tick: songPosition);
+                    VSMAbsTick.Zero,
+                    songPosition);
 
                 App.AudioEngine.CurrentTime = monosecond / 1000.0;
 

@@ -113,7 +113,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv {
             AudioEngine ae = App.AudioEngine;
             // In plug-in (VST) mode no placement binding is made; the context menu is hidden
             // further down.
-            if (ae != null && App.AudioEngine.ConnectMode != AudioEngine.VEC.eVEAudioEngineConnectMode.VST) {
+            if (ae != null && App.AudioEngine.ConnectMode != global::Ralleria.VOCALOID.AudioEngine.VEC.eVEAudioEngineConnectMode.VST) {
                 var binding = new System.Windows.Data.Binding("ContextMenuPlacementRectangle");
                 binding.Source = this;
                 binding.Mode = System.Windows.Data.BindingMode.OneWay;
@@ -128,7 +128,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv {
             if (_beatLinePen.CanFreeze) { _beatLinePen.Freeze(); }
             _foregroundBrush = this.FindResource("RulerViewForegroundBrush") as Brush;
 
-            if (ae != null && ae.ConnectMode != AudioEngine.VEC.eVEAudioEngineConnectMode.VST) {
+            if (ae != null && ae.ConnectMode != global::Ralleria.VOCALOID.AudioEngine.VEC.eVEAudioEngineConnectMode.VST) {
                 _repeateMarkerNormalBrush = this.FindResource("RepeatMarkerNormalBrush") as Brush;
                 _repeateMarkerSelectedBrush = this.FindResource("RepeatMarkerSelectedBrush") as Brush;
             } else {
@@ -152,14 +152,14 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv {
             behaviors.Add(new RulerViewIdleBehavior());
             // Loop-marker dragging and jumping are only available outside VST mode; the idle and
             // song-position jump behaviors are always added.
-            if (ae != null && ae.ConnectMode !=AudioEngine.VEC.eVEAudioEngineConnectMode.VST) {
+            if (ae != null && ae.ConnectMode !=global::Ralleria.VOCALOID.AudioEngine.VEC.eVEAudioEngineConnectMode.VST) {
                 behaviors.Add(new RulerViewStartEndMarkerJumpBehavior());
                 behaviors.Add(new RulerViewStartEndMarkerMoveWaitBehavior());
                 behaviors.Add(new RulerViewStartEndMarkerMoveBehavior());
             }
             behaviors.Add(new RulerViewJumpSongPositionBehavior());
 
-            if (ae != null && ae.ConnectMode == AudioEngine.VEC.eVEAudioEngineConnectMode.VST) {
+            if (ae != null && ae.ConnectMode == global::Ralleria.VOCALOID.AudioEngine.VEC.eVEAudioEngineConnectMode.VST) {
                 xContextMenu.Visibility = Visibility.Hidden;
             }
 

@@ -573,7 +573,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             // Drag previews are removed first, so a None state simply clears them.
             this.xDragCanvas.Children.Clear();
 
-            if (args.State == AddEditDragStateEnum.None)
+            if (args.State == DragTimeSigsState.Idle)
             {
                 return;
             }

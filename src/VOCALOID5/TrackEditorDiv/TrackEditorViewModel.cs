@@ -327,9 +327,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             MainVM?.UpdateViewModel?.Invoke(kind, addition);
         }
 
-        public void DoUpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs observer = null, object addition = null)
+        public void DoUpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs contextArg1 = null, object contextArg2 = null)
         {
-            UpdateViewEvent?.Invoke(sender, typeFlags, observer, addition);
+            UpdateViewEvent?.Invoke(sender, typeFlags, contextArg1, contextArg2);
         }
 
         private void UpdateViewModelChanged(UpdateViewModelKind kind, object addition = null)
@@ -474,9 +474,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         /// <summary>
         /// 位置をTickに変換
         /// </summary>
-        public int CalcViewPositionToTick(double x, bool isQuantize = true, bool isCeil = false)
+        public int CalcViewPositionToTick(double viewLeft, bool isQuantize = true, bool isCeil = false)
         {
-            int tick = (int)(x / WidthPerTick);
+            int tick = (int)(viewLeft / WidthPerTick);
             return isQuantize ? CalcQuantizeTick(new VSMAbsTick(tick), true, isCeil).Tick : tick;
         }
 
@@ -684,46 +684,46 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 
         #region 選択
 
-        public void SelectAllTracks(bool isSelected)
+        public void SelectAllTracks(bool isSelect)
         {
             if (Sequence == null) return;
-            foreach (WIVSMTrack track in Sequence.Tracks) track.IsSelected = isSelected;
+            foreach (WIVSMTrack track in Sequence.Tracks) track.IsSelected = isSelect;
         }
 
-        public void SelectAllTimeSigs(bool isSelected)
+        public void SelectAllTimeSigs(bool isSelect)
         {
             if (Sequence == null) return;
-            foreach (WIVSMTimeSig timeSig in Sequence.TimeSigs) timeSig.IsSelected = isSelected;
+            foreach (WIVSMTimeSig timeSig in Sequence.TimeSigs) timeSig.IsSelected = isSelect;
         }
 
-        public void SelectAllTempos(bool isSelected)
+        public void SelectAllTempos(bool isSelect)
         {
             if (Sequence == null) return;
-            foreach (WIVSMTempo tempo in Sequence.Tempos) tempo.IsSelected = isSelected;
+            foreach (WIVSMTempo tempo in Sequence.Tempos) tempo.IsSelected = isSelect;
         }
 
-        public void SelectAllMasterVolumes(bool isSelected)
+        public void SelectAllMasterVolumes(bool isSelect)
         {
             if (Sequence == null) return;
-            foreach (WIVSMMasterVolume volume in Sequence.MasterVolumes) volume.IsSelected = isSelected;
+            foreach (WIVSMMasterVolume volume in Sequence.MasterVolumes) volume.IsSelected = isSelect;
         }
 
-        public void SelectAllParts(bool isSelected)
+        public void SelectAllParts(bool isSelect)
         {
             if (Sequence == null) return;
-            foreach (WIVSMTrack track in Sequence.Tracks) track.SetSelectedAllParts(isSelected);
+            foreach (WIVSMTrack track in Sequence.Tracks) track.SetSelectedAllParts(isSelect);
         }
 
-        public void SelectAllTrackVolumes(bool isSelected)
+        public void SelectAllTrackVolumes(bool isSelect)
         {
             if (Sequence == null) return;
-            foreach (WIVSMTrack track in Sequence.Tracks) track.SetSelectedAllVolumes(isSelected);
+            foreach (WIVSMTrack track in Sequence.Tracks) track.SetSelectedAllVolumes(isSelect);
         }
 
-        public void SelectAllTrackPanpots(bool isSelected)
+        public void SelectAllTrackPanpots(bool isSelect)
         {
             if (Sequence == null) return;
-            foreach (WIVSMTrack track in Sequence.Tracks) track.SetSelectedAllPanpots(isSelected);
+            foreach (WIVSMTrack track in Sequence.Tracks) track.SetSelectedAllPanpots(isSelect);
         }
 
         /// <summary>

@@ -1785,7 +1785,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 
 				// Wavファイルの読み込み
 				var reader = new WaveReader();
-				if (reader.ReadWave(wavFilePath, true) != WaveReaderError.Success)
+				if (reader.ReadWave(wavFilePath, true) != WaveReadError.None)
 				{
 					MessageBoxDeliverer.GeneralError(Application.Current.MainWindow, Properties.Resources.MsgBox_Load_WavFile_Error);
 					transaction.Result = false;
@@ -1871,7 +1871,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 
 				// Wavファイルの読み込み
 				var reader = new WaveReader();
-				if (reader.ReadWave(wavFilePath, true) != WaveReaderError.Success)
+				if (reader.ReadWave(wavFilePath, true) != WaveReadError.None)
 				{
 					MessageBoxDeliverer.GeneralError(Application.Current.MainWindow, Properties.Resources.MsgBox_Load_WavFile_Error);
 					transaction.Result = false;

@@ -47,7 +47,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 					// With no active track, a part is made active only while the lower zone shows
 					// an editor.
 					if (Application.Current?.MainWindow is MainWindow ctrlMainWindow &&
-					    ctrlMainWindow.LowerZoneKind != MainWindow.LowerZoneKindType.None)
+					    ctrlMainWindow.LowerZoneKind != LowerZoneKindEnum.None)
 					{
 						_vm.SetActivePartAndTrack(_s_TargetUIPart.Part);
 					}
@@ -86,7 +86,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 					if (_vm.ActiveTrack == null)
 					{
 						if (Application.Current?.MainWindow is MainWindow mainWindow &&
-						    mainWindow.LowerZoneKind != MainWindow.LowerZoneKindType.None)
+						    mainWindow.LowerZoneKind != LowerZoneKindEnum.None)
 						{
 							_vm.SetActivePartAndTrack(_s_TargetUIPart.Part);
 						}
@@ -105,11 +105,11 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 
 					if (_s_TargetUIPart.Part is WIVSMMidiPart _)
 					{
-						mainViewModel?.DoUpdateView(this, UpdateViewTypeFlag.ShowMusicalEditor);
+						mainViewModel?.DoUpdateView(this, VOCALOID5.UpdateViewTypeFlag.ShowMusicalEditor);
 					}
 					else if (_s_TargetUIPart.Part is WIVSMAudioPart _)
 					{
-						mainViewModel?.DoUpdateView(this, UpdateViewTypeFlag.ShowWaveEditor);
+						mainViewModel?.DoUpdateView(this, VOCALOID5.UpdateViewTypeFlag.ShowWaveEditor);
 					}
 
 					// Activation follows the editor switch so the shown editor picks up this part.

@@ -23,7 +23,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                 return;
             }
             _vm.SelectAllParts(false);
-            WIVSMMidiTrack track = (this._s_TargetTrackControl as MIDITrackControl)?.Track;
+            WIVSMMidiTrack track = (_s_TargetTrackControl as MIDITrackControl)?.Track;
             WIVSMMidiPart part = (_s_TargetUIPart as UIMIDIPart)?.Part;
             if (track == null || part == null)
             {

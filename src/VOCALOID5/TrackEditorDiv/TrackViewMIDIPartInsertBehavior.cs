@@ -97,7 +97,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                     VoiceBank vb = App.DatabaseManager.GetVoiceBankByCompID(addedPart.VoiceBankID);
                     // The style name and the default effects both come from the chosen voice
                     // bank's default style.
-                    Style s = addedPart.EffectManager.GetVoiceDefaultStyle(vb);
+                    VSStyle.Style s = addedPart.EffectManager.GetVoiceDefaultStyle(vb);
                     addedPart.StyleName = s.Name;
                     addedPart.EffectManager.InsertVoiceDefaultStyleEffects(vb);
                     addedPart.IsSelected = true;

@@ -335,7 +335,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                                 }
                                 else
                                 {
-                                    WIVSMPart newPart = targetTrack.DuplicatePart(thumb.Time, thumb.Part);
+                                    WIVSMPart newPart = targetTrack.DuplicatePart(new VSMAbsTick(thumb.Time), thumb.Part);
                                     if (newPart == null)
                                     {
                                         tran.Result = false;
@@ -651,7 +651,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                                 }
                                 else
                                 {
-                                    tran.Result = thumb.Part.Parent.MovePart(thumb.Time, targetTrack, thumb.Part);
+                                    tran.Result = thumb.Part.Parent.MovePart(new VSMAbsTick(thumb.Time), targetTrack, thumb.Part);
                                     if (!tran.Result) break;
                                 }
                             }
@@ -1063,7 +1063,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                     MainViewModel vm = mainWindow?.DataContext as MainViewModel;
 
                     if (vm != null && mainWindow.LowerZoneKind != LowerZoneKindEnum.Mixer &&
-                        mainWindow.LowerZoneKind != LowerZoneKindEnum.Media && mainWindow.LowerZoneKind != LowerZoneKindEnum.PianoRoll)
+                        mainWindow.LowerZoneKind != LowerZoneKindEnum.Media && mainWindow.LowerZoneKind != LowerZoneKindEnum.Musical)
                     {
                         // The active part and track are set again before the editor is shown, so
                         // the editor opens on that part.
@@ -1073,14 +1073,14 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                         {
                             if (mainWindow.LowerZoneKind != LowerZoneKindEnum.Musical)
                             {
-                                vm.DoUpdateView(this, UpdateViewTypeFlag.ShowMusicalEditor);
+                                vm.DoUpdateView(this, VOCALOID5.UpdateViewTypeFlag.ShowMusicalEditor);
                             }
                         }
                         else if (thumb.Parent.Type == VSMTrackType.Audio)
                         {
                             if (mainWindow.LowerZoneKind != LowerZoneKindEnum.Wave)
                             {
-                                vm.DoUpdateView(this, UpdateViewTypeFlag.ShowWaveEditor);
+                                vm.DoUpdateView(this, VOCALOID5.UpdateViewTypeFlag.ShowWaveEditor);
                             }
                         }
                     }

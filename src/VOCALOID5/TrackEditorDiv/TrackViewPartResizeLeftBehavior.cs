@@ -110,7 +110,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                             ctrl.Length = ctrl.Part.AbsEnd.Tick;
                         }
 
-                        if (ctrl.Part.Type == VSMPartType.MIDI)
+                        if (ctrl.Part.Type == VSMPartType.Midi)
                         {
                             WIVSMMidiPart part = new WIVSMMidiPart(ctrl.Part);
                             // The right edge stays put, so the change in start equals the change

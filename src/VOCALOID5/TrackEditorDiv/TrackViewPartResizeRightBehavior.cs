@@ -72,7 +72,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             Point ptCurrent = args.GetPosition(_s_TargetTrackControlCanvasGrid);
             // Drag distance in ticks from the grabbed part's end, e.g. cursor at tick 2400 with
             // end at 1920 gives +480 for every part.
-            VSMAbsTick viewXDragDiffTick = _vm.CalcViewPositionToTick(ptCurrent.X, isQuantize:false) - retAbsTickBeforeDragging;
+            VSMAbsTick viewXDragDiffTick = (VSMAbsTick)_vm.CalcViewPositionToTick(ptCurrent.X, isQuantize:false) - retAbsTickBeforeDragging;
             viewXDragDiffTick = _vm.CalcQuantizeTick(viewXDragDiffTick, isQuantize:false);
             // Shortest allowed length is the larger of one quantize cell and the editor minimum.
             int cellMinLen = Math.Max(_vm.TickPerQuantize, TrackEditorViewModel.MinPartLength);

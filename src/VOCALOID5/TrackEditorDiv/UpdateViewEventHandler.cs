@@ -38,7 +38,32 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         RecordingEnd        =   28,
         TrackRecordingState =   29,
         SongPositon         =   30,
-        TimeSigBeginEdit    =   31
+        TimeSigBeginEdit    =   31,
+        EndRecording = 32,
+        Init = 33,
+        LocalTempoMode = 34,
+        NowRecording = 35,
+        ObjectUpdate = 36,
+        PanpotHeight = 37,
+        PlaybackPointerMove = 38,
+        SelectTrack = 39,
+        TempoTrackUpdate = 40,
+        TimeSigInserted = 41,
+        TimeSigRemoved = 42,
+        TimeSigUpdated = 43,
+        TrackExpand = 44,
+        TrackFold = 45,
+        TrackHeight = 46,
+        TrackRecording = 47,
+        UpdateObserver = 48,
+        VerticalZoom = 49,
+        ViewRedraw = 50,
+        VolumeHeight = 51,
+        WidthDraw = 52,
+        WidthFull = 53,
+        WidthRedraw = 54,
+        nothing = 55,
+        None = Null
     }
 
     /// <summary>

@@ -1,0 +1,4 @@
+namespace Ralleria.VOCALOID.VOCALOID5
+{
+    public delegate void AsioAudioDeviceUpdatedEventHandler();
+}
