@@ -30,7 +30,8 @@ namespace Ralleria.VOCALOID.VDM
         static extern Int32 VDM_VoiceBank_langID(System.IntPtr voiceBank);
 
         [DllImport("vdm", CallingConvention = CallingConvention.Cdecl)]
-        static extern void VDM_VoiceBank_version(System.IntPtr voiceBank, ref Int32 major, ref Int32 minor, ref Int32 revision);
+        [return: MarshalAs(UnmanagedType.U1)]
+        static extern bool VDM_VoiceBank_version(System.IntPtr voiceBank, ref Int32 major, ref Int32 minor, ref Int32 revision);
 
         [DllImport("vdm", CallingConvention = CallingConvention.Cdecl)]
         [return: MarshalAs(UnmanagedType.U1)]
@@ -102,9 +103,9 @@ namespace Ralleria.VOCALOID.VDM
             return VoiceBank.VDM_VoiceBank_setDefault(_cppObjPtr);
         }
 
-        public void Version(ref int major, ref int minor, ref int revision)
+        public bool Version(ref int major, ref int minor, ref int revision)
         {
-            VoiceBank.VDM_VoiceBank_version(_cppObjPtr, ref major, ref minor, ref revision);
+            return VoiceBank.VDM_VoiceBank_version(_cppObjPtr, ref major, ref minor, ref revision);
         }
 
         public License License(ulong index)

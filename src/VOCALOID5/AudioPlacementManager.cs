@@ -185,7 +185,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
             var partType = part.Type;
             // Only vocal parts start early by the sequence's presend time; the start is moved back
             // and the length grown by the same amount so the end stays put.
-            var presendTime = partType == VP.VSMPartType.Vocal ? sequence.PresendTime : 0.0;
+            var presendTime = partType == VP.VSMPartType.Midi ? sequence.PresendTime : 0.0;
 
             var audioPartPos = new VA.VETimeRange();
             audioPartPos.pos = (sequence.GetMillisecFromTick(VP.VSMAbsTick.Zero, part.AbsBegin) - presendTime) / 1000.0;
@@ -200,7 +200,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
                 return IntPtr.Zero;
             }
 
-            if (partType == VP.VSMPartType.Vocal) {
+            if (partType == VP.VSMPartType.Midi) {
                 // For vocal parts the fade length equals the presend lead-in, passed in seconds.
                 VA.VECSetVocaloidPartFade(placement, presendTime / 1000);
             }

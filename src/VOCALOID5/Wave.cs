@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 
 namespace Ralleria.VOCALOID.VOCALOID5
@@ -39,11 +40,31 @@ namespace Ralleria.VOCALOID.VOCALOID5
             {
                 _totalLength += (ulong)(_data[i].left.Length);
             }
+            Waves = new WaveChannels { left = _data.Select(d => d.left).ToArray(), right = _data.Select(d => d.right).ToArray(), ElementsCount = _data.Count == 0 ? 0 : _data.Max(d => d.left.Length) };
         }
 
         public bool isEmpty()
         {
             return (_totalLength <= _posTotal);
         }
+
+        /// <summary>
+        /// The guide's waves as the engine callback plays them: one left/right array per wave.
+        /// </summary>
+        public class WaveChannels
+        {
+            public float[][] left;
+            public float[][] right;
+            public int ChannelsCount { get { return left.Length; } }
+            public int ElementsCount;
+        }
+
+        public WaveChannels Waves { get; }
+
+        public object GuideSync { get; } = new object();
+        public bool IsStartedPlay { get; set; }
+        public bool IsEndedPlay { get; set; }
+        public long PreservedframeIndex { get; set; }
+        public long FrameIndex { get; set; } = -1;
     }
 }

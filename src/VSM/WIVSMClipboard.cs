@@ -731,7 +731,7 @@ namespace Ralleria.VOCALOID.VSM
                 // skipped without pushing and do not make the result false.
                 switch (part.Type)
                 {
-                    case VSMPartType.MIDI:
+                    case VSMPartType.Midi:
                         {
                             // The part is wrapped in the specific type before pushing, because the
                             // native push expects a MIDI part pointer.
