@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 
 namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
@@ -19,6 +20,16 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         }
 
         public bool IsIdleMouseOperation { get; set; } = true;
+
+        /// <summary>
+        /// ツールの切り替え（パラメータは EditMode の名前）
+        /// </summary>
+        public DelegateCommand SetModeCommand { get; } = new DelegateCommand();
+
+        public EditorModeTE()
+        {
+            SetModeCommand.Set(parameter => Mode = (EditMode)Enum.Parse(typeof(EditMode), parameter.ToString()));
+        }
 
         public bool RequestSetTemporaryPencilTool()
         {

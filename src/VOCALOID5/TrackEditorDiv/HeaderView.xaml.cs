@@ -233,6 +233,17 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 
 			vm.UpdateViewEvent += new UpdateViewEventHandler(UpdateView);
 
+			var behaviors = System.Windows.Interactivity.Interaction.GetBehaviors(this);
+			behaviors.Add(new HeaderViewIdleBehavior());
+			behaviors.Add(new HeaderViewIsDoubleClickSpaceBehavior());
+			behaviors.Add(new HeaderViewSpaceDragWaitBehavior());
+			behaviors.Add(new HeaderViewRectangleSelectBehavior());
+			behaviors.Add(new HeaderViewTrackDragWaitBehavior());
+			behaviors.Add(new HeaderViewTracksDragBehavior());
+			behaviors.Add(new HeaderViewTrackLaneHeightChangeBehavior());
+			behaviors.Add(new HeaderViewVolumeLaneHeightChangeBehavior());
+			behaviors.Add(new HeaderViewPanpotLaneHeightChangeBehavior());
+
 			this.Loaded -= OnHeaderViewLoaded;
 		}
 

@@ -26,6 +26,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         {
             if (DataContext is not TrackEditorViewModel vm) { return; }
             vm.UpdateViewEvent += UpdateView;
+            var behaviors = System.Windows.Interactivity.Interaction.GetBehaviors(this);
+            behaviors.Add(new MasterHeaderViewIdleBehavior());
+            behaviors.Add(new MasterHeaderViewTrackHeightChangeBehavior());
             Loaded -= MasterHeaderViewLoaded;
         }
 

@@ -23,6 +23,10 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv {
 
             vm.UpdateViewEvent += UpdateView;
 
+            var behaviors = System.Windows.Interactivity.Interaction.GetBehaviors(this);
+            behaviors.Add(new TempoHeaderViewIdleBehavior());
+            behaviors.Add(new TempoHeaderViewTrackHeightChangeBehavior());
+
             Loaded -= TempoHeaderViewLoaded;
         }
 

@@ -36,21 +36,26 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 
         public static readonly DependencyProperty SongEndProperty = DependencyProperty.Register(nameof(SongEnd), typeof(VSMAbsTick), typeof(TrackEditorViewModel), new PropertyMetadata(new VSMAbsTick(1920 * _measureCount)));
 
+        public static readonly DependencyProperty SongWidthProperty = DependencyProperty.Register(nameof(SongWidth), typeof(double), typeof(TrackEditorViewModel));
+
         public static readonly DependencyProperty SliderHorizontalZoomProperty = DependencyProperty.Register(nameof(SliderHorizontalZoom), typeof(double), typeof(TrackEditorViewModel), new PropertyMetadata(0.0, (d, e) =>
         {
+            // まずキャンバスの拡大で追従し、操作が止まってから新しいズームで描き直す
             TrackEditorViewModel viewModel = (TrackEditorViewModel)d;
             viewModel.ViewCanvasHorizontalZoom = (double)e.NewValue / viewModel.ViewDrawHorizontalZoom;
-            viewModel.MeasureWidth = viewModel.WholeNoteBaseWidth * (double)e.NewValue;
             Settings.Default.Track_HorizontalZoom = (double)e.NewValue;
-            viewModel.UpdateViewEvent?.Invoke(viewModel, UpdateViewTypeFlag.HorizontalZoomed);
+            viewModel.UpdateSongWidth();
+            viewModel._horizontalZoomRedrawTimer?.Stop();
+            viewModel._horizontalZoomRedrawTimer?.Start();
         }));
 
         public static readonly DependencyProperty SliderVerticalZoomProperty = DependencyProperty.Register(nameof(SliderVerticalZoom), typeof(double), typeof(TrackEditorViewModel), new PropertyMetadata(0.0, (d, e) =>
         {
+            // レーンの高さはスライダーのズームに直接従うので、キャンバスは等倍のまま描き直す
             TrackEditorViewModel viewModel = (TrackEditorViewModel)d;
-            viewModel.ViewCanvasVerticalZoom = (double)e.NewValue / viewModel.ViewDrawVerticalZoom;
             Settings.Default.Track_VerticalZoom = (double)e.NewValue;
             viewModel.UpdateViewEvent?.Invoke(viewModel, UpdateViewTypeFlag.VerticalZoomed);
+            viewModel.UpdateViewEvent?.Invoke(viewModel, UpdateViewTypeFlag.VerticalZoom);
         }));
 
         public static readonly DependencyProperty ViewCanvasHorizontalZoomProperty = DependencyProperty.Register(nameof(ViewCanvasHorizontalZoom), typeof(double), typeof(TrackEditorViewModel), new PropertyMetadata(1.0));
@@ -128,7 +133,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         public int MeasureCount => _measureCount;
 
         /// <summary>
-        /// 4/4拍子1小節（全音符）の幅
+        /// 4/4拍子1小節（全音符）の幅（キャンバスを描いたときのズームでの幅）
         /// </summary>
         public double MeasureWidth { get; private set; }
 
@@ -144,6 +149,20 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         {
             get { return (VSMAbsTick)GetValue(SongEndProperty); }
             private set { SetValue(SongEndProperty, value); }
+        }
+
+        /// <summary>
+        /// 楽曲全体の表示幅（スライダーのズームでの幅）
+        /// </summary>
+        public double SongWidth
+        {
+            get { return (double)GetValue(SongWidthProperty); }
+            private set { SetValue(SongWidthProperty, value); }
+        }
+
+        private void UpdateSongWidth()
+        {
+            SongWidth = SongEnd.Tick * WholeNoteBaseWidth * SliderHorizontalZoom / 1920;
         }
 
         public double SliderHorizontalZoom
@@ -175,7 +194,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         /// </summary>
         private double ViewDrawHorizontalZoom { get; set; } = 1.0;
 
-        private double ViewDrawVerticalZoom { get; set; } = 1.0;
+        private readonly System.Windows.Threading.DispatcherTimer _horizontalZoomRedrawTimer;
 
         public double? HorizontalZoomCenter { get; set; }
 
@@ -302,10 +321,23 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         public TrackEditorViewModel()
         {
             SliderHorizontalZoom = ViewDrawHorizontalZoom = Settings.Default.Track_HorizontalZoom;
-            SliderVerticalZoom = ViewDrawVerticalZoom = Settings.Default.Track_VerticalZoom;
+            SliderVerticalZoom = Settings.Default.Track_VerticalZoom;
             ViewCanvasHorizontalZoom = 1.0;
             ViewCanvasVerticalZoom = 1.0;
-            MeasureWidth = WholeNoteBaseWidth * SliderHorizontalZoom;
+            MeasureWidth = WholeNoteBaseWidth * ViewDrawHorizontalZoom;
+            UpdateSongWidth();
+
+            _horizontalZoomRedrawTimer = new System.Windows.Threading.DispatcherTimer { Interval = TimeSpan.FromMilliseconds(300) };
+            _horizontalZoomRedrawTimer.Tick += (s, e) =>
+            {
+                _horizontalZoomRedrawTimer.Stop();
+                ViewDrawHorizontalZoom = SliderHorizontalZoom;
+                MeasureWidth = WholeNoteBaseWidth * ViewDrawHorizontalZoom;
+                ViewCanvasHorizontalZoom = 1.0;
+                UpdateViewEvent?.Invoke(this, UpdateViewTypeFlag.HorizontalZoomed);
+                UpdateViewEvent?.Invoke(this, UpdateViewTypeFlag.WidthRedraw);
+                UpdateViewport();
+            };
 
             ShowMixerDivisionCommand.Set(parameter => ToggleLowerZone(LowerZoneKindEnum.Mixer));
             ShowMediaDivisionCommand.Set(parameter => ToggleLowerZone(LowerZoneKindEnum.Media));
@@ -420,12 +452,13 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             if (args.ObjectsType == typeof(WIVSMTimeSig))
             {
                 UpdateSongEnd();
+                UpdateViewEvent?.Invoke(this, UpdateViewTypeFlag.TimeSigUpdated, args);
                 UpdateViewEvent?.Invoke(this, UpdateViewTypeFlag.TimeSigSectionInfos, args);
             }
-            else if (args.ObjectsType == typeof(WIVSMTempo))
+            else if (args.ObjectsType == typeof(WIVSMTempo) || args.ObjectsType == typeof(WIVSMSequence))
             {
                 UpdateGlobalTempo();
-                UpdateViewEvent?.Invoke(this, UpdateViewTypeFlag.TempoSectionInfos, args);
+                UpdateViewEvent?.Invoke(this, UpdateViewTypeFlag.TempoTrackUpdate, args);
             }
             UpdateViewEvent?.Invoke(this, UpdateViewTypeFlag.Model, args);
         }
@@ -437,6 +470,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         {
             if (Sequence == null) return;
             SongEnd = Sequence.GetTickFromBar(MeasureCount);
+            UpdateSongWidth();
         }
 
         private void UpdateGlobalTempo()
@@ -498,7 +532,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         }
 
         /// <summary>
-        /// 楽曲全体が表示できるところまで水平ズームの下限を下げる
+        /// 水平ズームの下限を、全パートがちょうど表示に収まるズームにする（現在のズームより上にはしない）
         /// </summary>
         public void OptimizeHorizontalZoomIndexMinimum()
         {
@@ -513,7 +547,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                 }
             }
             if (endTick <= 0) return;
-            viewer.SetHorizontalSliderMinimum(Math.Min(HorizontalZoomMinimum, viewer.ViewportWidth / (endTick * WholeNoteBaseWidth / 1920)));
+            viewer.SetHorizontalSliderMinimum(Math.Min(SliderHorizontalZoom, viewer.ViewportWidth / (endTick * WholeNoteBaseWidth / 1920)));
         }
 
         #endregion
