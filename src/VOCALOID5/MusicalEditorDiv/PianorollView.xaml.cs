@@ -1610,6 +1610,17 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                     behaviors.Add(new EmotionEditBehavior());
                     break;
             }
+
+            // Emotion mode draws its own note, wave and phoneme layers, so they are rebuilt when
+            // the mode enters or leaves it.
+            if (newMode == EditModeME.Emotion || (EditModeME)args.OldValue == EditModeME.Emotion)
+            {
+                MusicalEditorViewModel vm = (MusicalEditorViewModel)this.DataContext;
+                DrawNoteCanvas(vm);
+                DrawEmotionRenderdWaveCanvas(vm);
+                DrawEmotionPhonemeCanvas(vm);
+                vm.UpdateViewport();
+            }
         }
 
         private void DrawBaseCanvas(MusicalEditorViewModel vm)

@@ -14,6 +14,12 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
     {
         private Rect _rect;
 
+        static UINote()
+        {
+            // The selection redraw only swaps Foreground, so it has to repaint the note.
+            ForegroundProperty.OverrideMetadata(typeof(UINote), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
+        }
+
         public MusicalEditorViewModel VM { get; set; }
 
         public WIVSMNote Note { get; set; }
