@@ -8,6 +8,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
     /// Canvas that holds all its elements in VirtualChildren and puts into Children only those
     /// inside the viewport given by UpdateViewportLinear/Binary. An element spans Canvas.Left to
     /// Canvas.Right (or Left + Width when Right is not set) and Canvas.Top to Top + Height.
+    /// Children added directly, not through AddElement, stay shown.
     /// </summary>
     public class FastCanvas : Canvas
     {
@@ -42,7 +43,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
         public void UpdateViewportLinear(double left, double right)
         {
             _viewport = new Rect(left, 0, right - left, 0);
-            Children.Clear();
+            RemoveShownElements();
             foreach (UIControl element in VirtualChildren)
             {
                 if (IsHorizontallyVisible(element, left, right))
@@ -58,7 +59,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
         public void UpdateViewportLinear(Rect viewport)
         {
             _viewport = viewport;
-            Children.Clear();
+            RemoveShownElements();
             foreach (UIControl element in VirtualChildren)
             {
                 if (IsHorizontallyVisible(element, viewport.Left, viewport.Right) && IsVerticallyVisible(element, viewport.Top, viewport.Bottom))
@@ -76,7 +77,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
         public void UpdateViewportBinary(Rect viewport)
         {
             _viewport = viewport;
-            Children.Clear();
+            RemoveShownElements();
             int low = 0;
             int high = VirtualChildren.Count;
             while (low < high)
@@ -99,6 +100,27 @@ namespace Ralleria.VOCALOID.VOCALOID5
                     break;
                 }
                 Children.Add(element);
+            }
+        }
+
+        /// <summary>
+        /// Takes the VirtualChildren out of Children and keeps the other children.
+        /// </summary>
+        private void RemoveShownElements()
+        {
+            var virtualChildren = new HashSet<UIElement>(VirtualChildren);
+            var others = new List<UIElement>();
+            foreach (UIElement child in Children)
+            {
+                if (!virtualChildren.Contains(child))
+                {
+                    others.Add(child);
+                }
+            }
+            Children.Clear();
+            foreach (UIElement child in others)
+            {
+                Children.Add(child);
             }
         }
 

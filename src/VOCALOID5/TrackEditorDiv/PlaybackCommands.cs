@@ -15,6 +15,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                 {
                     MainVM.ClearTemporarySettings();
                     App.AudioEngine.StartPlay();
+                    ((Application.Current?.MainWindow as MainWindow)?.xTrackEditorDiv?.DataContext as TrackEditorViewModel)?.StartRealtimeRecorder();
                 });
         }
 

@@ -74,6 +74,11 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         {
             TrackEditorViewModel viewModel = (TrackEditorViewModel)d;
             viewModel.UpdateViewEvent?.Invoke(viewModel, UpdateViewTypeFlag.SongPositon, null, e.NewValue);
+            if (viewModel.IsRecording)
+            {
+                viewModel._recordingTick = Math.Max(0, ((VSMAbsTick)e.NewValue).Tick);
+                viewModel.UpdateViewEvent?.Invoke(viewModel, UpdateViewTypeFlag.NowRecording);
+            }
         }));
 
         public static readonly DependencyProperty HorizontalDragScrollProperty = DependencyProperty.Register(nameof(HorizontalDragScroll), typeof(double), typeof(TrackEditorViewModel));
@@ -995,13 +1000,62 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             return Recorder?.Find(track);
         }
 
+        /// <summary>
+        /// 再生開始時、録音が有効な MIDI トラックがあれば MIDI キーボードからの録音を始める
+        /// </summary>
+        public void StartRealtimeRecorder()
+        {
+            if (Recorder != null || Sequence == null) return;
+            var tracks = new List<WIVSMMidiTrack>();
+            for (ulong i = 0; i < Sequence.NumTrack; i++)
+            {
+                if (Sequence.GetTrack(i) is WIVSMMidiTrack track && track.IsEnabledMidiRecording) tracks.Add(track);
+            }
+            if (tracks.Count == 0) return;
+            _recordingTick = Math.Max(0, SongPosition.Tick);
+            Recorder = new RealtimeRecorder(_recordingTick, () => _recordingTick);
+            foreach (var track in tracks) Recorder.BeginTrackRecording(track, _recordingTick);
+            UpdateViewEvent?.Invoke(this, UpdateViewTypeFlag.RecordingStart);
+        }
+
+        /// <summary>
+        /// 録音を終え、録音したノートを各トラックの新しいパートに書き込む
+        /// </summary>
         public void ClearRealtimeRecorder()
         {
             if (Recorder == null) return;
             Recorder.Dispose();
+            var infos = Recorder.TrackInfos;
             Recorder = null;
+            using (var transaction = new Transaction(Sequence, true))
+            {
+                foreach (var info in infos)
+                {
+                    if (info.recordingPart != null && info.recordingPart.newNotes.Count > 0)
+                    {
+                        info.recordingPart.duration = _recordingTick - info.recordingPart.tick;
+                        info.newParts.Add(info.recordingPart);
+                    }
+                    foreach (var partInfo in info.newParts.Where(p => p.duration > 0))
+                    {
+                        var part = info.track.InsertPart(new VSMAbsTick(partInfo.tick), new VSMRelTick(partInfo.duration), "");
+                        if (part == null) { transaction.Result = false; break; }
+                        string lyric = "", phoneme = "";
+                        Window?.xMusicalEditorDiv?._vm?.GetLyrics(part, out lyric, out phoneme);
+                        foreach (var note in partInfo.newNotes.Where(n => n.tick >= partInfo.tick))
+                        {
+                            part.InsertNote(new VSMRelTick(note.tick - partInfo.tick), new VSMNoteEvent(note.length, note.noteNumber, 64), part.GetDefaultNoteExpression(), lyric, phoneme, true);
+                        }
+                    }
+                }
+            }
             UpdateViewEvent?.Invoke(this, UpdateViewTypeFlag.EndRecording);
         }
+
+        /// <summary>
+        /// 録音中の演奏位置。MIDI 入力のスレッドから読まれる
+        /// </summary>
+        private volatile int _recordingTick;
 
         #endregion
     }
