@@ -4,44 +4,50 @@ using System.Windows;
 namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
 {
     /// <summary>
-    /// Piano roll context menu, Arrow / Pencil / Scissors: sets the piano roll's edit tool to the
-    /// command parameter, an EditModeME or its name.
+    /// A piano roll command whose parameter is a mode of type T or its name.
     /// </summary>
-    public class ChangeEditModeCommand : DelegateCommand
+    public abstract class MusicalEditorModeCommand<T> : DelegateCommand where T : struct
     {
-        public ChangeEditModeCommand()
+        protected MusicalEditorModeCommand()
         {
-            Set(CanExecuteBody, ExecuteBody);
+            Set(parameter => GetViewModel() != null && TryGetMode(parameter, out _), parameter =>
+            {
+                var mehvm = GetViewModel();
+                if (mehvm != null && TryGetMode(parameter, out T mode))
+                {
+                    Apply(mehvm, mode);
+                }
+            });
         }
+
+        protected abstract void Apply(MusicalEditorViewModel mehvm, T mode);
 
         private static MusicalEditorViewModel GetViewModel()
         {
             return (Application.Current?.MainWindow as MainWindow)?.xMusicalEditorDiv?.DataContext as MusicalEditorViewModel;
         }
 
-        private bool CanExecuteBody(object parameter)
+        private static bool TryGetMode(object parameter, out T mode)
         {
-            return GetViewModel() != null && TryGetMode(parameter, out _);
-        }
-
-        private void ExecuteBody(object parameter)
-        {
-            var mehvm = GetViewModel();
-            if (mehvm != null && TryGetMode(parameter, out EditModeME mode))
-            {
-                mehvm.EditorMode.ClearTemporarySettings();
-                mehvm.EditorMode.Mode = mode;
-            }
-        }
-
-        private static bool TryGetMode(object parameter, out EditModeME mode)
-        {
-            if (parameter is EditModeME value)
+            if (parameter is T value)
             {
                 mode = value;
                 return true;
             }
             return Enum.TryParse(parameter as string, out mode);
+        }
+    }
+
+    /// <summary>
+    /// Piano roll context menu, Arrow / Pencil / Scissors: sets the piano roll's edit tool to the
+    /// command parameter, an EditModeME or its name.
+    /// </summary>
+    public class ChangeEditModeCommand : MusicalEditorModeCommand<EditModeME>
+    {
+        protected override void Apply(MusicalEditorViewModel mehvm, EditModeME mode)
+        {
+            mehvm.EditorMode.ClearTemporarySettings();
+            mehvm.EditorMode.Mode = mode;
         }
     }
 }

@@ -1,7 +1,7 @@
-// The Lua manager of the editor (src/VOCALOID5/LuaManager.cs; it needs the APP sources compiled in,
-// since it uses the VSM wrappers). Job 48: it reads the singing-skill descriptions and the robot-voice
-// scripts whose paths it later sets on MIDI effects. Under Mono the system data folder is the
-// relative "VOCALOID5", so each test works in its own current directory.
+// The Lua manager of the editor (src/VOCALOID5/LuaManager.cs in the APP project). Job 48: it reads
+// the singing-skill descriptions and the robot-voice scripts whose paths it later sets on MIDI
+// effects. Under Mono the system data folder is the relative "VOCALOID5", so each test works in its
+// own current directory.
 using System;
 using System.IO;
 using Ralleria.VOCALOID.VOCALOID5;
@@ -85,18 +85,16 @@ namespace Tests
             Assert.False(lua.HasSelectedGanreTag("Soft", "", out has));
         }
 
-        [Fact]
-        public void MissingRobotVoiceScriptFailsConstruction()
+        [Theory]
+        [InlineData("RobotVoice/ROBOTSFT-D8E4-44b8-939B-41CD101E08FD.lua")]
+        [InlineData("SingingSkill")]
+        public void MissingSystemScriptOrSkillFolderFailsConstruction(string missing)
         {
-            File.Delete(Path.Combine(robot, "ROBOTSFT-D8E4-44b8-939B-41CD101E08FD.lua"));
-
-            Assert.Throws<ApplicationException>(() => new LuaManager());
-        }
-
-        [Fact]
-        public void MissingSystemSkillFolderFailsConstruction()
-        {
-            Directory.Delete(skills, true);
+            string path = Path.Combine(dir, "VOCALOID5", "MIDIEffect", missing);
+            if (Directory.Exists(path))
+                Directory.Delete(path, true);
+            else
+                File.Delete(path);
 
             Assert.Throws<ApplicationException>(() => new LuaManager());
         }
