@@ -69,6 +69,19 @@ namespace Ralleria.VOCALOID.VOCALOID5
             }));
         }
 
+        /// <summary>
+        /// The engine goes on writing until the last completion, so the dialog stays open until
+        /// then: its caller drops its callbacks once ShowDialog returns.
+        /// </summary>
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            if (!Iscompleted)
+            {
+                e.Cancel = true;
+            }
+        }
+
         public void ForceClose()
         {
             Iscompleted = true;
