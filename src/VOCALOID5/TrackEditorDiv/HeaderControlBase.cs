@@ -55,6 +55,19 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         /// </summary>
         public WIVSMTrack Track { get; set; }
 
+        /// <summary>
+        /// 音量・パンのレーンの折りたたみ: チェックが入るとレーンを畳む
+        /// </summary>
+        protected void OnLaneFoldClick(object sender, RoutedEventArgs args)
+        {
+            var vm = DataContext as TrackEditorViewModel;
+            var box = sender as CheckBox;
+            if (vm == null || Track == null || box == null) return;
+            if (box.Name == "xVolumeLaneFold") Track.IsFoldedVolumeLane = box.IsChecked == true;
+            else Track.IsFoldedPanpotLane = box.IsChecked == true;
+            vm.DoUpdateView(this, UpdateViewTypeFlag.LaneFold, null, Track);
+        }
+
         public UInt64 TrackNumber
         {
             set => SetValue(TrackNumberProperty, value);

@@ -1009,7 +1009,8 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             var tracks = new List<WIVSMMidiTrack>();
             for (ulong i = 0; i < Sequence.NumTrack; i++)
             {
-                if (Sequence.GetTrack(i) is WIVSMMidiTrack track && track.IsEnabledMidiRecording) tracks.Add(track);
+                WIVSMTrack track = Sequence.GetTrack(i);
+                if (track?.Type == VSMTrackType.Midi && new WIVSMMidiTrack(track).IsEnabledMidiRecording) tracks.Add(new WIVSMMidiTrack(track));
             }
             if (tracks.Count == 0) return;
             _recordingTick = Math.Max(0, SongPosition.Tick);
@@ -1040,6 +1041,11 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                     {
                         var part = info.track.InsertPart(new VSMAbsTick(partInfo.tick), new VSMRelTick(partInfo.duration), "");
                         if (part == null) { transaction.Result = false; break; }
+                        // 鉛筆で挿入したパートと同じく、前のパートの声（先頭なら既定の声）とその既定スタイルを付ける
+                        part.VoiceBankID = part.Prev != null ? part.Prev.VoiceBankID : App.DatabaseManager.DefaultVoiceBank.CompID;
+                        var voiceBank = App.DatabaseManager.GetVoiceBankByCompID(part.VoiceBankID);
+                        part.StyleName = part.EffectManager.GetVoiceDefaultStyle(voiceBank).Name;
+                        part.EffectManager.InsertVoiceDefaultStyleEffects(voiceBank);
                         string lyric = "", phoneme = "";
                         Window?.xMusicalEditorDiv?._vm?.GetLyrics(part, out lyric, out phoneme);
                         foreach (var note in partInfo.newNotes.Where(n => n.tick >= partInfo.tick))
