@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using System.Windows.Threading;
 using System.Windows.Controls;
 using Ralleria.VOCALOID.G2PA;
 using Ralleria.VOCALOID.VDM;
@@ -92,6 +93,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
             // SongWidth covers 999 bars.
             viewModel.MeasureWidth = viewModel.BeatWidth * viewModel.BeatCount;
             viewModel.SongWidth = viewModel.MeasureWidth * viewModel.MeasureCount;
+            viewModel.RestartZoomRedrawTimer();
         }));
 
         /// <summary>
@@ -106,6 +108,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
             viewModel.OneKeyHeight = viewModel.KeyBaseHeight * vZoom;
             // The keyboard height covers MainViewModel.MaxKeyCount keys of OneKeyHeight each.
             viewModel.AllKeyHeight = viewModel.OneKeyHeight * MainViewModel.MaxKeyCount;
+            viewModel.RestartZoomRedrawTimer();
         }));
 
         /// <summary>
@@ -680,6 +683,31 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
         #endregion
         
         #region メソッド
+
+        private DispatcherTimer _zoomRedrawTimer;
+
+        /// <summary>
+        /// ズーム操作が止まってから、そのズームで描き直す（それまではキャンバスを伸縮して表示する）
+        /// </summary>
+        private void RestartZoomRedrawTimer()
+        {
+            if (_zoomRedrawTimer == null)
+            {
+                _zoomRedrawTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(300) };
+                _zoomRedrawTimer.Tick += (s, e) =>
+                {
+                    _zoomRedrawTimer.Stop();
+                    bool vertical = ViewDrawVerticalZoom != SliderVerticalZoom;
+                    if (ViewDrawHorizontalZoom == SliderHorizontalZoom && !vertical) return;
+                    ViewDrawHorizontalZoom = SliderHorizontalZoom;
+                    ViewDrawVerticalZoom = SliderVerticalZoom;
+                    UpdateViewEvent?.Invoke(this, UpdateViewTypeFlag.HorizontalZoomed);
+                    if (vertical) UpdateViewEvent?.Invoke(this, UpdateViewTypeFlag.VerticalZoomed);
+                };
+            }
+            _zoomRedrawTimer.Stop();
+            _zoomRedrawTimer.Start();
+        }
 
         #region コンストラクタ
         /// <summary>

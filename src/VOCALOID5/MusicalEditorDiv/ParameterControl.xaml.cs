@@ -865,6 +865,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                     break;
                 case UpdateViewTypeFlag.ZOOM_IN:
                 case UpdateViewTypeFlag.ZOOM_OUT:
+                case UpdateViewTypeFlag.HorizontalZoomed:
                     DrawBaseCanvas(vm);
                     UpdateOutsideActivePartLayer(vm);
                     RedrawBreakPointCanvas(vm);
@@ -944,6 +945,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                 case UpdateViewTypeFlag.UNSELECT_TRACK_SELECTED:
                 case UpdateViewTypeFlag.TRACK_MOVED:
                 case UpdateViewTypeFlag.PITCH_EDIT_MODE_CHANGED:
+                case UpdateViewTypeFlag.VerticalZoomed:
                     break;
                 default:
                     // With no active track or part, nothing can be shown.
