@@ -52,10 +52,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
             // As a direct subscription this requires DataContext to already be a StyleViewModel
             // when Loaded fires, otherwise it throws.
             _vm = this.DataContext as StyleViewModel;
-            _vm.UpdateAudioEffect += xAudioEffectView._vm.UpdateAudioEffect;
             _vm.UpdateViewEvent += UpdateView;
-
-            xAudioEffectView._vm.NotifyResponse = NotifyResponseType.MidiPart;
+            // The tab's content is loaded only when it is first shown, after the part was chosen.
+            UpdateViewInitializeStyleCustomizeView();
 
             // Unsubscribing keeps the handlers from being added again when the control is
             // reloaded, which would run every update twice.

@@ -3,6 +3,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
+using Ralleria.VOCALOID.VOCALOID5.AudioEffect;
 using Ralleria.VOCALOID.VOCALOID5.Controls;
 
 #endregion
@@ -16,6 +17,10 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
         public StyleDivision()
         {
             InitializeComponent();
+            // Joined here rather than when the tab is first shown, so the part effect view hears
+            // the update observer that the main view model announces at start.
+            _vm.UpdateAudioEffect += xStyleCustomize.xAudioEffectView._vm.UpdateAudioEffect;
+            xStyleCustomize.xAudioEffectView._vm.NotifyResponse = NotifyResponseType.MidiPart;
         }
 
         /// <summary>

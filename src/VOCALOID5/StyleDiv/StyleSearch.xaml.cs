@@ -34,6 +34,8 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
             if (_vm != null)
             {
                 _vm.UpdateViewEvent += UpdateView;
+                // The tab's content is loaded only when it is first shown, after the part was chosen.
+                UpdateViewInitializeStyleSelectView();
             }
         }
 
