@@ -139,6 +139,13 @@ namespace Ralleria.VOCALOID.VOCALOID5.VST
             {
                 App.AudioEngine.IsPlaying = startStop != 0;
             }
+            // Recording from a MIDI keyboard follows the host's transport.
+            Application.Current?.Dispatcher.BeginInvoke((Action)(() =>
+            {
+                var vm = (Application.Current.MainWindow as MainWindow)?.xTrackEditorDiv?.DataContext as TrackEditorDiv.TrackEditorViewModel;
+                if (startStop != 0) vm?.StartRealtimeRecorder();
+                else vm?.ClearRealtimeRecorder();
+            }));
         }
 
         public void VRWPDidChangedLoopEnabled(Int16 enabled, Int32 startTick, Int32 endTick)
