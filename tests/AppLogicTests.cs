@@ -22,11 +22,14 @@ namespace Tests
 
         // Job 16: the quantize menu shows ItemName; the grid is a whole note (1920 ticks) over Denom.
         [Theory]
-        [InlineData(QuantizeTypeEnum.Quarter, "1/4", 480)]
-        [InlineData(QuantizeTypeEnum.Eighth_Triplet, "1/8T", 160)]
-        [InlineData(QuantizeTypeEnum.Off, "OFF", 0)]
-        public void QuantizeNameAndGrid(QuantizeTypeEnum quantize, string name, int ticks)
+        // Values of the editor's enums go in as numbers: test discovery under Mono drops theory
+        // rows whose arguments are of the editor assembly's types.
+        [InlineData((int)QuantizeTypeEnum.Quarter, "1/4", 480)]
+        [InlineData((int)QuantizeTypeEnum.Eighth_Triplet, "1/8T", 160)]
+        [InlineData((int)QuantizeTypeEnum.Off, "OFF", 0)]
+        public void QuantizeNameAndGrid(int quantizeValue, string name, int ticks)
         {
+            var quantize = (QuantizeTypeEnum)quantizeValue;
             Assert.Equal(name, quantize.GetItemName());
             Assert.Equal(ticks, (int)(1920d / quantize.GetDenom()));
         }
@@ -144,15 +147,15 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("RIFX", 44100, 0, false, WaveReadError.InvalidFormat)]
-        [InlineData("RIFF", 48000, 0, false, WaveReadError.InvalidFormat)]
-        [InlineData("RIFF", 44100, 2, false, WaveReadError.OtherException)]
-        [InlineData("RIFF", 44100, 2, true, WaveReadError.None)]
-        [InlineData("RIFF", 44100, 20, true, WaveReadError.OtherException)]
-        public void BadOrTruncatedWaveIsRefused(string riff, int rate, int cut, bool onlyFmtChunk, WaveReadError expected)
+        [InlineData("RIFX", 44100, 0, false, (int)WaveReadError.InvalidFormat)]
+        [InlineData("RIFF", 48000, 0, false, (int)WaveReadError.InvalidFormat)]
+        [InlineData("RIFF", 44100, 2, false, (int)WaveReadError.OtherException)]
+        [InlineData("RIFF", 44100, 2, true, (int)WaveReadError.None)]
+        [InlineData("RIFF", 44100, 20, true, (int)WaveReadError.OtherException)]
+        public void BadOrTruncatedWaveIsRefused(string riff, int rate, int cut, bool onlyFmtChunk, int expected)
         {
             File.WriteAllBytes(wav, Wav(riff, rate, 2, new short[] { 1, -1, 2, -2, 3, -3 }, cut));
-            Assert.Equal(expected, new WaveReader().ReadWave(wav, onlyFmtChunk));
+            Assert.Equal((WaveReadError)expected, new WaveReader().ReadWave(wav, onlyFmtChunk));
         }
 
         [Fact]
