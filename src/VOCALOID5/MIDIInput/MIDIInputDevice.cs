@@ -24,11 +24,8 @@ namespace Ralleria.VOCALOID.VOCALOID5
                 uint count = midiInGetNumDevs();
                 for (uint id = 0; id < count; id++)
                 {
-                    var caps = new MIDIINCAPS();
-                    if (midiInGetDevCaps((UIntPtr)id, ref caps, (uint)Marshal.SizeOf(typeof(MIDIINCAPS))) == MMResult.NoError)
-                    {
-                        names.Add(caps.szPname);
-                    }
+                    string name = DeviceName(id);
+                    if (name != null) names.Add(name);
                 }
                 return names;
             }
@@ -39,7 +36,18 @@ namespace Ralleria.VOCALOID.VOCALOID5
         /// </summary>
         public static int IndexOf(string deviceName)
         {
-            return DeviceNames.IndexOf(deviceName);
+            uint count = midiInGetNumDevs();
+            for (uint id = 0; id < count; id++)
+            {
+                if (DeviceName(id) == deviceName) return (int)id;
+            }
+            return -1;
+        }
+
+        private static string DeviceName(uint id)
+        {
+            var caps = new MIDIINCAPS();
+            return midiInGetDevCaps((UIntPtr)id, ref caps, (uint)Marshal.SizeOf(typeof(MIDIINCAPS))) == MMResult.NoError ? caps.szPname : null;
         }
     }
 }
