@@ -30,7 +30,7 @@ namespace Ralleria.VOCALOID.VCSLib
             }
         }
 
-        private static string hex(byte[] bytes)
+        internal static string hex(byte[] bytes)
         {
             return BitConverter.ToString(bytes).Replace("-", "").ToLowerInvariant();
         }

@@ -14,14 +14,11 @@ namespace Ralleria.VOCALOID.VCSLib
         /// <summary>
         /// ダウンロード先が2xx以外を返した
         /// </summary>
-        public class VCSFailStatusCodeException : Exception
+        public class VCSFailStatusCodeException : VCSHttpResponseException
         {
-            public int statusCode;
-
             public VCSFailStatusCodeException(int statusCode)
-                : base("HTTP status " + statusCode)
+                : base(statusCode)
             {
-                this.statusCode = statusCode;
             }
 
             public bool isClientError()

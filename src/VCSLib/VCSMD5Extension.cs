@@ -19,7 +19,7 @@ namespace Ralleria.VOCALOID.VCSLib
         /// </summary>
         public static string HexString(this MD5 md5)
         {
-            return BitConverter.ToString(md5.Hash).Replace("-", "").ToLowerInvariant();
+            return VCSCrypto.hex(md5.Hash);
         }
     }
 }

@@ -85,8 +85,7 @@ namespace Ralleria.VOCALOID.WOR
 		/// except ApplicationException オブジェクトアンマネージコール失敗
 		public WORError RenderAudioFile(string inFilePath, string outFilePath, RendererObserver observer)
 		{
-			IntPtr pObserver = (observer == null) ? IntPtr.Zero : (System.IntPtr)observer;
-			WORError sts = VIS_WOR_Normalize_renderAudioFile(_cppObjPtr, inFilePath, outFilePath, pObserver);
+			WORError sts = VIS_WOR_Normalize_renderAudioFile(_cppObjPtr, inFilePath, outFilePath, (System.IntPtr)observer);
 
 			// Only UNKNOWN becomes an exception. Every other status, including failures, goes back
 			// to the caller.

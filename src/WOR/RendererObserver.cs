@@ -70,9 +70,9 @@ namespace Ralleria.VOCALOID.WOR
 		/// <param name="obj"></param>
 		public static explicit operator System.IntPtr(RendererObserver obj)
 		{
-			// RenderAudioFile passes this pointer to the native renderer. A null argument throws
-			// NullReferenceException, and after Dispose the result is IntPtr.Zero.
-			return obj._cppObjPtr;
+			// RenderAudioFile passes this pointer to the native renderer. A null observer, as every
+			// caller passes, and a disposed one give IntPtr.Zero.
+			return obj == null ? IntPtr.Zero : obj._cppObjPtr;
 		}
 
 		/// <summary>

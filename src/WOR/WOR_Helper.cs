@@ -135,8 +135,7 @@ namespace Ralleria.VOCALOID.WOR
         /// </summary>
         public WORError RenderAudioFile(string inFilePath, string outFilePath, RendererObserver observer)
         {
-            IntPtr pObserver = (observer == null) ? IntPtr.Zero : (IntPtr)observer;
-            return VIS_WOR_Resample_renderAudioFile(_cppObjPtr, inFilePath, outFilePath, pObserver);
+            return VIS_WOR_Resample_renderAudioFile(_cppObjPtr, inFilePath, outFilePath, (IntPtr)observer);
         }
         #endregion
     }
@@ -269,8 +268,7 @@ namespace Ralleria.VOCALOID.WOR
         /// </summary>
         public WORError RenderAudioFile(string inFilePath, string outFilePath, RendererObserver observer)
         {
-            IntPtr pObserver = (observer == null) ? IntPtr.Zero : (IntPtr)observer;
-            return VIS_WOR_Reverse_renderAudioFile(_cppObjPtr, inFilePath, outFilePath, pObserver);
+            return VIS_WOR_Reverse_renderAudioFile(_cppObjPtr, inFilePath, outFilePath, (IntPtr)observer);
         }
         #endregion
 
@@ -430,8 +428,7 @@ namespace Ralleria.VOCALOID.WOR
         /// </summary>
         public WORError RenderAudioFile(string inFilePath, string outFilePath, float bpmMag, float pitchShift, RendererObserver callback)
         {
-            IntPtr pObserver = (callback == null) ? IntPtr.Zero : (IntPtr)callback;
-            return VIS_WOR_TimeStretch_renderAudioFile(_cppObjPtr, inFilePath, outFilePath, bpmMag, pitchShift, pObserver);
+            return VIS_WOR_TimeStretch_renderAudioFile(_cppObjPtr, inFilePath, outFilePath, bpmMag, pitchShift, (IntPtr)callback);
         }
         #endregion
         #region プロパティ

@@ -207,14 +207,6 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 
         public double VerticalScrollAfterZoom { get; set; }
 
-        public double HorizontalZoomMinimum { get; } = 0.1;
-
-        public double HorizontalZoomMaximum { get; } = 10.0;
-
-        public double VerticalZoomMinimum { get; } = 0.5;
-
-        public double VerticalZoomMaximum { get; } = 3.0;
-
         public double HorizontalZoomOffset { get; } = 0.4;
 
         public double VerticalZoomOffset { get; } = 0.1;
@@ -806,11 +798,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             if (Sequence == null) return;
             using (var transaction = new Transaction(Sequence, true))
             {
-                foreach (WIVSMTimeSig timeSig in Sequence.SelectedTimeSigs)
-                {
-                    if (!transaction.Result) break;
-                    transaction.Result = Sequence.RemoveTimeSig(timeSig);
-                }
+                transaction.Result = Sequence.RemoveTimeSigsEx(Sequence.SelectedTimeSigs);
                 transaction.Result = transaction.Result && Sequence.RemoveTempos(Sequence.SelectedTempos);
                 transaction.Result = transaction.Result && Sequence.RemoveMasterVolumes(Sequence.SelectedMasterVolumes);
                 transaction.Result = transaction.Result && Sequence.RemoveParts(Sequence.SelectedParts);
@@ -850,22 +838,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                 SelectAllTrackVolumes(false);
                 SelectAllTrackPanpots(false);
 
-                for (ulong i = 0; i < clip.NumTimeSig && transaction.Result; i++)
-                {
-                    WIVSMTimeSig timeSig = clip.GetTimeSig(i);
-                    int bar = sequence.GetMostRecentBarFromTick(new VSMAbsTick(sequence.GetTickFromBar(timeSig.PosBar).Tick + offset));
-                    transaction.Result = sequence.DuplicateTimeSig(bar, timeSig) != null;
-                }
-                for (ulong i = 0; i < clip.NumTempo && transaction.Result; i++)
-                {
-                    WIVSMTempo tempo = clip.GetTempo(i);
-                    transaction.Result = sequence.DuplicateTempo(new VSMRelTick((int)tempo.RelPosition + offset), tempo) != null;
-                }
-                for (ulong i = 0; i < clip.NumMasterVolume && transaction.Result; i++)
-                {
-                    WIVSMMasterVolume volume = clip.GetMasterVolume(i);
-                    transaction.Result = sequence.DuplicateMasterVolume(new VSMRelTick((int)volume.RelPosition + offset), volume) != null;
-                }
+                transaction.Result = sequence.PasteTimeSig(clip, offset) && sequence.PasteTempo(clip, offset) && sequence.PasteMasterVolume(clip, offset);
                 for (ulong i = 0; i < clip.NumMidiPart && transaction.Result; i++)
                 {
                     WIVSMMidiPart part = clip.GetMidiPart(i);
@@ -1006,12 +979,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         public void StartRealtimeRecorder()
         {
             if (Recorder != null || Sequence == null) return;
-            var tracks = new List<WIVSMMidiTrack>();
-            for (ulong i = 0; i < Sequence.NumTrack; i++)
-            {
-                WIVSMTrack track = Sequence.GetTrack(i);
-                if (track?.Type == VSMTrackType.Midi && new WIVSMMidiTrack(track).IsEnabledMidiRecording) tracks.Add(new WIVSMMidiTrack(track));
-            }
+            var tracks = Sequence.MidiTracks.Where(track => track.IsEnabledMidiRecording).ToList();
             if (tracks.Count == 0) return;
             _recordingTick = Math.Max(0, SongPosition.Tick);
             Recorder = new RealtimeRecorder(_recordingTick, () => _recordingTick);

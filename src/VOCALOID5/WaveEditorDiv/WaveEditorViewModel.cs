@@ -41,7 +41,6 @@ namespace Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv
         #region Events
 
         public UpdateAudioEffectDelegate UpdateAudioEffect;
-        public UpdateViewModelDelegate UpdateViewModel;
         public event UpdateViewEventHandler UpdateViewEvent;
 
         #endregion
@@ -70,7 +69,6 @@ namespace Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv
         {
             if (mainVM == null) return;
 
-            UpdateViewModel = mainVM.UpdateViewModel;
             mainVM.UpdateViewModelEvent += new UpdateViewModelDelegate(this.UpdateViewModelChanged);
         }
 
