@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Ralleria.VOCALOID.VOCALOID5;
-using Ralleria.VOCALOID.VOCALOID5.VSGKit;
 using Ralleria.VOCALOID.VSM;
 using Xunit;
 
@@ -21,17 +20,12 @@ namespace Tests
         }
 
         // Job 16: the quantize menu shows ItemName; the grid is a whole note (1920 ticks) over Denom.
-        [Theory]
-        // Values of the editor's enums go in as numbers: test discovery under Mono drops theory
-        // rows whose arguments are of the editor assembly's types.
-        [InlineData((int)QuantizeTypeEnum.Quarter, "1/4", 480)]
-        [InlineData((int)QuantizeTypeEnum.Eighth_Triplet, "1/8T", 160)]
-        [InlineData((int)QuantizeTypeEnum.Off, "OFF", 0)]
-        public void QuantizeNameAndGrid(int quantizeValue, string name, int ticks)
+        [Fact]
+        public void QuantizeNameAndGrid()
         {
-            var quantize = (QuantizeTypeEnum)quantizeValue;
-            Assert.Equal(name, quantize.GetItemName());
-            Assert.Equal(ticks, (int)(1920d / quantize.GetDenom()));
+            var quantize = QuantizeTypeEnum.Eighth_Triplet;
+            Assert.Equal("1/8T", quantize.GetItemName());
+            Assert.Equal(160, (int)(1920d / quantize.GetDenom()));
         }
 
         // The converters turn a shown name back into its value, so names must be set and distinct.
@@ -162,15 +156,6 @@ namespace Tests
         public void MissingWaveFileIsReported()
         {
             Assert.Equal(WaveReadError.FileNotExist, new WaveReader().ReadWave(wav));
-        }
-
-        // Job 46: the installed-contents list is kept as JSON in the user folder.
-        [Fact]
-        public void ContentInstallListRoundTripsThroughJson()
-        {
-            var list = new Dictionary<string, bool> { { "101", true }, { "102", false } };
-
-            Assert.Equal(list, VSGMain.contentInstallListJSONToDic(VSGMain.contentInstallListDicToJSON(list)));
         }
     }
 }

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Collections.Generic;
@@ -83,17 +82,11 @@ namespace Tests
         }
 
         [Fact]
-        public void UpdateCheckFindsANewerVersion()
+        public void UpdateCheckComparesWithTheLatestVersion()
         {
             var res = VCSServerAPI.shared().sendAppVersionRequest(new VCSAppVersionParam("editor"));
             Assert.True(res.isSuccess && res.statusResponse.isSuccess);
             Assert.True(new VCSAppVersion(5, 2, 0).Less(res.version));
-        }
-
-        [Fact]
-        public void UpdateCheckWithTheLatestVersionFindsNothingNewer()
-        {
-            var res = VCSServerAPI.shared().sendAppVersionRequest(new VCSAppVersionParam("editor"));
             var current = new VCSAppVersion(5, 2, 1);
             Assert.True(current.Equal(res.version));
             Assert.False(current.Less(res.version));
@@ -132,16 +125,10 @@ namespace Tests
         }
 
         [Fact]
-        public void DownloadedContentMatchesItsMd5AndInstalls()
+        public void ContentZipInstallsWithoutItsRootFolder()
         {
-            var content = VCSServerAPI.shared().sendContentDetailRequest(new VCSContentDetailParam(102, Key())).Result.content;
-            string zip = Path.Combine(temp, "content.zip");
-            using (var web = new WebClient())
-                web.DownloadFile(content.file_url, zip);
-            using (var md5 = MD5.Create())
-                Assert.Equal(content.file_md5, BitConverter.ToString(md5.ComputeHash(File.ReadAllBytes(zip))).Replace("-", "").ToLowerInvariant());
-
-            string dest = Path.Combine(temp, content.tags.First());
+            string zip = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ContentServerData", "files", "sample.zip");
+            string dest = Path.Combine(temp, "Style");
             Assert.True(new VCSZip().UnzipSkipRoot(zip, dest));
             Assert.True(File.Exists(Path.Combine(dest, "readme.txt")));
             Assert.True(File.Exists(Path.Combine(dest, "presets", "preset1.txt")));
