@@ -1,5 +1,5 @@
 // Small replacement of the MetroRadiance library, written from its callers in the editor: only the
-// members they use. It carries no theme dictionaries; it records the application and its choice.
+// members they use. It carries no theme dictionaries and applies no theme.
 using System.Windows;
 
 namespace MetroRadiance.UI
@@ -20,20 +20,12 @@ namespace MetroRadiance.UI
     {
         public static ThemeService Current { get; } = new ThemeService();
 
-        private Application _app;
-        private Theme _theme;
-        private Accent _accent;
-
         public void Register(Application app, Theme theme, Accent accent)
         {
-            _app = app;
-            _theme = theme;
-            _accent = accent;
         }
 
         public void ChangeTheme(Theme theme)
         {
-            _theme = theme;
         }
     }
 }
