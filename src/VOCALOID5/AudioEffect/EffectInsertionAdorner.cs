@@ -1,18 +1,17 @@
 using System.Windows;
-using System.Windows.Documents;
 using System.Windows.Media;
+using Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv;
 
 namespace Ralleria.VOCALOID.VOCALOID5.AudioEffect
 {
     /// <summary>
     /// Marks where a dragged effect will be dropped: a line on the left edge of the adorned
-    /// effect, or on its right edge when isAfter is true. It adds itself to the adorner layer.
+    /// effect, or on its right edge when isAfter is true.
     /// </summary>
-    public class EffectInsertionAdorner : Adorner
+    public class EffectInsertionAdorner : ControlAdornerBase
     {
         private static readonly Pen _pen = CreatePen();
         private readonly bool _isAfter;
-        private AdornerLayer _layer;
 
         private static Pen CreatePen()
         {
@@ -24,15 +23,6 @@ namespace Ralleria.VOCALOID.VOCALOID5.AudioEffect
         public EffectInsertionAdorner(UIElement adornedElement, bool isAfter) : base(adornedElement)
         {
             _isAfter = isAfter;
-            IsHitTestVisible = false;
-            _layer = AdornerLayer.GetAdornerLayer(adornedElement);
-            _layer?.Add(this);
-        }
-
-        public void Detach()
-        {
-            _layer?.Remove(this);
-            _layer = null;
         }
 
         protected override void OnRender(DrawingContext dc)
