@@ -27,7 +27,6 @@ namespace Ralleria.VOCALOID.VOCALOID5.AudioEffect
         /// The manager whose chain the add popup was opened for.
         /// </summary>
         private WIVSMEffectManager _popupTargetManager;
-        private AddEffectsPopupDisp _popupDisp;
         private EffectBase _contextEffectControl;
 
         public AudioEffectView()
@@ -157,9 +156,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.AudioEffect
             }
 
             _vm.IsSelectedOKButton = false;
-            _popupDisp = new AddEffectsPopupDisp(EffectTypesOf(_popupTargetManager));
-            _popupDisp.DataContext = _vm;
-            xAddEffectsPopup.Child = _popupDisp;
+            xAddEffectsPopup.Child = new AddEffectsPopupDisp(EffectTypesOf(_popupTargetManager)) { DataContext = _vm };
             _vm.IsPopupOpen = true;
         }
 
@@ -170,14 +167,12 @@ namespace Ralleria.VOCALOID.VOCALOID5.AudioEffect
         private void OnPlusButtonUnchecked(object sender, RoutedEventArgs args)
         {
             _vm.IsPopupOpen = false;
-            AddEffectsPopupDisp disp = _popupDisp;
+            AddEffectsPopupDisp disp = xAddEffectsPopup.Child as AddEffectsPopupDisp;
             WIVSMEffectManager manager = _popupTargetManager;
-            _popupDisp = null;
             _popupTargetManager = null;
             xAddEffectsPopup.Child = null;
 
             if (!_vm.IsSelectedOKButton || disp == null || manager == null) { return; }
-            _vm.IsSelectedOKButton = false;
 
             var types = new List<WEffectController.Type>();
             for (int i = 0; i < disp.EffectStatusList.Length; i++)
