@@ -52,7 +52,7 @@ namespace Ralleria.VOCALOID.VCSLib
         /// </summary>
         public static DateTime datetimeWithJPN(string text)
         {
-            var jpn = DateTime.ParseExact(text, fullFormat, CultureInfo.InvariantCulture);
+            var jpn = datetimeWithFull(text);
             return new DateTimeOffset(jpn, jpnOffset).LocalDateTime;
         }
     }
