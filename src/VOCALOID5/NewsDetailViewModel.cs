@@ -10,13 +10,11 @@ namespace Ralleria.VOCALOID.VOCALOID5
     public class NewsDetailViewModel
     {
         public VCSNewsDetail detail;
-        public VCSLang lang;
         public List<BitmapImage> images = new List<BitmapImage>();
 
         public NewsDetailViewModel(VCSNewsDetail detail, VCSLang lang)
         {
             this.detail = detail;
-            this.lang = lang;
         }
     }
 }

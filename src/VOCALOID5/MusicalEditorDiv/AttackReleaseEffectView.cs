@@ -68,7 +68,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
 
         private void UpdateSelectedNote(MusicalEditorViewModel vm)
         {
-            List<WIVSMNote> notes = vm.GetSelectedNotes() ?? new List<WIVSMNote>();
+            List<WIVSMNote> notes = vm.GetSelectedNotes();
             WIVSMNote single = notes.Count == 1 ? notes[0] : null;
             _letterPhonetic.xLetterTextBox.Text = single?.Lyric ?? string.Empty;
             _letterPhonetic.xPhoneticSymbolTextBox.Text = single?.Phonemes ?? string.Empty;
