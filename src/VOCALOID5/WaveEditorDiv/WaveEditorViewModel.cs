@@ -55,6 +55,11 @@ namespace Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv
         /// Width of the wave view: the whole wave at the current zoom, at least the viewport.
         /// </summary>
         public double ViewWidth { get; private set; }
+
+        /// <summary>
+        /// Width of the whole wave at the current zoom.
+        /// </summary>
+        public double WaveWidth { get; private set; }
         private double _viewportWidth;
 
         public WIVSMAudioPart ActivePart { get; private set; }
@@ -184,8 +189,8 @@ namespace Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv
 
         private void CalcViewWidth()
         {
-            double waveWidth = (WaveReader == null) ? 0.0 : WaveReader.GetPlayTime() / 1000.0 * _widthPerSecond * ViewCanvasHorizontalZoom;
-            ViewWidth = Math.Max(_viewportWidth, waveWidth);
+            WaveWidth = (WaveReader == null) ? 0.0 : WaveReader.GetPlayTime() / 1000.0 * _widthPerSecond * ViewCanvasHorizontalZoom;
+            ViewWidth = Math.Max(_viewportWidth, WaveWidth);
         }
     }
 }

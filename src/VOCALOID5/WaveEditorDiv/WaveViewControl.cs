@@ -37,7 +37,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv
             if (reader == null || reader.WaveDatas.Count == 0) { return; }
 
             int frames = reader.WaveDatas[0].Length;
-            double width = reader.GetPlayTime() / 1000.0 * 100.0 * _vm.ViewCanvasHorizontalZoom;
+            double width = _vm.WaveWidth;
             if (frames == 0 || width <= 0.0 || ActualHeight <= 0.0) { return; }
 
             double left = 0.0, right = width;
