@@ -144,7 +144,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
                 {
                     Filter = Resources.FileDlg_V5Proj_Filter,
                     InitialDirectory = ExistingLastDirectoryPath(),
-                    FileName = App.Document.IsVSTTemporary ? Resources.File_DefaultName : (App.Document.FileNameWithoutExtension ?? Resources.File_DefaultName),
+                    FileName = vm.SequenceName,
                 };
                 if (sfd.ShowDialog() != true)
                 {
