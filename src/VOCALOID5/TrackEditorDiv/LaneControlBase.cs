@@ -53,6 +53,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         protected abstract UpdateViewTypeFlag SelectionFlag { get; }
         protected abstract Type BreakPointType { get; }
         protected abstract bool RemoveBreakPoint(WIVSMTrack track, WIVSMBreakPoint breakPoint);
+        protected abstract void UpdateLaneViewport(TrackEditorViewModel vm);
 
         #endregion
 
@@ -61,7 +62,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         protected override void SliderVerticalZoomPropertyChenged(DependencyPropertyChangedEventArgs args)
         {
             if (Track == null) return;
-            DrawHeight = IsFolded ? 0 : LaneHeight * (double)args.NewValue;
+            DrawHeight = ViewHeight * (double)args.NewValue;
             Height = DrawHeight;
         }
 
@@ -72,7 +73,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             _brushThumb = TryFindResource("BreakPointThumbBrush") as Brush ?? Brushes.Gray;
             _penLine = new Pen(_brushBreakPoint, 1);
             _penThumb = new Pen(_brushThumb, 1);
-            Height = DrawHeight = IsFolded ? 0 : LaneHeight * SliderVerticalZoom;
+            Height = DrawHeight = ViewHeight * SliderVerticalZoom;
             DrawCanvas();
         }
 
@@ -81,7 +82,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             if (Track == null) return;
             if (typeFlags == HeightFlag || typeFlags == UpdateViewTypeFlag.LaneFold)
             {
-                Height = DrawHeight = IsFolded ? 0 : LaneHeight * SliderVerticalZoom;
+                Height = DrawHeight = ViewHeight * SliderVerticalZoom;
                 DrawCanvas();
             }
             else if (typeFlags == SelectionFlag || typeFlags == UpdateViewTypeFlag.AllParameterSelection || typeFlags == UpdateViewTypeFlag.HorizontalZoomed)
@@ -139,7 +140,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             Canvas.SetLeft(line, line.GetHeadBreakPoint().Time * vm.WidthPerTick);
             Canvas.SetTop(line, 0);
             xLineCanvas.AddElement(line);
-            vm.UpdateViewport();
+            UpdateLaneViewport(vm);
         }
 
         public UIBreakPoint FindUIBreakPoint(Point pt)
@@ -306,6 +307,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         protected override UpdateViewTypeFlag SelectionFlag => UpdateViewTypeFlag.TrackVolumeSelection;
         protected override Type BreakPointType => typeof(WIVSMTrackVolume);
         protected override bool RemoveBreakPoint(WIVSMTrack track, WIVSMBreakPoint breakPoint) => track.RemoveVolume((WIVSMTrackVolume)breakPoint);
+        protected override void UpdateLaneViewport(TrackEditorViewModel vm) => vm.UpdateTrackVolumeViewport();
 
         public bool RemoveTrackVolume(WIVSMTrack track, int start, int end, bool isAllDelete) => RemoveBreakPoints(track, start, end, isAllDelete);
     }
@@ -325,6 +327,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         protected override UpdateViewTypeFlag SelectionFlag => UpdateViewTypeFlag.PanpotSelection;
         protected override Type BreakPointType => typeof(WIVSMPanpot);
         protected override bool RemoveBreakPoint(WIVSMTrack track, WIVSMBreakPoint breakPoint) => track.RemovePanpot((WIVSMPanpot)breakPoint);
+        protected override void UpdateLaneViewport(TrackEditorViewModel vm) => vm.UpdatePanpotViewport();
 
         public bool RemovePanpot(WIVSMTrack track, int start, int end, bool isAllDelete) => RemoveBreakPoints(track, start, end, isAllDelete);
     }
