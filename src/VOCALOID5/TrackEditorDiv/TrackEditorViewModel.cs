@@ -54,7 +54,6 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             // レーンの高さはスライダーのズームに直接従うので、キャンバスは等倍のまま描き直す
             TrackEditorViewModel viewModel = (TrackEditorViewModel)d;
             Settings.Default.Track_VerticalZoom = (double)e.NewValue;
-            viewModel.UpdateViewEvent?.Invoke(viewModel, UpdateViewTypeFlag.VerticalZoomed);
             viewModel.UpdateViewEvent?.Invoke(viewModel, UpdateViewTypeFlag.VerticalZoom);
         }));
 
