@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using System.Windows.Media;
+using Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv;
 
 namespace Ralleria.VOCALOID.VOCALOID5
 {
@@ -23,13 +23,9 @@ namespace Ralleria.VOCALOID.VOCALOID5
 
         protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
         {
-            for (var element = e.OriginalSource as DependencyObject; element != null && element != this; element = VisualTreeHelper.GetParent(element))
+            if (e.OriginalSource is ScrollBar || (e.OriginalSource as DependencyObject)?.FindAncestor<ScrollBar>() != null)
             {
-                if (element is ScrollBar)
-                {
-                    IsEnableAutoScroll = false;
-                    break;
-                }
+                IsEnableAutoScroll = false;
             }
             base.OnPreviewMouseDown(e);
         }
