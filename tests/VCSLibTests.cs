@@ -33,6 +33,25 @@ namespace Tests
             return port;
         }
 
+        // Answers the next request with body, once, and points the server client at that answer.
+        public static Thread ServeOnce(string body)
+        {
+            string url = "http://127.0.0.1:" + FreePort() + "/";
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            var thread = new Thread(() => {
+                var ctx = listener.GetContext();
+                byte[] bytes = Encoding.UTF8.GetBytes(body);
+                ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                ctx.Response.Close();
+                listener.Close();
+            });
+            thread.Start();
+            VCSServerAPI.shared().baseURL = url.TrimEnd('/');
+            return thread;
+        }
+
         public void Dispose()
         {
             server.Stop();
@@ -180,24 +199,11 @@ namespace Tests
         [Fact]
         public void MalformedJsonIsAParseException()
         {
-            string url = "http://127.0.0.1:" + ContentServerFixture.FreePort() + "/";
-            using (var listener = new HttpListener())
-            {
-                listener.Prefixes.Add(url);
-                listener.Start();
-                var reply = new Thread(() => {
-                    var ctx = listener.GetContext();
-                    byte[] body = Encoding.UTF8.GetBytes("{\"status\": \"success\", \"code\": ");
-                    ctx.Response.OutputStream.Write(body, 0, body.Length);
-                    ctx.Response.Close();
-                });
-                reply.Start();
-                VCSServerAPI.shared().baseURL = url.TrimEnd('/');
-                var res = VCSServerAPI.shared().sendContentRequest(new VCSContentParam());
-                reply.Join();
-                Assert.True(res.isFailure);
-                Assert.Equal(200, Assert.IsType<VCSJSONParseException>(res.ex).statusCode);
-            }
+            var reply = ContentServerFixture.ServeOnce("{\"status\": \"success\", \"code\": ");
+            var res = VCSServerAPI.shared().sendContentRequest(new VCSContentParam());
+            reply.Join();
+            Assert.True(res.isFailure);
+            Assert.Equal(200, Assert.IsType<VCSJSONParseException>(res.ex).statusCode);
         }
     }
 }

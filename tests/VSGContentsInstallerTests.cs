@@ -4,8 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Ralleria.VOCALOID.VCSLib;
@@ -46,23 +44,10 @@ namespace Tests
         }
 
         // Answers the next detail request with the stand-in's file at fileUrl and the given MD5.
-        Thread ServeDetail(string fileUrl, string md5)
+        static Thread ServeDetail(string fileUrl, string md5)
         {
-            string url = "http://127.0.0.1:" + ContentServerFixture.FreePort() + "/";
-            var listener = new HttpListener();
-            listener.Prefixes.Add(url);
-            listener.Start();
-            var thread = new Thread(() => {
-                var ctx = listener.GetContext();
-                byte[] body = Encoding.UTF8.GetBytes("{\"status\":\"success\",\"code\":\"200000\",\"message\":\"OK\",\"content\":{\"id\":101,"
-                    + "\"tags\":[\"SingingSkill\"],\"file_url\":\"" + fileUrl + "\",\"file_md5\":\"" + md5 + "\"}}");
-                ctx.Response.OutputStream.Write(body, 0, body.Length);
-                ctx.Response.Close();
-                listener.Close();
-            });
-            thread.Start();
-            VCSServerAPI.shared().baseURL = url.TrimEnd('/');
-            return thread;
+            return ContentServerFixture.ServeOnce("{\"status\":\"success\",\"code\":\"200000\",\"message\":\"OK\",\"content\":{\"id\":101,"
+                + "\"tags\":[\"SingingSkill\"],\"file_url\":\"" + fileUrl + "\",\"file_md5\":\"" + md5 + "\"}}");
         }
 
         [Fact]

@@ -130,16 +130,13 @@ namespace ContentServer
                 items.Reverse();
             var reply = Status(200, "OK");
             reply["total_entries"] = items.Count;
-            reply["contents"] = Page(items, q["num"], q["page"]).Select(c => c.Where(kv => kv.Key != "file").ToDictionary(kv => kv.Key, kv => kv.Value)).ToList();
+            reply["contents"] = Page(items, q["num"], q["page"]).Select(WithoutFile).ToList();
             Reply(ctx, 200, reply);
         }
 
         void Detail(HttpListenerContext ctx, string id)
         {
-            string body;
-            using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
-                body = reader.ReadToEnd();
-            var key = json.DeserializeObject(body) as Dictionary<string, object>;
+            var key = json.DeserializeObject(ReadBody(ctx)) as Dictionary<string, object>;
             if (key == null || string.IsNullOrEmpty(Field(key, "serial_code")) || string.IsNullOrEmpty(Field(key, "component_id")))
             {
                 Reply(ctx, 400, Status(400, "serial_code and component_id are required"));
@@ -151,7 +148,7 @@ namespace ContentServer
                 Reply(ctx, 404, Status(404, "no content " + id));
                 return;
             }
-            var content = item.Where(kv => kv.Key != "file").ToDictionary(kv => kv.Key, kv => kv.Value);
+            var content = WithoutFile(item);
             string file = (string)item["file"];
             content["file_url"] = "http://" + ctx.Request.Url.Authority + "/files/" + Uri.EscapeDataString(file);
             using (var md5 = MD5.Create())
@@ -182,16 +179,25 @@ namespace ContentServer
         // No licence is ever confirmed here: every request is refused, naming what it asked for.
         void Validation(HttpListenerContext ctx)
         {
-            string body;
-            using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
-                body = reader.ReadToEnd();
-            var products = (object[])((Dictionary<string, object>)json.DeserializeObject(body))["products"];
+            var products = (object[])((Dictionary<string, object>)json.DeserializeObject(ReadBody(ctx)))["products"];
             var serials = products.Select(p => (string)((Dictionary<string, object>)p)["serialCode"]);
             var error = new Dictionary<string, object> {
                 { "code", 403 },
                 { "message", "validation refused for serial code(s): " + string.Join(", ", serials) },
             };
             Reply(ctx, 403, new Dictionary<string, object> { { "error", error } });
+        }
+
+        static string ReadBody(HttpListenerContext ctx)
+        {
+            using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
+                return reader.ReadToEnd();
+        }
+
+        // A content as the client sees it: the name of its file on this server stays hidden.
+        static Dictionary<string, object> WithoutFile(Dictionary<string, object> content)
+        {
+            return content.Where(kv => kv.Key != "file").ToDictionary(kv => kv.Key, kv => kv.Value);
         }
 
         static IEnumerable<T> Page<T>(List<T> items, string num, string page)
