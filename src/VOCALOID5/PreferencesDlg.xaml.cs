@@ -1702,6 +1702,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
 					return;
 				case 12:
 					xMIDITrackColorSelectPopup = (DefaultColorSelectPopup)target;
+					xMIDITrackColorSelectPopup.Closed += new EventHandler(xMIDITrackColorSelectPopup_Closed);
 					return;
 				case 13:
 					xBorderDefAudioColor = (Border)target;
@@ -1709,6 +1710,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
 					return;
 				case 14:
 					xAudioTrackColorSelectPopup = (DefaultColorSelectPopup)target;
+					xAudioTrackColorSelectPopup.Closed += new EventHandler(xAudioTrackColorSelectPopup_Closed);
 					return;
 				case 15:
 					xTextBoxMeasureOffset = (TextBox)target;
