@@ -36,6 +36,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
                 _vm.UpdateViewEvent += UpdateView;
                 // The tab's content is loaded only when it is first shown, after the part was chosen.
                 UpdateViewInitializeStyleSelectView();
+                UpdateView(this, UpdateViewTypeFlag.PartSelection);
             }
         }
 
