@@ -19,6 +19,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
 			var vm = this.DataContext as StyleViewModel;
 			if( vm != null )
 				vm.UpdateViewEvent += UpdateView;
+			UpdateView(this, UpdateViewTypeFlag.PartSelection);
 			// Unsubscribes after the first load so the view-model handler is attached once even if
 			// the control is reloaded.
 			this.Loaded -= OnLoaded;
