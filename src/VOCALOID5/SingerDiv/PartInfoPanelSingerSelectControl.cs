@@ -36,6 +36,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.SingerDiv
             {
                 vm.UpdateViewEvent += UpdateView;
             }
+            UpdateView(this, UpdateViewTypeFlag.LoadedReconstruct);
             // The handler unsubscribes itself, so reloading the control, for example after moving
             // it in the visual tree, does not subscribe UpdateView a second time.
             Loaded -= OnLoaded;
