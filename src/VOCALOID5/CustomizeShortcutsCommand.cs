@@ -22,19 +22,8 @@ namespace Ralleria.VOCALOID.VOCALOID5
 
             // メニューに登録されているショートカットを収集する
             List<MenuShortCut> menuShortCuts = new List<MenuShortCut>();
-            // Only the items directly under the first top-level menu are collected; separators and
-            // other non-MenuItem controls are skipped.
-            foreach (Control ci in (mainwin.xMainMenu.Items[0] as MenuItem).Items) {
-                MenuItem mi = ci as MenuItem;
-                if (mi != null) {
-                    MenuShortCut ms = new MenuShortCut()
-                    {
-                        MenuItem = mi.Header as string,
-                        KeyText = mi.InputGestureText,
-                        Command = mi.Command as DelegateCommand,
-                    };
-                    menuShortCuts.Add(ms);
-                }
+            foreach (MenuItem topLevelItem in mainwin.xMainMenu.Items) {
+                MainWindow.AddMenuShortCuts(topLevelItem, menuShortCuts);
             }
 
             // カスタマイズダイアログを開く
@@ -46,20 +35,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
             };
             if (dlg.ShowDialog() == true) {
                 // メニューのコマンドバインディングを更新する
-                var converter = new KeyGestureConverter();
-                // All window key bindings are replaced, including any not created from this
-                // dialog.
-                mainwin.InputBindings.Clear();
-                foreach (var ms in dlg.MenuShortCuts) {
-                    if (ms.Command != null) {
-                        var ib = new KeyBinding()
-                        {
-                            Gesture = converter.ConvertFromString(ms.KeyText) as KeyGesture,
-                            Command = ms.Command,
-                        };
-                        mainwin.InputBindings.Add(ib);
-                    }
-                }
+                mainwin.SetKeyBindings(dlg.MenuShortCuts);
             }
         }
     }

@@ -194,46 +194,64 @@ namespace Ralleria.VOCALOID.VOCALOID5
                         ModifyFileMenuItems(topLevelItem);
                     }
 
-                    foreach (Control item in topLevelItem.Items) {
-                        var menuItem = item as MenuItem;
-                        if (menuItem?.Command != null && !string.IsNullOrEmpty(menuItem.InputGestureText)) {
-                            var shortCut = new MenuShortCut {
-                                MenuItem = menuItem.Header as string,
-                                KeyText = menuItem.InputGestureText,
-                                Command = menuItem.Command as DelegateCommand,
-                            };
-                            menuShortCuts.Add(shortCut);
-                        }
-                    }
+                    AddMenuShortCuts(topLevelItem, menuShortCuts);
                 }
 
-                KeyGestureConverter keyGestureConverter = new KeyGestureConverter();
-                // Drops every binding set earlier. The window's key bindings are rebuilt only from
-                // the menu gestures plus the two extra ones below.
-                InputBindings.Clear();
-                foreach (var shortCut in menuShortCuts) {
-                    KeyBinding inputBinding = new KeyBinding() {
-                        Gesture = keyGestureConverter.ConvertFromString(shortCut.KeyText) as KeyGesture,
-                        Command = shortCut.Command,
-                    };
-                    InputBindings.Add(inputBinding);
-                }
-                {
-                    KeyBinding inputBinding = new KeyBinding() {
-                        Gesture = keyGestureConverter.ConvertFromString("Ctrl+Shift+Z") as KeyGesture,
-                        Command = new EditRedoCommand(),
-                    };
-                    InputBindings.Add(inputBinding);
-                }
-                {
-                    KeyBinding inputBinding = new KeyBinding() {
-                        Gesture = keyGestureConverter.ConvertFromString("Backspace") as KeyGesture,
-                        Command = new EditRemoveCommand(),
-                    };
-                    InputBindings.Add(inputBinding);
-                }
+                SetKeyBindings(menuShortCuts);
             }
             App.ContentRenderDone = true;
+        }
+
+        /// <summary>
+        /// Adds the shortcuts of a top-level menu's direct children to the list; the start and the
+        /// shortcut dialog collect through it.
+        /// </summary>
+        internal static void AddMenuShortCuts(MenuItem topLevelItem, List<MenuShortCut> menuShortCuts)
+        {
+            foreach (Control item in topLevelItem.Items) {
+                var menuItem = item as MenuItem;
+                if (menuItem?.Command != null && !string.IsNullOrEmpty(menuItem.InputGestureText)) {
+                    var shortCut = new MenuShortCut {
+                        MenuItem = menuItem.Header as string,
+                        KeyText = menuItem.InputGestureText,
+                        Command = menuItem.Command as DelegateCommand,
+                    };
+                    menuShortCuts.Add(shortCut);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Replaces the window's key bindings with the shortcuts given plus the start's two extra
+        /// ones; the start and the shortcut dialog's OK bind through it.
+        /// </summary>
+        internal void SetKeyBindings(IEnumerable<MenuShortCut> menuShortCuts)
+        {
+            KeyGestureConverter keyGestureConverter = new KeyGestureConverter();
+            // Drops every binding set earlier. The window's key bindings are rebuilt only from
+            // the menu gestures plus the two extra ones below.
+            InputBindings.Clear();
+            foreach (var shortCut in menuShortCuts) {
+                KeyBinding inputBinding = new KeyBinding() {
+                    Gesture = keyGestureConverter.ConvertFromString(shortCut.KeyText) as KeyGesture,
+                    Command = shortCut.Command,
+                };
+                InputBindings.Add(inputBinding);
+            }
+            {
+                KeyBinding inputBinding = new KeyBinding() {
+                    Gesture = keyGestureConverter.ConvertFromString("Ctrl+Shift+Z") as KeyGesture,
+                    Command = new EditRedoCommand(),
+                };
+                InputBindings.Add(inputBinding);
+            }
+            {
+                KeyBinding inputBinding = new KeyBinding() {
+                    Gesture = keyGestureConverter.ConvertFromString("Backspace") as KeyGesture,
+                    Command = new EditRemoveCommand(),
+                };
+                InputBindings.Add(inputBinding);
+            }
         }
 
         private void OnClosing(object sender, CancelEventArgs args)
