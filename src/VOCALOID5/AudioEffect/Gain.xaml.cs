@@ -81,6 +81,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.AudioEffect
             AddParameterDictionary((int)ParamIndex.GAIN);
 
             var paramIndex = (int)ParamIndex.GAIN;
+            EffectController.PlainParamRange((ulong)paramIndex, out int min, out int max);
+            GainSlider.Minimum = min;
+            GainSlider.Maximum = max;
             // GainValue is seeded from the engine before the observer is attached, so the panel
             // starts out showing the engine's current value.
             OnUpdateAudioEffectValue(paramIndex, GetVsmNormalizedValue(paramIndex));
