@@ -43,39 +43,41 @@ namespace Ralleria.VOCALOID.VOCALOID5
 
         private void ExecuteBody(object parameter)
         {
-            // Only the view model clear is null-guarded; later code dereferences mainWindow
-            // directly.
             MainWindow mainWindow = Application.Current?.MainWindow as MainWindow;
             var viewModel = mainWindow?.DataContext as MainViewModel;
             viewModel?.ClearTemporarySettings();
 
-            #region test code
-            // Ten editor entries and four AR effect entries, each with fixed placeholder text.
+            // The editor list shows the DSE licences; the AR effect list shows the DVQM databases,
+            // each with the licence of its component when there is one.
+            List<DSE.License> licenses = App.DSEManager.GetLicenses();
             List<CheckInstallStatus> checkInstallStatusEditorList = new List<CheckInstallStatus>();
-            for (int i = 0; i < 10; i++)
+            foreach (DSE.License license in licenses)
             {
                 CheckInstallStatus eV = new CheckInstallStatus
                 {
-                    NameText = "a",
-                    VersionText = "b",
-                    StatusText = "c",
+                    NameText = license.CompName,
+                    VersionText = license.CompVersion.ToString(),
+                    StatusText = license.Result.ToString(),
                 };
                 checkInstallStatusEditorList.Add(eV);
             }
             List<CheckInstallStatus> checkInstallStatusAREffectList = new List<CheckInstallStatus>();
-            // Throws if the main menu has no items, even though the value is not used afterwards.
-            var eeMenu = mainWindow.xMainMenu.Items[0];
-            for (int i = 0; i < 4; i++)
+            for (ulong i = 0; i < App.DatabaseManager.NumDvqmDBs; i++)
             {
+                VDM.DvqmDB dvqmDB = App.DatabaseManager.GetDvqmDBByIndex(i);
+                if (dvqmDB == null)
+                {
+                    continue;
+                }
+                DSE.License license = licenses.Find(l => l.CompID == dvqmDB.CompID);
                 CheckInstallStatus aR = new CheckInstallStatus
                 {
-                    NameText = "d",
-                    VersionText = "e",
-                    StatusText = "f",
+                    NameText = license?.CompName ?? dvqmDB.CompID,
+                    VersionText = license?.CompVersion.ToString(),
+                    StatusText = license?.Result.ToString(),
                 };
                 checkInstallStatusAREffectList.Add(aR);
             }
-            #endregion
 
             // Arrays are passed, so later changes to the lists do not reach the dialog.
             new CheckInstallStatusDlg()
