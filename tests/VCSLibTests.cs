@@ -1,5 +1,6 @@
 // Tests of the server client library (src/VCSLib) against the content server stand-in
-// (stubs/ContentServer), which each test class run starts in-process on a free loopback port.
+// (stubs/ContentServer), which each test class run starts in-process on a free loopback port;
+// also the stand-in's pages at the editor's help addresses.
 using System;
 using System.IO;
 using System.Linq;
@@ -176,6 +177,15 @@ namespace Tests
             Assert.Null(res.response);
             Assert.Equal(403, res.errorResponse.errorCode);
             Assert.Contains("SERIAL-1", res.errorResponse.errorMessage);
+        }
+
+        [Fact]
+        public void HelpAddressesOfTheResourcesArePages()
+        {
+            // The paths of the manual, tutorial and site addresses in the editor's resources (their
+            // resource manager does not load under Mono).
+            foreach (string path in new[] { "manual", "tutorial", "" })
+                Assert.Contains("<html>", new WebClient().DownloadString(fx.url + path));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 // Stand-in of the maker's content server, for development and tests on loopback only. It answers
 // the paths the client library (src/VCSLib) asks for, from the JSON files and the zip in a data
-// folder: news pages, the latest app version, the content list and detail, the content file.
+// folder: news pages, the latest app version, the content list and detail, the content file; and
+// from its pages/ folder the plain HTML pages at the editor's help addresses (manual, tutorial, site).
 // Licence validation always refuses. Run: mono ContentServer.exe [dataFolder]
 using System;
 using System.Collections.Generic;
@@ -80,6 +81,8 @@ namespace ContentServer
                 File(ctx, path[1]);
             else if (req.HttpMethod == "POST" && path.Length == 1 && path[0] == "validation")
                 Validation(ctx);
+            else if (req.HttpMethod == "GET" && path.Length == 1)
+                Html(ctx, path[0] == "" ? "index" : path[0]);
             else
                 Reply(ctx, 404, null);
         }
@@ -173,6 +176,23 @@ namespace ContentServer
                 ctx.Response.ContentLength64 = stream.Length;
                 stream.CopyTo(ctx.Response.OutputStream);
             }
+            ctx.Response.Close();
+        }
+
+        // A help page (the manual, the tutorial, the site's front page at "/") as plain HTML from
+        // pages/<name>.html.
+        void Html(HttpListenerContext ctx, string name)
+        {
+            string path = Path.Combine(dataDir, "pages", name + ".html");
+            if (!System.IO.File.Exists(path))
+            {
+                Reply(ctx, 404, null);
+                return;
+            }
+            byte[] bytes = System.IO.File.ReadAllBytes(path);
+            ctx.Response.ContentType = "text/html; charset=utf-8";
+            ctx.Response.ContentLength64 = bytes.Length;
+            ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
             ctx.Response.Close();
         }
 
