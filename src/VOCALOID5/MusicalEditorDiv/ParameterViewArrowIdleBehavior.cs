@@ -49,7 +49,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
             UIControl targetControl = null;
 
             // コントロールタイプで対象のコントロールが異なる
-            if (AssociatedObject.ControlParameterType == ControlParameterTypeEnum.PitchBend ||
+            if (AssociatedObject.ControlParameterType == ControlParameterTypeEnum.Velocity ||
                 AssociatedObject.ControlParameterType == ControlParameterTypeEnum.Mouth)
             {
                 targetControl = AssociatedObject.FindBarParameter(ptMove);
@@ -85,7 +85,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                 _s_PtDownParameterControl = args.GetPosition(AssociatedObject);
 
                 // コントロールタイプで対象のコントロールが異なる
-                if (AssociatedObject.ControlParameterType == ControlParameterTypeEnum.PitchBend ||
+                if (AssociatedObject.ControlParameterType == ControlParameterTypeEnum.Velocity ||
                     AssociatedObject.ControlParameterType == ControlParameterTypeEnum.Mouth)
                 {
                     _s_targetControl = AssociatedObject.FindBarParameter(_s_PtDownParameterControl);
@@ -122,7 +122,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                 {
                     // The current selection state is saved before forcing the target selected, so
                     // the Ctrl-select release can toggle it back off when it was already selected.
-                    if (AssociatedObject.ControlParameterType == ControlParameterTypeEnum.PitchBend ||
+                    if (AssociatedObject.ControlParameterType == ControlParameterTypeEnum.Velocity ||
                         AssociatedObject.ControlParameterType == ControlParameterTypeEnum.Mouth)
                     {
                         // These casts assume Pitch and Mouth always hit-test to UIBar and other
@@ -152,7 +152,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
 
                 // Clicking an unselected point replaces the selection; clicking an already
                 // selected one keeps the whole selection so it can be moved as a group.
-                if (AssociatedObject.ControlParameterType == ControlParameterTypeEnum.PitchBend ||
+                if (AssociatedObject.ControlParameterType == ControlParameterTypeEnum.Velocity ||
                     AssociatedObject.ControlParameterType == ControlParameterTypeEnum.Mouth)
                 {
                     var target = _s_targetControl as UIBar;

@@ -55,7 +55,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
             var ptOnMouseUp = args.GetPosition(AssociatedObject);
 
             // コントロールタイプで対象のコントロールが異なる
-            if (AssociatedObject.ControlParameterType == ControlParameterTypeEnum.PitchBend ||
+            if (AssociatedObject.ControlParameterType == ControlParameterTypeEnum.Velocity ||
                 AssociatedObject.ControlParameterType == ControlParameterTypeEnum.Mouth)
             {
                 var target = _s_targetControl as UIBar;

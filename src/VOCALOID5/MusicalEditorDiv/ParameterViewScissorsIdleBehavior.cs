@@ -41,7 +41,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
             UIControl targetControl = null;
 
             // コントロールタイプで対象のコントロールが異なる
-            if (AssociatedObject.ControlParameterType == ControlParameterTypeEnum.PitchBend ||
+            if (AssociatedObject.ControlParameterType == ControlParameterTypeEnum.Velocity ||
                 AssociatedObject.ControlParameterType == ControlParameterTypeEnum.Mouth)
             {
                 targetControl = AssociatedObject.FindBarParameter(ptMove);
@@ -77,7 +77,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                 _s_PtDownParameterControl = args.GetPosition(AssociatedObject);
 
                 // コントロールタイプで対象のコントロールが異なる
-                if (AssociatedObject.ControlParameterType == ControlParameterTypeEnum.PitchBend ||
+                if (AssociatedObject.ControlParameterType == ControlParameterTypeEnum.Velocity ||
                     AssociatedObject.ControlParameterType == ControlParameterTypeEnum.Mouth)
                 {
                     _s_targetControl = AssociatedObject.FindBarParameter(_s_PtDownParameterControl);
@@ -114,7 +114,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                     return;
                 }
 
-                if (AssociatedObject.ControlParameterType == ControlParameterTypeEnum.PitchBend ||
+                if (AssociatedObject.ControlParameterType == ControlParameterTypeEnum.Velocity ||
                     AssociatedObject.ControlParameterType == ControlParameterTypeEnum.Mouth)
                 {
                     // Pitch and Mouth are assumed to give UIBar, other types UIBreakPoint; a
