@@ -32,11 +32,11 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
         private bool _pressedRAlt = false;
 
         /// <summary>
-        /// The high bit of GetKeyState is set while the key is down, so a negative short means
+        /// The high bit of GetAsyncKeyState is set while the key is down, so a negative short means
         /// pressed.
         /// </summary>
         [DllImport("user32.dll")]
-        private static extern short GetKeyState(int nVirtKey);
+        private static extern short GetAsyncKeyState(int vKey);
 
         /// <summary>
         /// 左 Alt キーが押下中かどうか
@@ -107,7 +107,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
         {
             // LMenu and RMenu are the left and right Alt virtual keys; checking both separately
             // lets each side toggle on its own edge.
-            return GetKeyState((int)keyCode) < 0;
+            return GetAsyncKeyState((int)keyCode) < 0;
         }
 
         /// <summary>
