@@ -9,7 +9,8 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
     /// A note as drawn in Emotion mode, with the handles that the emotion behaviors drag. The
     /// velocity handle lies one key height before the note; the first half of the note holds the
     /// attack handles and the second half the release and vibrato handles, the weights in the
-    /// upper half of the row and the speed or length handles in the lower half.
+    /// upper half of the row and the speed or length handles in the lower half. A note without
+    /// a release effect has the vibrato length handle and then the vibrato pad in that lower half.
     /// </summary>
     public class UIEmotionNote : UIControl
     {
@@ -53,11 +54,11 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
             {
                 if (upper)
                 {
-                    return Note.GetDvqm(true) != null
+                    return !Note.GetDvqm(true).IsEmpty
                         ? new FindEmotionObjectArgs(this, HitObjectTypeEnum.AttackDvqmTopFactor, left, middle, false)
                         : new FindEmotionObjectArgs(this, HitObjectTypeEnum.AttackHmmWeight, left, middle, false);
                 }
-                return Note.GetDvqm(true) != null
+                return !Note.GetDvqm(true).IsEmpty
                     ? new FindEmotionObjectArgs(this, HitObjectTypeEnum.AttackDvqmSpeed, left, middle, true)
                     : new FindEmotionObjectArgs(this, HitObjectTypeEnum.HmmWeightDuration, left, right, true);
             }
@@ -65,13 +66,15 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
             {
                 if (upper)
                 {
-                    return Note.GetDvqm(false) != null
+                    return !Note.GetDvqm(false).IsEmpty
                         ? new FindEmotionObjectArgs(this, HitObjectTypeEnum.ReleaseDvqmTopFactor, middle, right, false)
                         : new FindEmotionObjectArgs(this, HitObjectTypeEnum.ReleaseHmmWeight, middle, right, false);
                 }
-                return Note.GetDvqm(false) != null
+                return !Note.GetDvqm(false).IsEmpty
                     ? new FindEmotionObjectArgs(this, HitObjectTypeEnum.ReleaseDvqmSpeed, middle, right, true)
-                    : new FindEmotionObjectArgs(this, HitObjectTypeEnum.Vibrato, middle, right, false);
+                    : pt.X < (middle + right) / 2
+                        ? new FindEmotionObjectArgs(this, HitObjectTypeEnum.VibratoLength, middle, right, true)
+                        : new FindEmotionObjectArgs(this, HitObjectTypeEnum.Vibrato, middle, right, false);
             }
             return none;
         }
