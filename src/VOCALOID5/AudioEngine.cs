@@ -1182,7 +1182,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
 		// 拍子とテンポと時間と位置の変換のコールバック関数
 		//------------------------------------------------------------
 
-		double TickToTime(IntPtr ptr, int ppq)
+		internal double TickToTime(IntPtr ptr, int ppq)
 		{
 			// エンジン時間単位からエンジン時間[sec]を求める
 			WIVSMSequence sequence = GetSequence();
@@ -1239,7 +1239,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
 			}));
         }
 
-		void NTReWireLoopDidChange(IntPtr ptr, int enabled, VETimeRange timeRange)
+		internal void NTReWireLoopDidChange(IntPtr ptr, int enabled, VETimeRange timeRange)
 		{
 			// The range is copied into a local so the closure holds the value given with this
 			// callback.
@@ -1266,7 +1266,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
 			}));
 		}
 
-		void NTReWireSampleRateDidChange(IntPtr ptr, uint sampleRate)
+		internal void NTReWireSampleRateDidChange(IntPtr ptr, uint sampleRate)
 		{
 			adm.SetAudioDeviceConfigSampleRate(sampleRate);
 		}
@@ -1278,7 +1278,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
 			return (int)tempo / 10;
 		}
 
-		void NTReWireCurrentPositionDidChange(IntPtr ptr, int ppq, uint tempo)
+		internal void NTReWireCurrentPositionDidChange(IntPtr ptr, int ppq, uint tempo)
 		{
 			Application.Current.Dispatcher.BeginInvoke((Action)(() =>
 			{

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows;
-using Ralleria.VOCALOID.VSM;
 using Ralleria.VOCALOID.VOCALOID5.Properties;
 
 namespace Ralleria.VOCALOID.VOCALOID5.VST
@@ -125,12 +124,12 @@ namespace Ralleria.VOCALOID.VOCALOID5.VST
 
         public void VRWPDidSetSampleRate(int sampleRate)
         {
-            App.AudioEngine?.adm.SetAudioDeviceConfigSampleRate((uint)sampleRate);
+            App.AudioEngine?.NTReWireSampleRateDidChange(IntPtr.Zero, (uint)sampleRate);
         }
 
         public void VRWPDidSetCurrentPosition(Int32 tick, UInt32 tempo, UInt32 playMode)
         {
-            Application.Current?.Dispatcher.BeginInvoke((Action)(() => App.AudioEngine?.UpdateSongPosition()));
+            App.AudioEngine?.NTReWireCurrentPositionDidChange(IntPtr.Zero, tick, tempo);
         }
 
         public void VRWPDidPlayback(Int16 startStop)
@@ -150,16 +149,14 @@ namespace Ralleria.VOCALOID.VOCALOID5.VST
 
         public void VRWPDidChangedLoopEnabled(Int16 enabled, Int32 startTick, Int32 endTick)
         {
-            Application.Current?.Dispatcher.BeginInvoke((Action)(() =>
+            var engine = App.AudioEngine;
+            if (engine == null)
             {
-                var vm = Application.Current.MainWindow?.DataContext as MainViewModel;
-                if (vm?.Sequence == null) return;
-                vm.Sequence.IsLoopOn = enabled != 0;
-                vm.IsRepeatPlayback = enabled != 0;
-                var loopRange = new VSMLoopRange(startTick, endTick);
-                loopRange.Normalize();
-                vm.SetLoopRange(loopRange);
-            }));
+                return;
+            }
+            // The host's ticks are engine units, as the engine's own position callback gets them.
+            double begin = engine.TickToTime(IntPtr.Zero, startTick);
+            engine.NTReWireLoopDidChange(IntPtr.Zero, enabled, new Ralleria.VOCALOID.AudioEngine.VEC.VETimeRange { pos = begin, len = engine.TickToTime(IntPtr.Zero, endTick) - begin });
         }
 
         public Int16 VRWPRenderWaveData(IntPtr data, Int32 dataSize)
