@@ -1037,13 +1037,16 @@ namespace Ralleria.VOCALOID.VOCALOID5
 		/// <summary>
 		/// When an Application already exists in this host process, only the audio player is
 		/// swapped and the existing App is returned, so settings upgrade, language and theme are
-		/// applied once.
+		/// applied once. While an editor runs there, its player stays: Start refuses the new one.
 		/// </summary>
 		public static App CreateAndLoadResource(VocAudioPlayer player)
 		{
 			if (Application.Current != null)
 			{
-				AudioPlayer = player;
+				if (!Shared().IsLaunching)
+				{
+					AudioPlayer = player;
+				}
 
 				return Application.Current as App;
 			}
