@@ -166,10 +166,15 @@ namespace Ralleria.VOCALOID.VOCALOID5.VST
 
         /// <summary>
         /// The bytes are a project file. Before the main window has rendered, it opens this file
-        /// in place of a new document; afterwards it is opened at once.
+        /// in place of a new document; afterwards it is opened at once. An empty state (written
+        /// without a sequence) opens nothing.
         /// </summary>
         public Int32 ReadState(IntPtr buffer, Int32 numBytes)
         {
+            if (numBytes == 0)
+            {
+                return 0;
+            }
             var data = new byte[numBytes];
             Marshal.Copy(buffer, data, 0, numBytes);
             string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".vpr");
@@ -189,24 +194,27 @@ namespace Ralleria.VOCALOID.VOCALOID5.VST
         public Int32 WriteStatePrepare(ref Int32 bufSize)
         {
             _state = null;
-            var sequence = App.Shared()?.Sequence;
-            if (sequence != null)
+            Application.Current.Dispatcher.Invoke(() =>
             {
-                string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-                Directory.CreateDirectory(dir);
-                try
+                var sequence = App.Shared()?.Sequence;
+                if (sequence != null)
                 {
-                    string title = string.IsNullOrEmpty(sequence.Title) ? Resources.File_DefaultName : sequence.Title;
-                    if (VocSequence.SaveSequenceFile(sequence, dir, title))
+                    string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+                    Directory.CreateDirectory(dir);
+                    try
                     {
-                        _state = File.ReadAllBytes(Directory.GetFiles(dir, "*.vpr")[0]);
+                        string title = string.IsNullOrEmpty(sequence.Title) ? Resources.File_DefaultName : sequence.Title;
+                        if (VocSequence.SaveSequenceFile(sequence, dir, title))
+                        {
+                            _state = File.ReadAllBytes(Directory.GetFiles(dir, "*.vpr")[0]);
+                        }
+                    }
+                    finally
+                    {
+                        Directory.Delete(dir, true);
                     }
                 }
-                finally
-                {
-                    Directory.Delete(dir, true);
-                }
-            }
+            });
             bufSize = _state?.Length ?? 0;
             return bufSize;
         }
