@@ -136,12 +136,13 @@ namespace Ralleria.VOCALOID.VOCALOID5
 
 		private void OnApplicationCurrentDomainUnhandledException(object sender, UnhandledExceptionEventArgs args)
 		{
-			MessageBox.Show(
+			// The exception may come from another thread; the window is reached on its own.
+			this.Dispatcher.Invoke(() => MessageBox.Show(
 				this.MainWindow,
 				"An unexpected error has occurred. VOCALOID5 Editor will close.",
 				"UnhandledException",
 				MessageBoxButton.OK,
-				MessageBoxImage.Error);
+				MessageBoxImage.Error));
 		}
 
 		/// <summary>
