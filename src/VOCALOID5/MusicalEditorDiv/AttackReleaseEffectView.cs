@@ -36,6 +36,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
             }
             Loaded -= OnAttackReleaseEffectViewLoaded;
             vm.UpdateViewEvent += UpdateView;
+            vm.AttackReleaseEffectManager.Load(vm.ActivePart?.VoiceBankID);
             _attack.UpdateEffectIcon();
             _release.UpdateEffectIcon();
             UpdateSelectedNote(vm);
@@ -51,12 +52,13 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
             {
                 case UpdateViewTypeFlag.AttackReleaseEffectManager:
                 case UpdateViewTypeFlag.Singer:
+                case UpdateViewTypeFlag.ActivePart:
+                    vm.AttackReleaseEffectManager.Load(vm.ActivePart?.VoiceBankID);
                     _attack.UpdateEffectIcon();
                     _release.UpdateEffectIcon();
                     UpdateSelectedNote(vm);
                     break;
                 case UpdateViewTypeFlag.Sequence:
-                case UpdateViewTypeFlag.ActivePart:
                 case UpdateViewTypeFlag.NoteSelection:
                 case UpdateViewTypeFlag.AllParameterSelection:
                 case UpdateViewTypeFlag.Note:
@@ -89,6 +91,13 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
             if (dvqm == null)
             {
                 return;
+            }
+            if (dvqm.IsEmpty)
+            {
+                control.xListboxPIT.UnselectAll();
+                control.xListboxDYN.UnselectAll();
+                control.xListboxTON.UnselectAll();
+                control.xListboxORN.UnselectAll();
             }
             control.RestoreSelectAttackReleaseEffect(dvqm);
             bool isMixed = notes.Exists(note => note.GetDvqm(control.IsAttack)?.TopFactor != dvqm.TopFactor);
