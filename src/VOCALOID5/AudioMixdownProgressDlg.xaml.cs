@@ -8,8 +8,8 @@ namespace Ralleria.VOCALOID.VOCALOID5
     /// <summary>
     /// Shown while the engine writes mixdown files. The engine reports through
     /// CallbackMixdownProgress and CallbackMixdownCompletion (VEC.VECMixdownProgress and
-    /// VEC.VECMixdownCompletion); the dialog closes after the given number of files, or at the
-    /// first failure.
+    /// VEC.VECMixdownCompletion); the dialog closes after the given number of files have
+    /// answered, failed or not.
     /// </summary>
     public partial class AudioMixdownProgressDlg : DialogBase
     {
@@ -55,7 +55,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
             {
                 bool isSuccess = success != 0;
                 _completedCount++;
-                if (!isSuccess || _fileCount <= _completedCount)
+                if (_fileCount <= _completedCount)
                 {
                     Iscompleted = true;
                 }
