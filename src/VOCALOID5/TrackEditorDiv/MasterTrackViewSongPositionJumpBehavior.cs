@@ -54,7 +54,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                 System.Windows.Point pt = args.GetPosition(this.AssociatedObject.xCanvasGrid);
 
                 // Negative ticks from a click left of the origin are clamped to 0, and the
-                // position is not snapped.
+                // position is snapped to the quantize grid.
                 VSMAbsTick songPosition = (VSMAbsTick)Math.Max(
                     0,
                     _vm.CalcViewPositionToTick(

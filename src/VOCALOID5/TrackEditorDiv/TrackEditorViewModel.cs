@@ -504,10 +504,11 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         /// <summary>
         /// 位置をTickに変換
         /// </summary>
-        public int CalcViewPositionToTick(double viewLeft, bool isQuantize = true, bool isCeil = false)
+        /// <param name="isQuantize">true: 丸めない生のTick（幅・当たり判定）、false: クオンタイズ単位に丸める</param>
+        public int CalcViewPositionToTick(double viewLeft, bool isQuantize = false, bool isCeil = false)
         {
             int tick = (int)(viewLeft / WidthPerTick);
-            return isQuantize ? CalcQuantizeTick(new VSMAbsTick(tick), true, isCeil).Tick : tick;
+            return isQuantize ? tick : CalcQuantizeTick(new VSMAbsTick(tick), true, isCeil).Tick;
         }
 
         /// <summary>
