@@ -57,7 +57,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         TrackRecording = TrackRecordingState,
         UpdateObserver = Model,
         VerticalZoom = 49,
-        ViewRedraw = 50,
+        ViewRedraw = HorizontalZoomed,
         VolumeHeight = VolumeLaneHeight,
         WidthDraw = 52,
         WidthFull = 53,
