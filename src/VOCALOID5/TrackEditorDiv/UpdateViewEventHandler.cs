@@ -46,7 +46,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         ObjectUpdate = Model,
         PanpotHeight = PanpotLaneHeight,
         PlaybackPointerMove = 38,
-        SelectTrack = 39,
+        SelectTrack = TrackSelection,
         TempoTrackUpdate = 40,
         TimeSigInserted = 41,
         TimeSigRemoved = 42,
