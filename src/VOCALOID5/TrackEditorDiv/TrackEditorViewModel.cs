@@ -615,7 +615,6 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         public WIVSMTrack AddTrack(VSMTrackType type, bool atEnd)
         {
             if (Sequence == null) return null;
-            if (Sequence.NumTrack >= Sequence.MaxNumTrack) return null;
 
             ulong index = Sequence.NumTrack;
             if (!atEnd && Sequence.HasSelectedTrack)
