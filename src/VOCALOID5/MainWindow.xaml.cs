@@ -256,8 +256,8 @@ namespace Ralleria.VOCALOID.VOCALOID5
 
         private void OnClosing(object sender, CancelEventArgs args)
         {
-            // Only GenuinClose (the close command, the host's Terminate) sets _allowClose, so every
-            // other Close call only hides the window and cancels the close.
+            // Only GenuinClose sets _allowClose, so every other Close call, including the one from
+            // the close command, only hides the window and cancels the close.
             if (!_allowClose)
             {
                 args.Cancel = true;
@@ -743,7 +743,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
             // OnClosing skip the busy check for this one call.
             _vm.AppCloseCommand.Set((parameter) => {
                 this.RunningAppCloseCommand = true;
-                this.GenuinClose();
+                this.Close();
                 this.RunningAppCloseCommand = false;
             });
         }
