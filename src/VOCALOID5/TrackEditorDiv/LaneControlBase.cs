@@ -64,6 +64,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             if (Track == null) return;
             DrawHeight = ViewHeight * (double)args.NewValue;
             Height = DrawHeight;
+            DrawCanvas();
         }
 
         public override void InitDrawCanvas()
@@ -105,7 +106,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             var vm = DataContext as TrackEditorViewModel;
             if (vm?.Sequence == null || Track == null) return;
 
-            var line = new UIStraightLine { Minimum = MinValue, Maximum = MaxValue, PenLine = _penLine, WidthPerTick = vm.WidthPerTick, ViewHeight = ViewHeight };
+            var line = new UIStraightLine { Minimum = MinValue, Maximum = MaxValue, PenLine = _penLine, WidthPerTick = vm.WidthPerTick, ViewHeight = DrawHeight };
             foreach (WIVSMBreakPoint breakPoint in GetBreakPoints().OrderBy(b => (int)b.RelPosition))
             {
                 var item = new UIBreakPoint
@@ -119,7 +120,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                     IsSelected = breakPoint.IsSelected,
                     Background = breakPoint.IsSelected ? _brushBreakPointSelected : _brushBreakPoint,
                     WidthPerTick = vm.WidthPerTick,
-                    ViewHeight = ViewHeight,
+                    ViewHeight = DrawHeight,
                 };
                 Canvas.SetLeft(item, item.Time * vm.WidthPerTick);
                 Canvas.SetTop(item, 0);
@@ -151,7 +152,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             for (int i = 0; i < children.Count; i++)
             {
                 var item = children[i] as UIBreakPoint;
-                if (item?.IsHit(vm, pt, ViewHeight) == true)
+                if (item?.IsHit(vm, pt, DrawHeight) == true)
                 {
                     return item;
                 }
