@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Ralleria.VOCALOID.VOCALOID5;
+using Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv;
 using Ralleria.VOCALOID.VSM;
 using Xunit;
 
@@ -84,6 +85,20 @@ namespace Tests
             Assert.Equal(-1320, length.Tick);
             Assert.False(new VSMAbsTick(5).Equals(new VSMRelTick(5)));
             Assert.Equal(49, (new VSMRelTick(99) * 0.5).Tick);
+        }
+
+        // Jobs 11 and 13: track-editor moves, drops and clicks snap to the quantize grid; widths and
+        // hit boxes (flag true) stay raw, so a 5 px handle is some ticks wide.
+        [Fact]
+        public void TrackEditorPositionsSnapUnlessRaw()
+        {
+            var vm = new TrackEditorViewModel();
+            int raw = (int)(131 / vm.WidthPerTick);
+
+            Assert.Equal(raw, vm.CalcViewPositionToTick(131, true));
+            Assert.Equal(raw - raw % vm.TickPerQuantize, vm.CalcViewPositionToTick(131));
+            Assert.NotEqual(raw, vm.CalcViewPositionToTick(131));
+            Assert.True(vm.CalcViewPositionToTick(5, true) > 0);
         }
 
         // Job 15: the repeat range is ordered whichever marker was set last.
