@@ -38,6 +38,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             // Row height is the lane height scaled by the zoom value, so zoom 1.5 on a lane of 40
             // gives 60.
             DrawHeight = Track.HeightTrackLane * (double)args.NewValue;
+            // The lane's own lane-height case redraws its parts at the new DrawHeight; the view
+            // model's VerticalZoom notice comes before this value reaches the lane.
+            UpdateView(this, UpdateViewTypeFlag.TrackLaneHeight, null, Track);
         }
 
         public static readonly DependencyProperty DividePartLineProperty =
