@@ -20,6 +20,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv {
         /// </summary>
         private void OnTempoTextBoxLostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs args) {
             (DataContext as TrackEditorViewModel)?.ModifyTempoValue(Text);
+            // A rejected or clamped entry leaves GlobalTempoValue unchanged and raises nothing,
+            // so the box reads the current tempo back itself.
+            GetBindingExpression(TextProperty)?.UpdateTarget();
         }
 
         /// <summary>
