@@ -239,6 +239,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.AudioEffect
 
             // Spatialは特殊なので（Patchから来る値と軸が違う）すこし追加。
             SpatialSlider.CtlDefValue = EffectController.NormalizedParamToPlain((ulong)ParamIndex.Spatial, EffectController.DefaultParamNormalized((int)ParamIndex.Spatial));
+            EffectController.PlainParamRange((ulong)ParamIndex.Spatial, out int spatialMin, out int spatialMax);
+            SpatialSlider.Minimum = spatialMin;
+            SpatialSlider.Maximum = spatialMax;
 
             // ViewをPatch開く開始状態にする
             foreach (ParamIndex p in Enum.GetValues(typeof(ParamIndex)))

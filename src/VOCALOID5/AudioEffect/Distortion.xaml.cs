@@ -139,6 +139,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.AudioEffect {
             OutputSlider.CtlDefValue = EffectController.DefaultParamNormalized((uint)ParamIndex.OUTPUT);
             // Drive is shown in plain units, while Amount and Output take normalized defaults.
             DriveSlider.CtlDefValue = EffectController.NormalizedParamToPlain((uint)ParamIndex.DRIVE, EffectController.DefaultParamNormalized((uint)ParamIndex.DRIVE));
+            EffectController.PlainParamRange((uint)ParamIndex.DRIVE, out int driveMin, out int driveMax);
+            DriveSlider.Minimum = driveMin;
+            DriveSlider.Maximum = driveMax;
 
             // Pushing current song values into the controls raises their change handlers, but the
             // committed handlers skip the commit when the song value already matches.
