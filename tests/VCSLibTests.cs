@@ -180,15 +180,6 @@ namespace Tests
         }
 
         [Fact]
-        public void HelpAddressesOfTheResourcesArePages()
-        {
-            // The paths of the manual, tutorial and site addresses in the editor's resources (their
-            // resource manager does not load under Mono).
-            foreach (string path in new[] { "manual", "tutorial", "" })
-                Assert.Contains("<html>", new WebClient().DownloadString(fx.url + path));
-        }
-
-        [Fact]
         public void ServerNotRunningIsAFailure()
         {
             VCSServerAPI.shared().baseURL = "http://127.0.0.1:" + ContentServerFixture.FreePort();

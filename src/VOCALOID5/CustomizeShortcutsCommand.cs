@@ -1,5 +1,6 @@
 using System.Windows.Controls;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Input;
 
 namespace Ralleria.VOCALOID.VOCALOID5
@@ -22,8 +23,21 @@ namespace Ralleria.VOCALOID.VOCALOID5
 
             // メニューに登録されているショートカットを収集する
             List<MenuShortCut> menuShortCuts = new List<MenuShortCut>();
+            // Every item directly under each top-level menu is collected, with or without a
+            // shortcut, so one can be given; separators and other non-MenuItem controls are skipped.
             foreach (MenuItem topLevelItem in mainwin.xMainMenu.Items) {
-                MainWindow.AddMenuShortCuts(topLevelItem, menuShortCuts);
+                foreach (Control ci in topLevelItem.Items) {
+                    MenuItem mi = ci as MenuItem;
+                    if (mi != null) {
+                        MenuShortCut ms = new MenuShortCut()
+                        {
+                            MenuItem = mi.Header as string,
+                            KeyText = mi.InputGestureText,
+                            Command = mi.Command as DelegateCommand,
+                        };
+                        menuShortCuts.Add(ms);
+                    }
+                }
             }
 
             // カスタマイズダイアログを開く
@@ -35,7 +49,8 @@ namespace Ralleria.VOCALOID.VOCALOID5
             };
             if (dlg.ShowDialog() == true) {
                 // メニューのコマンドバインディングを更新する
-                mainwin.SetKeyBindings(dlg.MenuShortCuts);
+                // Only entries with a command and a key are bound.
+                mainwin.SetKeyBindings(dlg.MenuShortCuts.Where(ms => ms.Command != null && !string.IsNullOrEmpty(ms.KeyText)));
             }
         }
     }

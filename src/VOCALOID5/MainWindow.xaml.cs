@@ -203,8 +203,8 @@ namespace Ralleria.VOCALOID.VOCALOID5
         }
 
         /// <summary>
-        /// Adds the shortcuts of a top-level menu's direct children to the list; the start and the
-        /// shortcut dialog collect through it.
+        /// Adds the shortcuts of a top-level menu's direct children to the list; the start collects
+        /// through it.
         /// </summary>
         internal static void AddMenuShortCuts(MenuItem topLevelItem, List<MenuShortCut> menuShortCuts)
         {
