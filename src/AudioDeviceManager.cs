@@ -26,6 +26,8 @@ namespace Ralleria.VOCALOID
 
             private List<Ralleria.VOCALOID.AudioEngine.VEC.VEAudioDevice> _audioDevices = new List<Ralleria.VOCALOID.AudioEngine.VEC.VEAudioDevice>();
 
+            private List<ushort> _audioDeviceEngineIndexes = new List<ushort>();
+
             private Ralleria.VOCALOID.AudioEngine.VEC.VEDeviceConfig _audioDeviceConfig;
 
             public Ralleria.VOCALOID.AudioEngine.VEC.VEDeviceConfig AudioDeviceConfig
@@ -172,6 +174,7 @@ namespace Ralleria.VOCALOID
             public void ReloadAudioDeviceList()
             {
                 var deviceList = new List<Ralleria.VOCALOID.AudioEngine.VEC.VEAudioDevice>();
+                var engineIndexes = new List<ushort>();
                 ushort num_devices = Ralleria.VOCALOID.AudioEngine.VEC.VECGetAudioDeviceCount();
                 for (ushort i = 0; i < num_devices; i++)
                 {
@@ -183,11 +186,13 @@ namespace Ralleria.VOCALOID
                     if (Ralleria.VOCALOID.AudioEngine.VEC.VECGetAudioDevice(i, dum, out device) != 0)
                     {
                         deviceList.Add(device);
+                        engineIndexes.Add(i);
                     }
                 }
                 // The new list must be in place before AudioDeviceIndex is read, because the
                 // lookup scans this list.
                 _audioDevices = deviceList;
+                _audioDeviceEngineIndexes = engineIndexes;
                 if ((_audioDevices.Count > 0) && !IsNoDevice())
                 {
                     ReloadAudioDeviceInfo(AudioDeviceIndex);
@@ -275,7 +280,7 @@ namespace Ralleria.VOCALOID
 
             public bool ReloadDevice(uint sampleRate)
             {
-                // Resets the engine, then adopts the rate, buffer and channels the engine reports.
+                // Resets the engine, then adopts the requested rate and the buffer and channels the engine reports.
                 // The stored device type and GUID are kept.
                 Ralleria.VOCALOID.AudioEngine.VEC.VECResetDevice();
                 if (!ReloadAudioDeviceInfo(AudioDeviceIndex))
@@ -287,7 +292,7 @@ namespace Ralleria.VOCALOID
                 tmp = default(Ralleria.VOCALOID.AudioEngine.VEC.VEDeviceConfig);
                 Ralleria.VOCALOID.AudioEngine.VEC.VECGetAudioDeviceConfig(out tmp);
 
-                _audioDeviceConfig.sample_rate = tmp.sample_rate;
+                _audioDeviceConfig.sample_rate = sampleRate;
                 _audioDeviceConfig.buffer_sample = tmp.buffer_sample;
                 _audioDeviceConfig.ci = tmp.ci;
 
@@ -463,7 +468,8 @@ namespace Ralleria.VOCALOID
                 tmp.init();
                 // The second argument is 1 here but 0 when the list is built.
                 ushort dum = 1;
-                int ret = Ralleria.VOCALOID.AudioEngine.VEC.VECGetAudioDevice((ushort)index, dum, out tmp);
+                ushort engineIndex = (index >= 0 && index < _audioDeviceEngineIndexes.Count) ? _audioDeviceEngineIndexes[index] : (ushort)index;
+                int ret = Ralleria.VOCALOID.AudioEngine.VEC.VECGetAudioDevice(engineIndex, dum, out tmp);
                 if (ret != 0)
                 {
                     // Updates the cached entry only on success. The index must be within the
