@@ -59,9 +59,12 @@ namespace Ralleria.VOCALOID.VCSLib
         public override string ToString()
         {
             string ret = "";
-            // Throws when this object came from the exception constructor, since statusResponse is
-            // never set there.
-            ret += statusResponse.ToString() + "\n";
+            // statusResponse is never set when this object came from the exception constructor,
+            // so the exception is described there.
+            if(statusResponse!=null)
+                ret += statusResponse.ToString() + "\n";
+            else
+                ret += ex?.ToString() + "\n";
             if(version!=null)
             {
                 ret += version.ToString() + "\n";
