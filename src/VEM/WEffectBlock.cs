@@ -471,9 +471,13 @@ namespace Ralleria.VOCALOID.VEM
                         if (controller != null)
                         {
                             int index = controller.ToParameterIndex(name);
-                            // Only int.MinValue is filtered; a bypass index of -1 would still
-                            // reach the ulong cast.
-                            if (index != int.MinValue)
+                            // Bypass has index -1 and is read from the controller; int.MinValue
+                            // marks an unknown name.
+                            if (index == WEffectBypass.Index)
+                            {
+                                value = WEffectBypass.ToNormalized(controller.Bypass);
+                            }
+                            else if (index != int.MinValue)
                             {
                                 value = controller.ParamNormalized((ulong)index);
                             }
