@@ -591,7 +591,7 @@ namespace Ralleria.VOCALOID.VEM
 
         /// <summary>
         /// Null or empty gives null. Any other GUID missing from the table, including the two
-        /// virtual-effect GUIDs, makes the indexer throw KeyNotFoundException.
+        /// virtual-effect GUIDs, also gives null.
         /// </summary>
         public static ReadOnlyCollection<int> GetEditableParameterIndexs(string guid)
         {
@@ -599,7 +599,12 @@ namespace Ralleria.VOCALOID.VEM
             {
                 return null;
             }
-            return Array.AsReadOnly(EditableParameterDictionary[guid]);
+            int[] indexs;
+            if (!EditableParameterDictionary.TryGetValue(guid, out indexs))
+            {
+                return null;
+            }
+            return Array.AsReadOnly(indexs);
         }
 
         /// <summary>
