@@ -164,6 +164,17 @@ namespace Ralleria.VOCALOID.VMM
         }
 
         /// <summary>
+        /// MidiPartに含まれるノートにnoteが含まれるかを判定します。
+        /// </summary>
+        /// <param name="note">noteのポインタ</param>
+        /// <returns>判定結果 - true:含む、false:含まない</returns>
+        public Boolean HasNote(Note note)
+        {
+            // The argument reaches native code through its explicit IntPtr conversion.
+            return VIS_VMM_MidiPart_hasNote(_cppObjPtr, (IntPtr)note);
+        }
+
+        /// <summary>
         /// MidiPartが保有しているMIDIコントローラのポインタを、指定したタイプより取得します。
         /// 指定したタイプのMIDIコントローラが保有されていない場合はnullを返します。
         /// </summary>
