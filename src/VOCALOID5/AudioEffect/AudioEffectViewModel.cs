@@ -192,7 +192,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.AudioEffect
               // The block's position is cast to ulong before the move, so an id missing from the
               // block reaches MoveEffect as a wrapped value.
               int from = effectBlock.IndexOf(effectId);
-              ulong to = effectManager.IndexOfAudioEffect(audioEffect);
+              ulong to = IndexOfAudioEffect(audioEffect);
               if (!effectBlock.MoveEffect((ulong)from, to) || !effectManager.Equals(UITargetEffectManager)) continue;
               targets.Add(audioEffect);
               break;
