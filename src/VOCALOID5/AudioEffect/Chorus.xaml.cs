@@ -308,7 +308,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.AudioEffect
                         //タイプの変更の “Chorus2“以外は、DLY オフセットと FEEDBACKのUI操作不能
                         IsNotSelectedChorus2 = !(value == (int)Type.Chorus2);
                         {
-                            var stop = !IsNotSelectedChorus2;
+                            var stop = IsNotSelectedChorus2;
                             (DelayOffsetSlider.ValueTextboxConverter as EffectParameterValueConverter).StopConvert = stop;
                             // ForceText is only rewritten here when it already holds text. A null
                             // ForceText is left alone, so a slider that was never forced keeps its
