@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -131,8 +132,8 @@ namespace Ralleria.VOCALOID.VOCALOID5.AudioEffect
             var graphHeight = (ActualHeight - (horizon * 2)) * RevGphDryWet / 100;
             _rect.X = graphX;
             _rect.Y = ActualHeight - horizon - graphHeight;
-            _rect.Width = graphWidth;
-            _rect.Height = graphHeight;
+            _rect.Width = Math.Max(0, graphWidth);
+            _rect.Height = Math.Max(0, graphHeight);
             // Keeps the triangle from starting left of x = 2, where it would overlap the dry line.
             if (_rect.X < maxgraphwidth)
             {
