@@ -963,7 +963,13 @@ namespace Ralleria.VOCALOID.VOCALOID5
 			}
 			catch (DllNotFoundException) { }
 
-			_hiddenWindow?.Close();
+			if (_hiddenWindow != null)
+			{
+				if (_hiddenWindow.Dispatcher.CheckAccess())
+					_hiddenWindow.Close();
+				else
+					_hiddenWindow.Dispatcher.BeginInvoke((Action)_hiddenWindow.Close);
+			}
 		}
 
 		//------------------------------------------------------------
@@ -1406,6 +1412,8 @@ namespace Ralleria.VOCALOID.VOCALOID5
 			// 何かしらの理由でミックスダウンできなかった時
 			if (err != 0)
 			{
+				SetMixdownModeKind(MixdownModeKind.NotMixdownMode);
+				SetAudioEffectBypassAll(false);
 				var mes = Resources.MsgBox_AudioMixdown_FailedMixdown + string.Format("[{0}]", err);
 				MessageBoxDeliverer.GeneralError(System.Windows.Application.Current.MainWindow, mes);
 				return;
@@ -1628,6 +1636,8 @@ namespace Ralleria.VOCALOID.VOCALOID5
 			// 何かしらの理由でミックスダウンできなかった時
 			if (err != 0)
 			{
+				SetAudioEffectBypassAll(false);
+				CompleteAudioMixdownPart(false);
 				var mes = Resources.MsgBox_AudioMixdown_FailedMixdownPart + string.Format("[{0}]", err);
 				MessageBoxDeliverer.GeneralError(System.Windows.Application.Current.MainWindow, mes);
 				return;
