@@ -158,9 +158,10 @@ namespace Ralleria.VOCALOID.VOCALOID5.Controls {
                 return;
             }
 
-            // Setting Value here raises no ValueChanged on its own; only Enter or Escape
-            // afterwards runs the comparison.
+            // Setting Value here is followed by the comparison so ValueChanged fires when the
+            // value differs.
             this.Value = LocalVal;
+            this.JudgeValueChange();
         }
 
 
