@@ -50,6 +50,7 @@ namespace Tests
         {
             Skill("A", "{\"name\":\"Soft\",\"pluginID\":\"G1\",\"genres\":[\"pop\",\"rock\"],\"timing\":1}");
             Skill("B", "{\"name\":\"Hard\",\"pluginID\":\"G2\",\"genres\":[\"rock\",\"jazz\"]}");
+            Skill("C", "{\"name\":\"Broken\",");
 
             var lua = new LuaManager();
 

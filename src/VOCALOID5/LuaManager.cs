@@ -543,15 +543,22 @@ namespace Ralleria.VOCALOID.VOCALOID5
                 return null;
             }
 
-            // Read and parse exceptions are not caught here and reach the caller, including the
-            // constructor.
-            var jsonString = File.ReadAllText(jsonFilePath);
-            if (string.IsNullOrEmpty(jsonString))
+            // A file that cannot be read or parsed is dropped like any other bad file.
+            JsonParseSingingSkill jsonParseSingingSkill;
+            try
+            {
+                var jsonString = File.ReadAllText(jsonFilePath);
+                if (string.IsNullOrEmpty(jsonString))
+                {
+                    return null;
+                }
+
+                jsonParseSingingSkill = JsonConvert.DeserializeObject<JsonParseSingingSkill>(jsonString);
+            }
+            catch (Exception)
             {
                 return null;
             }
-
-            var jsonParseSingingSkill = JsonConvert.DeserializeObject<JsonParseSingingSkill>(jsonString);
             if (jsonParseSingingSkill == null)
             {
                 return null;
