@@ -932,16 +932,20 @@ namespace Ralleria.VOCALOID.VOCALOID5
                 }
                 else
                 {
+                    bool hasZeroVolume = false;
                     foreach (var volume in dupTrack.Volumes)
                     {
-                        if (volume.RelPosition != 0)
+                        if (volume.RelPosition == 0)
                         {
-                            if (dupTrack.InsertVolume(VSMRelTick.Zero, WIVSMVolume.DefaultValue) == null)
-                            {
-                                return false;
-                            }
-                            else
-                                break;
+                            hasZeroVolume = true;
+                            break;
+                        }
+                    }
+                    if (!hasZeroVolume)
+                    {
+                        if (dupTrack.InsertVolume(VSMRelTick.Zero, WIVSMVolume.DefaultValue) == null)
+                        {
+                            return false;
                         }
                     }
                 }
@@ -957,16 +961,20 @@ namespace Ralleria.VOCALOID.VOCALOID5
                 }
                 else
                 {
+                    bool hasZeroPanpot = false;
                     foreach (var panpot in dupTrack.Panpots)
                     {
-                        if (panpot.RelPosition != 0)
+                        if (panpot.RelPosition == 0)
                         {
-                            if (dupTrack.InsertPanpot(VSMRelTick.Zero, WIVSMPanpot.DefaultValue) == null)
-                            {
-                                return false;
-                            }
-                            else
-                                break;
+                            hasZeroPanpot = true;
+                            break;
+                        }
+                    }
+                    if (!hasZeroPanpot)
+                    {
+                        if (dupTrack.InsertPanpot(VSMRelTick.Zero, WIVSMPanpot.DefaultValue) == null)
+                        {
+                            return false;
                         }
                     }
                 }
