@@ -59,7 +59,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MixerDiv {
 			// nothing visible is drawn.
 			if (Value >= 0) {
 				plusRect1 = new Rect() {
-					X = baseRect1.Width / 2,
+					X = baseRect1.X + baseRect1.Width / 2,
 					Y = baseRect1.Y,
 					Width = (baseRect1.Width / 2) * (Value / Maximum),
 					Height = baseRect1.Height
@@ -67,7 +67,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MixerDiv {
 			}
 			else {
 				plusRect1 = new Rect() {
-					X = baseRect1.Width / 2 - (baseRect1.Width / 2) * (Value / Minimum),
+					X = baseRect1.X + baseRect1.Width / 2 - (baseRect1.Width / 2) * (Value / Minimum),
 					Y = baseRect1.Y,
 					Width = (baseRect1.Width / 2) * (Value / Minimum),
 					Height = baseRect1.Height
