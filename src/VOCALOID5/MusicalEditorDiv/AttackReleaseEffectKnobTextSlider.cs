@@ -126,9 +126,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                         _valueTextbox.Text = dValue.ToString();
                         this.Value = dValue;
                     }
-                    else
+                    else if (_valueTextbox.Text != "-")
                     {
-                        // Text that does not parse sets Value to 0.
+                        // Text that does not parse, other than the dash, sets Value to 0.
                         this.Value = 0;
                     }
                     tb.MoveFocus(new System.Windows.Input.TraversalRequest(System.Windows.Input.FocusNavigationDirection.Next));
@@ -160,7 +160,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                         _valueTextbox.Text = dValue.ToString();
                         this.Value = dValue;
                     }
-                    else
+                    else if (_valueTextbox.Text != "-")
                     {
                         this.Value = 0;
                     }
