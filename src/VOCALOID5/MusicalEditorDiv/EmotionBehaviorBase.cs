@@ -247,7 +247,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                             // Dragging across the whole span changes velocity by 127. For example,
                             // a span of 480 ticks and a drag of +120 adds 127*120/480 = 31 after
                             // integer division; the result is then clamped to 0..127.
-                            int new_velocity = note.NoteVelocity + 127 * (up_tick - down_tick) / (max_up_tick - start_up_tick);
+                            int new_velocity = (max_up_tick == start_up_tick) ? note.NoteVelocity : note.NoteVelocity + 127 * (up_tick - down_tick) / (max_up_tick - start_up_tick);
                             if (new_velocity < 0)
                             {
                                 new_velocity = 0;
