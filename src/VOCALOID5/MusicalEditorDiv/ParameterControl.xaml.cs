@@ -245,6 +245,8 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                     // floors, which rounds to the nearer snap point. Example with points 480 and
                     // 960: 700 becomes 940 and floors to 480, while 750 becomes 990, is clamped to
                     // 960 and stays 960.
+                    if (tickNext < tickPrev)
+                        tickNext = tickPrev;
                     position += (tickNext - tickPrev) / 2;
                     if (tickNext < position)
                         position = tickNext;
