@@ -104,9 +104,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                                 {
                                     b.IsSelected = true;
                                 }
-                                if (bar.Note.AbsPosition.Tick < b.Note.AbsPosition.Tick)
+                                else
                                 {
-                                    break;
+                                    b.IsSelected = false;
                                 }
                             }
                         }
@@ -178,9 +178,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                                 {
                                     vpx.Controller.Selected = true;
                                 }
-                                if (vp.Controller.RelPosition < vpx.Controller.RelPosition)
+                                else
                                 {
-                                    break;
+                                    vpx.Controller.Selected = false;
                                 }
                             }
                         }
