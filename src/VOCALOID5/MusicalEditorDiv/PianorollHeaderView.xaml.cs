@@ -162,7 +162,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
             // shrinks until it passes the top of the canvas.
             var heightCanvas = xWhiteKeyboardCanvas.ActualHeight;
             double drawHeightCanvas = 0;
-            while (heightCanvas >= 0)
+            while (heightCanvas >= 0 && vm.OneKeyHeight > 0)
             {
                 if (vm.OneKeyHeight > 0)
                 {
