@@ -955,7 +955,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                     }
 
                     newTickSnap = tick;
-                    if (tick < newTick)
+                    if (tick <= newTick)
                     {
                         break;
                     }
