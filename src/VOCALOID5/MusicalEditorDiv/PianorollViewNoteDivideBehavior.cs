@@ -104,6 +104,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                     WIVSMNote note = viewmodel.DuplicateNote(part, pos, _s_targetNote.Note);
                     if (note == null)
                     {
+                        trans.Result = false;
                         error();
                         return;
                     }
