@@ -359,6 +359,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
 			case UpdateViewTypeFlag.All:
 				DrawBaseCanvas(vm);
 				DrawMarkerCanvas(vm);
+				DrawTrackCanvas(vm);
 				DrawSongPosition();
 				break;
 
