@@ -467,10 +467,18 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                 return;
             if (_s_targetPart != null)
             {
-                // A release without moving jumps the playback position, but capture is still held
-                // here and the jump behavior has no button-up for this release. Mode stays
-                // SongPositionJump until the next press or until capture is lost.
-                this.Mode = BehaviorMode.SongPositionJump;
+                // A release without moving jumps the playback position here, and the gesture ends.
+                var model = this.AssociatedObject.DataContext as MusicalEditorViewModel;
+                if (model != null && model.Sequence != null && !model.IsRecording())
+                {
+                    VSMAbsTick absolutTick = (VSMAbsTick)model.CalcViewPositionToTick(args.GetPosition(this.AssociatedObject).X, false);
+                    model.SongPosition = absolutTick;
+                    var millisec = model.Sequence.GetMillisecFromTick(VSMAbsTick.Zero, absolutTick);
+                    App.AudioEngine.CurrentTime = millisec / 1000.00;
+                }
+                this.AssociatedObject.Cursor = null;         // None
+                this.Mode = BehaviorMode.Idle;
+                this.AssociatedObject.ReleaseMouseCapture();
                 return;
             }
             else
@@ -635,7 +643,18 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                 return;
             if (_s_targetPart != null)
             {
-                this.Mode = BehaviorMode.SongPositionJump;
+                // A release without moving jumps the playback position here, and the gesture ends.
+                var model = this.AssociatedObject.DataContext as MusicalEditorViewModel;
+                if (model != null && model.Sequence != null && !model.IsRecording())
+                {
+                    VSMAbsTick absolutTick = (VSMAbsTick)model.CalcViewPositionToTick(args.GetPosition(this.AssociatedObject).X, false);
+                    model.SongPosition = absolutTick;
+                    var millisec = model.Sequence.GetMillisecFromTick(VSMAbsTick.Zero, absolutTick);
+                    App.AudioEngine.CurrentTime = millisec / 1000.00;
+                }
+                this.AssociatedObject.Cursor = null;         // None
+                this.Mode = BehaviorMode.Idle;
+                this.AssociatedObject.ReleaseMouseCapture();
                 return;
             }
             else
