@@ -40,8 +40,8 @@ namespace Ralleria.VOCALOID.VOCALOID5
                             continue;
                         }
 
-                        var image_uri = new Uri(image_url);
-                        if (image_uri == null) { continue; }
+                        Uri image_uri;
+                        if (!Uri.TryCreate(image_url, UriKind.Absolute, out image_uri)) { continue; }
 
                         try
                         {
