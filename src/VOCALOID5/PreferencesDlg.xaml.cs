@@ -878,9 +878,8 @@ namespace Ralleria.VOCALOID.VOCALOID5
 		private void InitializeSettingTab()
 		{
 			// If the default voice cannot be resolved, the update checkboxes and the timeout
-			// pulldown are not initialised either.
-			if (!UpdateDefaultVoicePullDown())
-				return;
+			// pulldown are still initialised.
+			UpdateDefaultVoicePullDown();
 			UpdateContentsUpdateCheckBox();
 			UpdateEditorUpdateCheckBox();
 			UpdateAPIServerTimeOutPullDown();
@@ -1559,8 +1558,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
 					break;
 				}
 			}
-			// If the default voice is missing from the list, the pulldown stays unselected and the
-			// rest of the setting tab is skipped.
+			// If the default voice is missing from the list, the pulldown stays unselected.
 			if (num == -1)
 			{
 				return false;
