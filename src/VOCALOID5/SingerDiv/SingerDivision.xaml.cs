@@ -411,7 +411,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.SingerDiv
             }
 
             // ボイス情報
-            if (!UpdateVoiceInfo(orgSelectedVoice))
+            if (!UpdateVoiceInfo(_vm.ActivePartVoice))
             {
                 return false;
             }
