@@ -602,7 +602,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.SingerDiv
                         return null;
                     }
 
-                    if (voice.Name == item)
+                    if (voice.Name == item && !foundList.Contains(voice))
                     {
                         foundList.Add(voice);
                         break;
