@@ -382,6 +382,8 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
             int index = -1;
             if (!GetSelectedLyricsIndex(out index))
             {
+                // No item matches, so no selection change will lower the flag raised above.
+                _isViewInitialized = false;
                 return false;
             }
 
