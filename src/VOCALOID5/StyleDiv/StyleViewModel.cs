@@ -441,11 +441,12 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
 
             StyleSearchPresetList.Clear();
 
-            StyleSearchPresetList = App.StyleManager.SearchStyleByWordWithStyleList(list, searchWord);
-            if (StyleSearchPresetList == null)
+            List<Style> foundList = App.StyleManager.SearchStyleByWordWithStyleList(list, searchWord);
+            if (foundList == null)
             {
                 return false;
             }
+            StyleSearchPresetList = foundList;
 
             return true;
         }
@@ -878,25 +879,28 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
         private bool CreateTagLists()
         {
             GenreList.Clear();
-            GenreList = CreateGenreTagList();
-            if (GenreList == null)
+            List<string> genreList = CreateGenreTagList();
+            if (genreList == null)
             {
                 return false;
             }
+            GenreList = genreList;
 
             SubGenreList.Clear();
-            SubGenreList = CreateSubGenreTagList();
-            if (SubGenreList == null)
+            List<string> subGenreList = CreateSubGenreTagList();
+            if (subGenreList == null)
             {
                 return false;
             }
+            SubGenreList = subGenreList;
 
             ColorList.Clear();
-            ColorList = CreateColorTagList();
-            if (ColorList == null)
+            List<string> colorList = CreateColorTagList();
+            if (colorList == null)
             {
                 return false;
             }
+            ColorList = colorList;
 
             return true;
         }
