@@ -94,7 +94,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
                 var beginX = Math.Max(rect.Height - fromBottom, (zaHeight + alldividemargin) * loopcnt);
 
                 //描く座の下部の高さ
-                var endX = loopcnt < DivideCount - 1 ? beginX + zaHeight : rect.Height;
+                var endX = loopcnt < DivideCount - 1 ? Math.Max(beginX, (zaHeight + alldividemargin) * loopcnt + zaHeight) : rect.Height;
 
                 //描き始める点
                 StreamGeometry streamGeometry = new StreamGeometry();
