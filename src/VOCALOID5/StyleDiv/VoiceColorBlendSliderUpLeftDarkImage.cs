@@ -99,15 +99,15 @@ namespace Ralleria.VOCALOID.VOCALOID5.StyleDiv
                 var beginX = Math.Max(rect.Height - fromBottom, (zaHeight + alldividemargin) * loopcnt);
 
                 //描く座の下部の高さ
-                var endX = loopcnt < DivideCount - 1 ? beginX + zaHeight : rect.Height;
+                var endX = loopcnt < DivideCount - 1 ? Math.Max(beginX, (zaHeight + alldividemargin) * loopcnt + zaHeight) : rect.Height;
 
                 //描き始める点
                 StreamGeometry streamGeometry = new StreamGeometry();
                 using (StreamGeometryContext geometryContext = streamGeometry.Open())
                 {
-                    // beginX is clamped to the value level, but that band still keeps its full
-                    // zaHeight. Example: H=200 and DivideCount=5 give a margin of 2 and zaHeight
-                    // of 38.4. At 50% the last band drawn runs from 100 to 138.4.
+                    // beginX is clamped to the value level, and that band still ends where its
+                    // unclamped slot ends. Example: H=200 and DivideCount=5 give a margin of 2 and
+                    // zaHeight of 38.4. At 50% the last band drawn runs from 100 to 119.2.
                     rtOne.X = startX + xZoomRatio * beginX * 2;
                     rtOnes[0].X = startX + xZoomRatio * endX * 2;
                     rtOnes[1].X = startX;
