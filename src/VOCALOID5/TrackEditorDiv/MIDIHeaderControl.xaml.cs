@@ -127,7 +127,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         #region ロード系イベントハンドラ
         /// <summary>
         /// Hides the base handler, so the base unhook removes only the base delegate; because of
-        /// that, the value-change subscriptions below can be added again on a later Loaded.
+        /// that, the value-change subscriptions below are removed before being added on each Loaded.
         /// </summary>
         protected new void OnHeaderControlLoaded(object sender, RoutedEventArgs args)
         {
@@ -146,6 +146,10 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                 
                 // Both the final and the preview events go to one handler, which uses the event
                 // name to tell a commit from a live drag.
+                xTrackVolumeControl.ValueChanged -= VolumeValueChanged;
+                xTrackVolumeControl.PreviewValueChanged -= VolumeValueChanged;
+                xTrackPanpotControl.ValueChanged -= PanpotValueChanged;
+                xTrackPanpotControl.PreviewValueChanged -= PanpotValueChanged;
                 xTrackVolumeControl.ValueChanged += VolumeValueChanged;
                 xTrackVolumeControl.PreviewValueChanged += VolumeValueChanged;
                 xTrackPanpotControl.ValueChanged += PanpotValueChanged;
@@ -234,7 +238,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             if (midiTrack == null)
                 return;
             
-            xRecButton.IsChecked = MixerVM.IsRecording(midiTrack);
+            xRecButton.IsChecked = MixerVM?.IsRecording(midiTrack);
         }
 
         protected override void UpdateView(object sender, UpdateViewTypeFlag typeFlags, UpdateObserverNotifyEventArgs observer = null, object addition = null)
