@@ -808,6 +808,12 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         private void DrawTrackCanvas(TrackEditorViewModel vm)
         {
 
+            foreach (var uiPart in xMIDICanvas.Children.OfType<UIMIDIPart>())
+            {
+                vm.RendererProgressed -= uiPart.OnRendererProgressed;
+                vm.RendererCompleted -= uiPart.OnRendererCompleted;
+            }
+
             // The canvas is cleared first so a full draw never leaves duplicate phrase or note
             // views.
             xMIDICanvas.Children.Clear();
