@@ -532,6 +532,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 				if ( _maxLineLength <= line.GetLineLength() )
 				{
 					// Б┌▀╨Б█Line ╚ъ╦ы ╝ыИ
+					line.BreakPoints.Remove( bp );
 					line.Width = line.GetLineLength() * vm.WidthPerTick;
 					line.Height = 0;
 					Canvas.SetLeft( line, line.GetHeadBreakPoint().Time * vm.WidthPerTick );
