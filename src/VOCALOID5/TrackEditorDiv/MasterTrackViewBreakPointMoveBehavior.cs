@@ -202,9 +202,10 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                                 continue;
                             }
 
-                            // まだ移動していないなら処理しない
+                            // まだ移動していないなら位置更新は不要だが、値は更新する。
                             if (thumbBreakPoint.BreakPoint.RelPosition == thumbBreakPoint.Time)
                             {
+                                thumbBreakPoint.BreakPoint.Value = thumbBreakPoint.Value;
                                 continue;
                             }
 
