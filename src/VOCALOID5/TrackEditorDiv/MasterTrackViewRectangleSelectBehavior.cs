@@ -43,7 +43,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             }
 
             System.Windows.Point pt = args.GetPosition(this.AssociatedObject.xCanvasGrid);
-            this.AssociatedObject.UpdateRectangleSelection(pt, _s_PtDownOnView);
+            this.AssociatedObject.UpdateRectangleSelection(pt, _s_PtDownOnViewCanvasGrid);
 
             pt = args.GetPosition(this.AssociatedObject);
             _vm.HorizontalDragScroll = pt.X;
