@@ -129,7 +129,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                 return;
             }
 
-            Point ptDownOnView = args.GetPosition(AssociatedObject);
+            Point ptDownOnView = args.GetPosition(AssociatedObject.xCanvasGrid);
 
             UITempoBreakPoint spuBreakPoint = AssociatedObject.FindUITempoBreakPoint(ptDownOnView);
             if ((spuBreakPoint != null) && (false == spuBreakPoint.Tempo.IsSelected))
