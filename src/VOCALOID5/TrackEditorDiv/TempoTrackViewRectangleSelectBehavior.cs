@@ -46,7 +46,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 
             Point ptOnView = args.GetPosition(AssociatedObject.xCanvasGrid);
 
-            AssociatedObject.UpdateRectangleSelection(ptOnView, _s_PtDownOnView);
+            AssociatedObject.UpdateRectangleSelection(ptOnView, _s_PtDownOnViewCanvasGrid);
 
             //
             // ドラッグスクロール中であれば、スクロールを更新
