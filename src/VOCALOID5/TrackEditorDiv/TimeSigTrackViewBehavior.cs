@@ -142,7 +142,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 			if (Mode != BehaviorMode.Idle)
 				return;
 
-			Point ptDownOnView = args.GetPosition(this.AssociatedObject);
+			Point ptDownOnView = args.GetPosition(this.AssociatedObject.xCanvasGrid);
 			var uiTimeSig = this.AssociatedObject.FindUITimeSig(ptDownOnView);
 
 			if (uiTimeSig != null)
@@ -509,10 +509,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 			// Using the coordinates of the canvas grid (display coordinates)
 			var ptMove = args.GetPosition(this.AssociatedObject.xCanvasGrid);
 
-			// The current point is in grid coordinates but the anchor is _s_PtDownOnView, which is
-			// in view coordinates; on mouse-up the hit rectangle is rebuilt from
-			// _s_PtDownOnViewCanvasGrid.
-			this.AssociatedObject.UpdateRectangleSelection(ptMove, _s_PtDownOnView);
+			// The current point and the anchor are both in grid coordinates; on mouse-up the hit
+			// rectangle is rebuilt from the same _s_PtDownOnViewCanvasGrid.
+			this.AssociatedObject.UpdateRectangleSelection(ptMove, _s_PtDownOnViewCanvasGrid);
 
 			// Controlling automatic scrolling when dragging (use affiliation coordinate system)
 			ptMove = args.GetPosition(this.AssociatedObject);
