@@ -987,7 +987,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                 {
                     continue;
                 }
-                var y = this.Height - (note.noteNumber - MainViewModel.MinKeyNumber) * keyHeight;
+                var y = this.Height - (note.noteNumber - MainViewModel.MinKeyNumber + 1) * keyHeight;
                 _rect.X = VM.CalcTickToViewPosition(note.tick);
                 _rect.Y = y;
                 _rect.Width = VM.CalcTickToViewPosition(note.length);
