@@ -1512,9 +1512,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 					xMediaDragRectangle.Fill = trackSelectedBrush;
 					xMediaDragRectangle.Margin = _thickness;
 					xMediaDragRectangle.Height = OutsideTrackLaneHeight;
-					// _vmmPart.Duration is read here. It is set only in DragEnter for clips that
-					// carry a MIDI part.
-					xMediaDragRectangle.Width = vm.CalcTickToViewPosition(_vmmPart.Duration);
+					// _lengthPart is read here. It is set in DragEnter for clips that carry a
+					// MIDI part, and stays 0 otherwise.
+					xMediaDragRectangle.Width = vm.CalcTickToViewPosition(_lengthPart);
 					xMediaDragRectangle.Visibility = Visibility.Visible;
 				}
 
@@ -1558,7 +1558,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 						xMediaDragRectangle.Fill = targetTrack.GetOverlayFillBrush();
 						xMediaDragRectangle.Margin = _thickness;
 						xMediaDragRectangle.Height = foundTrackCtrl.ActualHeight;
-						xMediaDragRectangle.Width = vm.CalcTickToViewPosition(_vmmPart.Duration);
+						xMediaDragRectangle.Width = vm.CalcTickToViewPosition(_lengthPart);
 						xMediaDragRectangle.Visibility = Visibility.Visible;
 					}
 				}
@@ -2844,13 +2844,15 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 							xThumbnailCanvas.Children.Add(thumbPart);
 							hasSelectedPart = true;
 						}
-						posY += trackControl.ActualHeight;
 					}
 				}
+				posY += FindTrackControl(track)?.ActualHeight ?? 0.0;
 
 				// Volume and panpot thumbnails are made only for tracks that have a selected part.
 				if (!hasSelectedPart)
 				{
+					posY += FindVolumeLaneControl(track)?.ActualHeight ?? 0.0;
+					posY += FindPanpotLaneControl(track)?.ActualHeight ?? 0.0;
 					continue;
 				}
 
