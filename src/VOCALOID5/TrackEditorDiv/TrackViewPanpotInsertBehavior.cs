@@ -52,7 +52,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             // capture released.
             if (track == null)
             {
-                lane.EndBreakPointDrag();
+                lane?.EndBreakPointDrag();
                 Mode = BehaviorMode.Idle;
                 AssociatedObject.ReleaseMouseCapture();
                 return;
