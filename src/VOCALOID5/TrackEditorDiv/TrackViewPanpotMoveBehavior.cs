@@ -164,12 +164,18 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                         for (int i = controls.Count - 1; 0 <= i; i--)
                         {
                             UIThumbBreakPoint uiPoint = controls[i] as UIThumbBreakPoint;
-                            if (uiPoint?.BreakPoint != null && uiPoint.BreakPoint.RelPosition != uiPoint.Time)
+                            if (uiPoint?.BreakPoint != null)
                             {
+                                // A point whose time did not change is not moved, but its dragged
+                                // value is still written.
+                                if (uiPoint.BreakPoint.RelPosition == uiPoint.Time)
+                                {
+                                    uiPoint.BreakPoint.Value = uiPoint.Value;
+                                }
                                 // A point at relative position zero heads the track and stays
                                 // fixed, so a copy is inserted at the new time and the selection
                                 // moves to that copy.
-                                if (uiPoint.BreakPoint.RelPosition == 0)
+                                else if (uiPoint.BreakPoint.RelPosition == 0)
                                 {
                                     // Track Head Controller cannot be moved.
                                     WIVSMPanpot bp = track.InsertPanpot(new VSMRelTick(uiPoint.Time), uiPoint.Value);
