@@ -146,7 +146,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                 _s_TargetTrackIndex = _vm.Sequence.IndexOf(aTarget.Track);
                 _s_TargetTrackControlCanvasGrid = aMIDITrackControl.xCanvasGrid;
                 _s_PtDownTrackControlCanvasGrid = args.GetPosition(aMIDITrackControl.xCanvasGrid);
-                // Unlike the pencil tool, no capture is taken here before Mode changes.
+                // A split ends on this press; only the song-position jump captures the mouse.
                 MIDITrackControl.FindPartArgs args2 = aMIDITrackControl.FindPart(_s_PtDownTrackControlCanvasGrid, false);
 
                 if (args2.UIPart == null)
@@ -159,6 +159,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                     _vm.SelectAllTrackPanpots(false);
                     _vm.DoUpdateView(this, UpdateViewTypeFlag.AllParameterSelection);
                     _s_TargetUIPart = null;
+                    AssociatedObject.CaptureMouse();
                     Mode = BehaviorMode.SongPositionJump;
                 }
                 else
@@ -188,6 +189,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                     _vm.SelectAllTrackPanpots(false);
                     _vm.DoUpdateView(this, UpdateViewTypeFlag.AllParameterSelection);
                     _s_TargetUIPart = null;
+                    AssociatedObject.CaptureMouse();
                     Mode = BehaviorMode.SongPositionJump;
                 }
                 else
@@ -209,6 +211,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                 _s_TargetTrackIndex = 0;
                 _s_TargetTrackControlCanvasGrid = null;
                 _s_TargetUIPart = null;
+                AssociatedObject.CaptureMouse();
                 Mode = BehaviorMode.SongPositionJump;
             }
         }
