@@ -49,11 +49,11 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         {
             if (Mode != BehaviorMode.TrackVolumeInsert) return;
             var lane = _s_TargetTrackControl as VolumeLaneControl;
-            // A null lane here also makes the lane.EndBreakPointDrag() call below throw.
+            // A null lane here ends the gesture the same way as a null track.
             var track = lane?.Track;
             if (track == null)
             {
-                lane.EndBreakPointDrag();
+                lane?.EndBreakPointDrag();
                 Mode = BehaviorMode.Idle;
                 AssociatedObject.ReleaseMouseCapture();
                 return;
