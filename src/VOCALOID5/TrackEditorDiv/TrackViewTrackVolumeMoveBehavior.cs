@@ -86,7 +86,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                 return;
             }
 
-            var ptDragTo = args.GetPosition(AssociatedObject);
+            var ptDragTo = args.GetPosition(lane.CanvasGrid);
             using (var trns = new Transaction(_vm.Sequence))
             {
                 // Alt duplicates the points: the originals are kept, and the copies land at the
