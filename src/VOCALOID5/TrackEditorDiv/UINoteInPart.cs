@@ -37,8 +37,8 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             _rect.Height = UIMIDIPartHeight / MainViewModel.MaxKeyCount;
             _rect.X = Time * WidthPerTick;
             // Y is measured down from the block's bottom edge, so higher Number values sit higher;
-            // a note at MinKeyNumber has Y equal to the full height.
-            _rect.Y = UIMIDIPartHeight - (Number - MainViewModel.MinKeyNumber) * _rect.Height;
+            // a note at MinKeyNumber has its bottom edge at the full height.
+            _rect.Y = UIMIDIPartHeight - (Number - MainViewModel.MinKeyNumber + 1) * _rect.Height;
 
             var streamGeometry = new StreamGeometry();
             using (var ctx = streamGeometry.Open())
