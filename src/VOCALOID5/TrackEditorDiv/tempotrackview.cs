@@ -1048,9 +1048,13 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         // then taking the grid point at or below rounds to the nearest one. With grid positions 0
         // and 480 and a raw position of 300, 300 + 240 = 540 is clamped to 480, so the result is
         // 480. With a raw position of 200, 200 + 240 = 440 floors to 0.
+        // When no grid position lies above the raw position, nextGridPos takes the last grid
+        // position, so the clamp below pulls the position to it.
+        if (nextGridPos < prevGridPos)
+        {
+          nextGridPos = prevGridPos;
+        }
         copyBeginPosition += (nextGridPos-prevGridPos)/2;
-        // When no grid position lies above the raw position, nextGridPos stays 0. The clamp then
-        // pulls the position down to 0, and the second pass floors it to 0.
         if (copyBeginPosition > nextGridPos)
         {
           copyBeginPosition = nextGridPos;
