@@ -242,8 +242,8 @@ namespace Ralleria.VOCALOID.VOCALOID5
                     }
                     else
                     {
-                        // The loop stops after the first insert so at most one point is added per
-                        // track.
+                        // Only the first point is checked, so a default point is added only when
+                        // the track has none at tick 0.
                         foreach (WIVSMTrackVolume v in track.Volumes)
                         {
                             if (v.RelPosition != 0)
@@ -252,8 +252,8 @@ namespace Ralleria.VOCALOID.VOCALOID5
                                 {
                                     return false;
                                 }
-                                break;
                             }
+                            break;
                         }
                     }
 
@@ -276,8 +276,8 @@ namespace Ralleria.VOCALOID.VOCALOID5
                                 {
                                     return false;
                                 }
-                                break;
                             }
+                            break;
                         }
                     }
 
@@ -357,6 +357,9 @@ namespace Ralleria.VOCALOID.VOCALOID5
                         isVpr = true;
                     }
                     catch (IOException)
+                    {
+                    }
+                    catch (InvalidDataException)
                     {
                     }
                     finally
