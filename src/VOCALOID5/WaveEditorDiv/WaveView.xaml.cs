@@ -306,9 +306,10 @@ namespace Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv
             using (TimeStretchRenderer renderer = new TimeStretchRenderer())
             {
                 string src = part.GetWaveFilePath();
-                // The output keeps the source file name but goes in the temp folder. Repeated
-                // edits of the same clip write to the same temp path.
-                string dst = System.IO.Path.Combine(tmp, System.IO.Path.GetFileName(src));
+                // The output keeps the source file name and goes in a new random folder under the
+                // temp folder. Each edit writes to its own temp path.
+                string dstDir = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(tmp, System.IO.Path.GetRandomFileName())).FullName;
+                string dst = System.IO.Path.Combine(dstDir, System.IO.Path.GetFileName(src));
                 // The renderer receives only the difference from the shift already applied,
                 // because src is the already shifted file. Example: the stored value is 3 and the
                 // new value is 5, so the renderer shifts by 2 semitones, which is 200 cents.
@@ -385,7 +386,8 @@ namespace Ralleria.VOCALOID.VOCALOID5.WaveEditorDiv
             using (ReverseRenderer renderer = new ReverseRenderer())
             {
                 string src = part.GetWaveFilePath();
-                string dst = System.IO.Path.Combine(tmp, System.IO.Path.GetFileName(src));
+                string dstDir = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(tmp, System.IO.Path.GetRandomFileName())).FullName;
+                string dst = System.IO.Path.Combine(dstDir, System.IO.Path.GetFileName(src));
 
                 WORError err = renderer.RenderAudioFile(src, dst, null);
                 if (err != WORError.ErrorNone)
