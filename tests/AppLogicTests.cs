@@ -113,8 +113,9 @@ namespace Tests
             Assert.Equal(960, range.TickEnd);
         }
 
-        // A 16-bit WAV: fmt with 2 extension bytes, a LIST chunk, then data cut by `cut` bytes.
-        static byte[] Wav(string riff, int rate, short channels, short[] samples, int cut)
+        // A 16-bit WAV: fmt with 2 extension bytes, a LIST chunk of `list` bytes (padded to even),
+        // then data cut by `cut` bytes.
+        static byte[] Wav(string riff, int rate, short channels, short[] samples, int cut, int list = 4)
         {
             var ms = new MemoryStream();
             var w = new BinaryWriter(ms);
@@ -130,8 +131,8 @@ namespace Tests
             w.Write((short)16);
             w.Write((short)0);
             w.Write("LIST".ToCharArray());
-            w.Write(4);
-            w.Write("INFO".ToCharArray());
+            w.Write(list);
+            w.Write(new byte[list + (list & 1)]);
             w.Write("data".ToCharArray());
             w.Write(samples.Length * 2);
             foreach (short s in samples)
@@ -141,11 +142,14 @@ namespace Tests
             return bytes;
         }
 
-        // Jobs 11 and 33: a dropped or edited WAV is read into one array per channel.
-        [Fact]
-        public void ReadsStereoWaveIntoChannels()
+        // Jobs 11 and 33: a dropped or edited WAV is read into one array per channel, also when a
+        // chunk before the data has an odd size and so a pad byte.
+        [Theory]
+        [InlineData(4)]
+        [InlineData(3)]
+        public void ReadsStereoWaveIntoChannels(int list)
         {
-            File.WriteAllBytes(wav, Wav("RIFF", 44100, 2, new short[] { 1, -1, 2, -2, 3, -3 }, 0));
+            File.WriteAllBytes(wav, Wav("RIFF", 44100, 2, new short[] { 1, -1, 2, -2, 3, -3 }, 0, list));
             var reader = new WaveReader();
 
             Assert.Equal(WaveReadError.None, reader.ReadWave(wav));

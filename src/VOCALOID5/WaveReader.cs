@@ -19,6 +19,8 @@ namespace Ralleria.VOCALOID.VOCALOID5
         public WaveReadError ReadWave(string waveFilePath, bool onlyFmtChunk = false)
         {
             _waveFilePath = waveFilePath;
+            _waveHeaderArgs = new WaveHeaderArgs();
+            this.WaveDatas.Clear();
 
             if (!File.Exists(waveFilePath)) { return WaveReadError.FileNotExist; }
 
@@ -102,7 +104,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
                             Int32 size = BitConverter.ToInt32(br.ReadBytes(4), 0);
                             if (0 < size)
                             {
-                                fs.Seek(size, SeekOrigin.Current);
+                                fs.Seek(size + (size & 1), SeekOrigin.Current);
                             }
                         }
                     }
