@@ -203,11 +203,10 @@ namespace Ralleria.VOCALOID.VSM
                 cifStruct.BwIndex = value.BwIndex;
                 cifStruct.LeftDur = value.LeftDur;
                 cifStruct.RightDur = value.RightDur;
-                // Code page 65001 is UTF-8; one byte is added for the terminating zero the native
-                // side expects.
-                var arysize = Encoding.GetEncoding(65001).GetByteCount(value.FromPhU) + 1;
+                // The native struct holds eight bytes per phoneme string, including the terminating
+                // zero the native side expects.
+                var arysize = 8;
                 cifStruct.FromPhU = StringToUTF8ByteArray(value.FromPhU, arysize);
-                arysize = Encoding.GetEncoding(65001).GetByteCount(value.ToPhU) + 1;
                 cifStruct.ToPhU = StringToUTF8ByteArray(value.ToPhU, arysize);
                 // The struct is passed by reference for the call only; its byte arrays are
                 // marshalled with it.
