@@ -185,10 +185,11 @@ namespace Ralleria.VOCALOID.VSM {
     }
 
     /// <summary>
-    /// The begin-to-end span in seconds, with presendTime taken off the span as well.
+    /// The begin-to-end span in seconds, lengthened by presendTime so a window starting at
+    /// GetBeginTime still reaches the part's end.
     /// </summary>
     public double GetDurationTime(double presendTime) {
-      return this.Parent.Parent.GetMillisecFromTick(this.AbsBegin, this.AbsEnd) / 1000.0 - presendTime;
+      return this.Parent.Parent.GetMillisecFromTick(this.AbsBegin, this.AbsEnd) / 1000.0 + presendTime;
     }
 
     /// <summary>
