@@ -2044,8 +2044,8 @@ namespace Ralleria.VOCALOID.VSM
                 return null;
             }
 
-            // The panpot is seeded with WIVSMVolume.DefaultValue, not WIVSMPanpot.DefaultValue.
-            if (track.InsertPanpot(VSMRelTick.Zero, WIVSMVolume.DefaultValue) == null)
+            // The panpot is seeded with WIVSMPanpot.DefaultValue.
+            if (track.InsertPanpot(VSMRelTick.Zero, WIVSMPanpot.DefaultValue) == null)
             {
                 return null;
             }
