@@ -79,6 +79,7 @@ namespace Ralleria.VOCALOID.VSM
 		static extern void VIS_VSM_WIVSMTrack_setMute(IntPtr cppobjptr, [MarshalAs(UnmanagedType.U1)] bool mute);
 
 		[DllImport("vsm", CallingConvention = CallingConvention.Cdecl)]
+		[return: MarshalAs(UnmanagedType.U1)]
 		static extern bool VIS_VSM_WIVSMTrack_isFolded(IntPtr cppobjptr);
 
 		[DllImport("vsm", CallingConvention = CallingConvention.Cdecl)]
