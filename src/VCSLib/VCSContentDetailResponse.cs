@@ -55,7 +55,7 @@ namespace Ralleria.VOCALOID.VCSLib
         public override string ToString()
         {
             string text = "";
-            text += this.statusResponse.ToString() + "\n";
+            text += (this.statusResponse != null ? this.statusResponse.ToString() : this.ex?.ToString()) + "\n";
             if (content != null)
             {
                 text += this.content.ToString() + "\n";

@@ -68,10 +68,10 @@ namespace Ralleria.VOCALOID.VCSLib
         {
             string ret = "";
             // Only the JSON constructor sets statusResponse and contents; on an object built from
-            // an exception both are null and this line throws.
-            ret = ret + statusResponse.ToString() + "\n";
+            // an exception both are null and the exception is described instead.
+            ret = ret + (statusResponse != null ? statusResponse.ToString() : ex?.ToString()) + "\n";
             if (total_entries != null) ret = ret + "total_entries:" + total_entries.Value + "\n";
-            foreach (VCSContentDetail d in contents)
+            foreach (VCSContentDetail d in contents ?? new List<VCSContentDetail>())
             {
                 ret = ret + d.ToString() + "\n";
             }

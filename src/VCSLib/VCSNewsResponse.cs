@@ -44,9 +44,9 @@ namespace Ralleria.VOCALOID.VCSLib
 
         public override string ToString()
         {
-            string ret = statusResponse.ToString() + "\n";
+            string ret = (statusResponse != null ? statusResponse.ToString() : ex?.ToString()) + "\n";
             if (total_entries != null) ret += "total_entries:" + total_entries.Value + "\n";
-            foreach (var d in news)
+            foreach (var d in news ?? new List<VCSNewsDetail>())
             {
                 ret += d.ToString() + "\n";
             }
