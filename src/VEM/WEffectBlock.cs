@@ -517,9 +517,18 @@ namespace Ralleria.VOCALOID.VEM
                             return false;
                         }
                         int index = controller.ToParameterIndex(name);
-                        // The index is not checked before the cast; an unknown name passes
-                        // int.MinValue to native code as a large ulong.
-                        success = controller.SetParamNormalized((ulong)index, value);
+                        // Bypass has index -1 and is set on the controller. The index is not
+                        // checked otherwise; an unknown name passes int.MinValue to native code as
+                        // a large ulong.
+                        if (index == WEffectBypass.Index)
+                        {
+                            controller.SetBypass(WEffectBypass.ToBool(value));
+                            success = true;
+                        }
+                        else
+                        {
+                            success = controller.SetParamNormalized((ulong)index, value);
+                        }
                     }
                     break;
                 case VEMEffectBlockType.Part:
