@@ -1471,6 +1471,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
 			if (err != 0)
 			{
 				_audioMixdownTrackInfo.Clear();
+				CompleteAudioMixdownTrack(false);
 				var mes = Resources.MsgBox_AudioMixdown_FailedMixdownMulti + string.Format("[{0}]", err);
 				MessageBoxDeliverer.GeneralError(System.Windows.Application.Current.MainWindow, mes);
 				return;
@@ -1525,6 +1526,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
 				_audioMixdownTrackInfo.Clear();
 				_audioMixdownProgressTracks.ForceClose();
 				_audioMixdownProgressTracks = null;
+				CompleteAudioMixdownTrack(false);
 
 				var mes = Resources.MsgBox_AudioMixdown_FailedMixdownMulti + string.Format("[{0}]", err);
 				MessageBoxDeliverer.GeneralError(System.Windows.Application.Current.MainWindow, mes);
