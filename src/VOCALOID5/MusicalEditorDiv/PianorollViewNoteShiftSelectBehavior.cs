@@ -5,8 +5,8 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
 {
     /// <summary>
     /// Shift-click on a note: selects the run of notes between the first selected note and the
-    /// clicked one. Extending to the left leaves only that run selected; extending to the right
-    /// adds the run to the selection. With nothing selected, only the clicked note is selected.
+    /// clicked one. Extending either way leaves only that run selected. With nothing selected,
+    /// only the clicked note is selected.
     /// </summary>
     public class PianorollViewNoteShiftSelectBehavior : PianorollViewBehaviorBase
     {
@@ -45,12 +45,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
             } else {
                 // 右側に拡張
                 for (WIVSMNote note = vm.ActivePart.GetNote(0); note != null; note = note.Next) {
-                    if (target.AbsPosition.Tick < note.AbsPosition.Tick) {
-                        break;
-                    }
-                    if (anchor.AbsPosition.Tick <= note.AbsPosition.Tick) {
-                        note.IsSelected = true;
-                    }
+                    note.IsSelected = anchor.AbsPosition.Tick <= note.AbsPosition.Tick && note.AbsPosition.Tick <= target.AbsPosition.Tick;
                 }
             }
             vm.LastFocusedNote = target;
