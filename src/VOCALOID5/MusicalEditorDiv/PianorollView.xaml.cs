@@ -748,7 +748,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                 int tickMin = 0;
                 int tickMax = 0;
                 // The snap set is sorted. tickMin ends as the last snap point at or before
-                // newTick, and tickMax as the first after it; tickMax stays 0 when none exists.
+                // newTick, and tickMax as the first after it, or tickMin when none exists.
                 foreach (int tick in _noteSnapPositionList)
                 {
                     if (tick <= newTick)
@@ -764,6 +764,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
                 // Shifting by half the gap before taking the floor makes the snap choose the
                 // nearer point. For example, snaps at 480 and 960 with newTick 700 give 700 + 240
                 // = 940, which snaps to 480; newTick 730 gives 970, which clamps to 960.
+                if (tickMax < tickMin) { tickMax = tickMin; }
                 newTick += (tickMax - tickMin) / 2;
                 if (tickMax < newTick) { newTick = tickMax; }
 
