@@ -64,7 +64,8 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         /// <summary>
         /// The value-changed handlers are hooked here, after the first UpdateVolume and
         /// UpdatePanpot calls, so showing the starting value does not send a change back to the
-        /// view model. They are not hooked when there is no sequence.
+        /// view model. They are not hooked when there is no sequence, and are unhooked first so a
+        /// later Loaded does not hook them twice.
         /// </summary>
         protected void OnHeaderControlLoaded(object sender, RoutedEventArgs args)
         {
@@ -87,6 +88,10 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             var panpot = vm.AutomationUI.Panpot(Track, vsmTrackTick);
             UpdatePanpot(panpot);
 
+            xTrackVolumeControl.ValueChanged -= VolumeValueChanged;
+            xTrackVolumeControl.PreviewValueChanged -= VolumeValueChanged;
+            xTrackPanpotControl.ValueChanged -= PanpotValueChanged;
+            xTrackPanpotControl.PreviewValueChanged -= PanpotValueChanged;
             xTrackVolumeControl.ValueChanged += VolumeValueChanged;
             xTrackVolumeControl.PreviewValueChanged += VolumeValueChanged;
             xTrackPanpotControl.ValueChanged += PanpotValueChanged;
