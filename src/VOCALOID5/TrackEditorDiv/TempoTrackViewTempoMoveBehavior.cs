@@ -142,9 +142,11 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 											return;
 										}
 										// The value is copied only after a successful move on this
-										// branch, and only for thumbs whose position changed.
+										// branch; a thumb whose position did not change gets it below.
 										tpThumb.Tempo.Value = tpThumb.Value;
 									}
+								} else {
+									tpThumb.Tempo.Value = tpThumb.Value;
 								}
 							}
 						}

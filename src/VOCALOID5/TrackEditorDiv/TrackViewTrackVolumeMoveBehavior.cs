@@ -152,7 +152,12 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                         {// 末尾から必ず先頭にブレークポイントがあるまで。
                             var break_point_thumbnail = children[i] as UIThumbBreakPoint;
                             if (break_point_thumbnail?.BreakPoint is null) continue;
-                            if (break_point_thumbnail.BreakPoint.RelPosition == break_point_thumbnail.Time) continue; // 変更なし
+                            // A point that did not move still takes its dragged value.
+                            if (break_point_thumbnail.BreakPoint.RelPosition == break_point_thumbnail.Time)
+                            {
+                                break_point_thumbnail.BreakPoint.Value = break_point_thumbnail.Value;
+                                continue;
+                            }
 
                             // The point at tick 0 cannot move. A copy is inserted at the new tick
                             // instead, and the selection moves to it.
@@ -175,8 +180,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                             else
                             {
                                 // MoveVolume changes only the position. In this branch the value
-                                // is set after a successful move, and is left as it is when the
-                                // point did not move.
+                                // is set after a successful move.
                                 var volume = break_point_thumbnail.BreakPoint as WIVSMTrackVolume;
                                 trns.Result = track.MoveVolume(new VSMRelTick(break_point_thumbnail.Time), volume);
                                 if (!trns.Result)
