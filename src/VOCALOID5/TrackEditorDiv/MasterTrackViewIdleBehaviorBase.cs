@@ -63,7 +63,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         {
             if (Mode != BehaviorMode.Idle) { return; }
 
-            var ptOnView = args.GetPosition(AssociatedObject);
+            var ptOnView = args.GetPosition(AssociatedObject.xCanvasGrid);
             var breakPoint = AssociatedObject.FindUIBreakPoint(ptOnView);
             // Right-clicking an unselected point makes it the only selection first, so a context
             // action applies to it; an already selected point keeps the existing selection.
