@@ -98,7 +98,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                 return;
             }
 
-            var ptUp = args.GetPosition(this.AssociatedObject);
+            var ptUp = args.GetPosition(lane.CanvasGrid);
             using (Transaction trans = new Transaction(_vm.Sequence, true))
             {
                 // Alt copies: every existing point in the covered range is removed, then new
