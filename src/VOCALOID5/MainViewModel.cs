@@ -1799,9 +1799,9 @@ namespace Ralleria.VOCALOID.VOCALOID5
                     foreach ( var part in parts)
                     {
                         string wavefile = part.GetWaveFilePath();
-                        // Normalized output goes to the temp folder under the original file name;
-                        // two parts with the same file name would share one temp file.
-                        string tempFile = Path.Combine(tempPath, Path.GetFileName(wavefile));
+                        // Normalized output goes to a new random folder under the temp folder, under
+                        // the original file name, so no part writes onto its own or another's file.
+                        string tempFile = Path.Combine(Directory.CreateDirectory(Path.Combine(tempPath, Path.GetRandomFileName())).FullName, Path.GetFileName(wavefile));
                         using (NormalizeRenderer normalizeRenderer = new NormalizeRenderer())
                         {
                             var error = normalizeRenderer.RenderAudioFile(wavefile, tempFile, null);

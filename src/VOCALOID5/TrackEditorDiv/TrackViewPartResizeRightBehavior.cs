@@ -217,9 +217,9 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
             // Copy source wave file to temp folder.
             var tmpWavePath = System.IO.Path.GetTempPath();
             var srcFilePath = part.GetWaveFilePath();
-            // The copy keeps the source file name in the temp folder, so stretching parts that
-            // share a file name writes to the same path.
-            string dstFilePath = System.IO.Path.Combine(tmpWavePath, System.IO.Path.GetFileName(srcFilePath));
+            // The copy keeps the source file name in a new random folder under the temp folder, so
+            // no stretch writes onto its own source or another part's file.
+            string dstFilePath = System.IO.Path.Combine(System.IO.Directory.CreateDirectory(System.IO.Path.Combine(tmpWavePath, System.IO.Path.GetRandomFileName())).FullName, System.IO.Path.GetFileName(srcFilePath));
 
             // Generate a resized wave file.
             WORError worErr = this._timestretch.RenderAudioFile(srcFilePath, dstFilePath, scale, 0, callback: null);
