@@ -1,4 +1,4 @@
-// The app's logic that runs without WPF (APP project): enum display names and grid values,
+// The editor's logic that runs without WPF (src/VOCALOID5): enum display names and grid values,
 // the mixer's dB rules, tick arithmetic, WAV reading and the installed-contents list.
 using System;
 using System.Collections.Generic;
@@ -20,7 +20,7 @@ namespace Tests
             File.Delete(wav);
         }
 
-        // Job 16: the quantize menu shows ItemName; the grid is a whole note (1920 ticks) over Denom.
+        // The quantize menu shows ItemName; the grid is a whole note (1920 ticks) over Denom.
         [Fact]
         public void QuantizeNameAndGrid()
         {
@@ -41,7 +41,7 @@ namespace Tests
             }
         }
 
-        // Job 27: every lane but Velocity and Mouth (note properties) has its own controller.
+        // Every lane but Velocity and Mouth (note properties) has its own controller.
         [Fact]
         public void ControlParameterLanesMapToDistinctControllers()
         {
@@ -55,7 +55,7 @@ namespace Tests
             Assert.Equal("Pitch Bend", ControlParameterTypeEnum.PitchBend.GetItemName());
         }
 
-        // Job 36: the mixer shows CalcDB(1 - position) and sets the position of typed dB by CalcVolume.
+        // The mixer shows CalcDB(1 - position) and sets the position of typed dB by CalcVolume.
         [Fact]
         public void FaderPositionAndDecibelsAreInverse()
         {
@@ -74,7 +74,7 @@ namespace Tests
             Assert.Equal(0.0, Common.CalcVolume(-120.0));
         }
 
-        // Jobs 11 and 22: positions and lengths in ticks.
+        // Positions and lengths in ticks.
         [Fact]
         public void TickArithmeticKeepsPositionsAndLengthsApart()
         {
@@ -87,7 +87,7 @@ namespace Tests
             Assert.Equal(49, (new VSMRelTick(99) * 0.5).Tick);
         }
 
-        // Jobs 11 and 13: track-editor moves, drops and clicks snap to the quantize grid; widths and
+        // Track-editor moves, drops and clicks snap to the quantize grid; widths and
         // hit boxes (flag true) stay raw, so a 5 px handle is some ticks wide.
         [Fact]
         public void TrackEditorPositionsSnapUnlessRaw()
@@ -101,7 +101,7 @@ namespace Tests
             Assert.True(vm.CalcViewPositionToTick(5, true) > 0);
         }
 
-        // Job 15: the repeat range is ordered whichever marker was set last.
+        // The repeat range is ordered whichever marker was set last.
         [Theory]
         [InlineData(960, 480)]
         [InlineData(480, 960)]
@@ -142,7 +142,7 @@ namespace Tests
             return bytes;
         }
 
-        // Jobs 11 and 33: a dropped or edited WAV is read into one array per channel, also when a
+        // A dropped or edited WAV is read into one array per channel, also when a
         // chunk before the data has an odd size and so a pad byte.
         [Theory]
         [InlineData(4)]

@@ -1,7 +1,7 @@
-// The Lua manager of the editor (src/VOCALOID5/LuaManager.cs in the APP project). Job 48: it reads
-// the singing-skill descriptions and the robot-voice scripts whose paths it later sets on MIDI
-// effects. Under Mono the system data folder is the relative "VOCALOID5", so each test works in its
-// own current directory.
+// The Lua manager of the editor (src/VOCALOID5/LuaManager.cs): it reads the singing-skill
+// descriptions and the robot-voice scripts whose paths it later sets on MIDI effects. Under Mono
+// the system data folder is the relative "VOCALOID5", so each test works in its own current
+// directory.
 using System;
 using System.IO;
 using Ralleria.VOCALOID.VOCALOID5;

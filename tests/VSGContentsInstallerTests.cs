@@ -1,5 +1,5 @@
-// The content installer of the editor (src/VOCALOID5/VSGKit/VSGContentsInstaller.cs in the APP
-// project), job 45: its failure branches, against the content server stand-in. The success branch
+// The content installer of the editor (src/VOCALOID5/VSGKit/VSGContentsInstaller.cs): its failure
+// branches, against the content server stand-in. The success branch
 // unzips into the Windows application-data folder and is not run here.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Content download path of the editor (jobs 45-46) that runs without WPF: the content list service,
+// Content download path of the editor that runs without WPF: the content list service,
 // the download API and the MD5 check, against the content server stand-in.
 using System;
 using System.IO;
