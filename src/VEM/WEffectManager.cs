@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 
-using toriaezu = Ralleria.VOCALOID.VSM;
+using VSM = Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.VEM
 {
@@ -359,7 +359,7 @@ namespace Ralleria.VOCALOID.VEM
         /// </summary>
         /// <param name="track">効果ブロックに対応するトラック</param>
         /// <returns>作成したエフェクトブロック</returns>
-        public WTrackEffectBlock AddTrackBlock(toriaezu.WIVSMTrack track)
+        public WTrackEffectBlock AddTrackBlock(VSM.WIVSMTrack track)
         {
             if (track == null)
             {
@@ -373,7 +373,7 @@ namespace Ralleria.VOCALOID.VEM
         /// </summary>
         /// <param name="sequence">VOCALOID アプリケーションで使われているシーケンスへの ポインタを指定します。</param>
         /// <returns>操作に失敗した場合は false</returns>
-        public bool MoveTrackBlock(toriaezu.WIVSMSequence sequence)
+        public bool MoveTrackBlock(VSM.WIVSMSequence sequence)
         {
             if (sequence == null)
             {
@@ -390,7 +390,7 @@ namespace Ralleria.VOCALOID.VEM
         /// </summary>
         /// <param name="track">効果ブロックに対応するトラック</param>
         /// <returns>削除に失敗した場合は false</returns>
-        public bool RemoveTrackBlock(toriaezu.WIVSMTrack track)
+        public bool RemoveTrackBlock(VSM.WIVSMTrack track)
         {
             if (track == null)
             {
@@ -404,7 +404,7 @@ namespace Ralleria.VOCALOID.VEM
         /// </summary>
         /// <param name="part">効果ブロックに対応するパート</param>
         /// <returns>作成したエフェクトブロック</returns>
-        public WPartEffectBlock AddPartBlock(toriaezu.WIVSMPart part)
+        public WPartEffectBlock AddPartBlock(VSM.WIVSMPart part)
         {
             if (part == null)
             {
@@ -424,7 +424,7 @@ namespace Ralleria.VOCALOID.VEM
         /// </summary>
         /// <param name="part">効果ブロックに対応するパート</param>
         /// <returns>操作に失敗した場合は false</returns>
-        public bool ResizePartBlock(toriaezu.WIVSMPart part)
+        public bool ResizePartBlock(VSM.WIVSMPart part)
         {
             if (part == null)
             {
@@ -441,7 +441,7 @@ namespace Ralleria.VOCALOID.VEM
         /// </summary>
         /// <param name="part">効果ブロックに対応するパート</param>
         /// <returns>削除に失敗した場合は false</returns>
-        public bool RemovePartBlock(toriaezu.WIVSMPart part)
+        public bool RemovePartBlock(VSM.WIVSMPart part)
         {
             if (part == null)
             {
@@ -457,10 +457,10 @@ namespace Ralleria.VOCALOID.VEM
         /// </summary>
         /// <param name="part">効果ブロックに対応するパート</param>
         /// <returns>操作に失敗した場合は false</returns>
-        public bool MovePartBlock(toriaezu.WIVSMPart part)
+        public bool MovePartBlock(VSM.WIVSMPart part)
         {
-            toriaezu.WIVSMTrack track = part?.Parent;
-            toriaezu.WIVSMSequence seq = track?.Sequence;
+            VSM.WIVSMTrack track = part?.Parent;
+            VSM.WIVSMSequence seq = track?.Sequence;
             if (seq == null)
             {
                 return false;
@@ -501,7 +501,7 @@ namespace Ralleria.VOCALOID.VEM
         /// トラック効果ブロックを取得する
         /// </summary>
         /// <param name="track">効果ブロックに対応するトラック</param>
-        public WTrackEffectBlock TrackBlockOf(toriaezu.WIVSMTrack track)
+        public WTrackEffectBlock TrackBlockOf(VSM.WIVSMTrack track)
         {
             if (track == null)
             {
@@ -514,7 +514,7 @@ namespace Ralleria.VOCALOID.VEM
         /// トラック効果ブロックを取得する
         /// </summary>
         /// <param name="part">トラックに含まれるパート</param>
-        public WTrackEffectBlock TrackBlockOf(toriaezu.WIVSMPart part)
+        public WTrackEffectBlock TrackBlockOf(VSM.WIVSMPart part)
         {
             return TrackBlockOf(part?.Parent);
         }
@@ -523,7 +523,7 @@ namespace Ralleria.VOCALOID.VEM
         /// パート効果ブロックを取得する
         /// </summary>
         /// <param name="part">効果ブロックに対応するパート</param>
-        public WPartEffectBlock PartBlockOf(toriaezu.WIVSMPart part)
+        public WPartEffectBlock PartBlockOf(VSM.WIVSMPart part)
         {
             WTrackEffectBlock trackEffectBlock = TrackBlockOf(part);
             if (trackEffectBlock == null)
@@ -546,17 +546,17 @@ namespace Ralleria.VOCALOID.VEM
             }
             WEffectBlock effectBlock = null;
             // A sequence maps to the single master block. Any other object type gives null.
-            if (Object is toriaezu.WIVSMSequence)
+            if (Object is VSM.WIVSMSequence)
             {
                 effectBlock = this.MasterBlock;
             }
-            else if (Object is toriaezu.WIVSMTrack)
+            else if (Object is VSM.WIVSMTrack)
             {
-                effectBlock = TrackBlockOf(Object as toriaezu.WIVSMTrack);
+                effectBlock = TrackBlockOf(Object as VSM.WIVSMTrack);
             }
-            else if (Object is toriaezu.WIVSMPart)
+            else if (Object is VSM.WIVSMPart)
             {
-                effectBlock = PartBlockOf(Object as toriaezu.WIVSMPart);
+                effectBlock = PartBlockOf(Object as VSM.WIVSMPart);
             }
             return effectBlock;
         }
@@ -566,7 +566,7 @@ namespace Ralleria.VOCALOID.VEM
         /// </summary>
         /// <param name="vsmAudioEffect">一致する効果ブロックを探すオーディオエフェクト</param>
         /// <returns>一致する効果ブロック (見つからない場合は null)</returns>
-        public WEffectBlock EffectBlockOf(toriaezu.WIVSMAudioEffect vsmAudioEffect)
+        public WEffectBlock EffectBlockOf(VSM.WIVSMAudioEffect vsmAudioEffect)
         {
             // An audio effect belongs to an effect manager, whose parent is the sequence, track or
             // part that picks the block.
@@ -592,23 +592,23 @@ namespace Ralleria.VOCALOID.VEM
             WEffectBlock effectBlock = EffectBlockOf(Object);
             if (effectBlock == null)
             {
-                if (Object is toriaezu.WIVSMSequence)
+                if (Object is VSM.WIVSMSequence)
                 {
                     // VEManager マスター効果ブロック作成する場合
                     // WIVSMSequence のポインタを引数に作成する
-                    effectBlock = this.AddMasterBlock((IntPtr)(Object as toriaezu.WIVSMSequence));
+                    effectBlock = this.AddMasterBlock((IntPtr)(Object as VSM.WIVSMSequence));
                 }
-                else if (Object is toriaezu.WIVSMTrack)
+                else if (Object is VSM.WIVSMTrack)
                 {
                     // VEManager トラック効果ブロックを作成する場合
                     // WIVSMTrack をダウンキャストした型を引数に作成する
-                    effectBlock = AddTrackBlock(Object as toriaezu.WIVSMTrack);
+                    effectBlock = AddTrackBlock(Object as VSM.WIVSMTrack);
                 }
-                else if (Object is toriaezu.WIVSMPart)
+                else if (Object is VSM.WIVSMPart)
                 {
                     // VEManager パート効果ブロックを作成する場合
                     // WIVSMPart をダウンキャストした型を引数に作成する
-                    effectBlock = AddPartBlock(Object as toriaezu.WIVSMPart);
+                    effectBlock = AddPartBlock(Object as VSM.WIVSMPart);
                 }
             }
             return effectBlock;
@@ -618,7 +618,7 @@ namespace Ralleria.VOCALOID.VEM
         /// 既存のオーディオ効果と、適切な効果ブロックの同期をとる
         /// </summary>
         /// <param name="vsmAudioEffect">同期するオーディオエフェクト</param>
-        public bool SynchronizeAudioEffect(toriaezu.WIVSMAudioEffect vsmAudioEffect)
+        public bool SynchronizeAudioEffect(VSM.WIVSMAudioEffect vsmAudioEffect)
         {
             WEffectBlock effBlock = EffectBlockOf(vsmAudioEffect);
             if (effBlock == null)
@@ -645,7 +645,7 @@ namespace Ralleria.VOCALOID.VEM
             ulong numValue = vsmAudioEffect.NumValue;
             for (ulong i = 0; i < numValue; ++i)
             {
-                toriaezu.WIVSMEffectValue value = vsmAudioEffect.GetValueByIndex(i);
+                VSM.WIVSMEffectValue value = vsmAudioEffect.GetValueByIndex(i);
                 string name = value?.Name;
                 if (String.IsNullOrEmpty(name))
                 {
@@ -684,17 +684,17 @@ namespace Ralleria.VOCALOID.VEM
             {
                 return false;
             }
-            toriaezu.WIVSMEffectManager effManager = null;
+            VSM.WIVSMEffectManager effManager = null;
             switch (effBlock.EffectBlockType)
             {
                 case WEffectBlock.VEMEffectBlockType.Master:
-                    effManager = (vsmObject as toriaezu.WIVSMSequence)?.EffectManager;
+                    effManager = (vsmObject as VSM.WIVSMSequence)?.EffectManager;
                     break;
                 case WEffectBlock.VEMEffectBlockType.Track:
-                    effManager = (vsmObject as toriaezu.WIVSMTrack)?.EffectManager;
+                    effManager = (vsmObject as VSM.WIVSMTrack)?.EffectManager;
                     break;
                 case WEffectBlock.VEMEffectBlockType.Part:
-                    effManager = (vsmObject as toriaezu.WIVSMPart)?.EffectManager;
+                    effManager = (vsmObject as VSM.WIVSMPart)?.EffectManager;
                     break;
             }
             if (effManager == null)
@@ -712,7 +712,7 @@ namespace Ralleria.VOCALOID.VEM
             }
             for (ulong i = 0; i < numAudioEffect; ++i)
             {
-                toriaezu.WIVSMAudioEffect audioEffect = effManager.GetAudioEffect(i);
+                VSM.WIVSMAudioEffect audioEffect = effManager.GetAudioEffect(i);
                 string Id = audioEffect?.Id;
                 if (String.IsNullOrEmpty(Id))
                 {
@@ -742,7 +742,7 @@ namespace Ralleria.VOCALOID.VEM
         /// それを使って、テンポ情報を再構築する
         /// </summary>
         /// <param name="sequence">VOCALOID アプリケーションで使われているシーケンスへの ポインタを指定します。</param>
-        public bool RecreateTempoInfo(toriaezu.WIVSMSequence sequence)
+        public bool RecreateTempoInfo(VSM.WIVSMSequence sequence)
         {
             if (sequence == null)
             {
@@ -768,7 +768,7 @@ namespace Ralleria.VOCALOID.VEM
                     tempoInfo = new VEMTempoInfo[numTempos];
                     for (ulong i = 0; i < numTempos; ++i)
                     {
-                        toriaezu.WIVSMTempo tempo = sequence.GetTempo(i);
+                        VSM.WIVSMTempo tempo = sequence.GetTempo(i);
                         if (tempo == null)
                         {
                             return false;
@@ -778,7 +778,7 @@ namespace Ralleria.VOCALOID.VEM
                         // by 1000 to give seconds; a tempo at 1500 ms becomes PosSec 1.5.
                         // Subtracting zeroMillisec always takes away 0.0, so the offset has no
                         // effect as written.
-                        tempoInfo[i].PosSec = ((sequence.GetMillisecFromTick(toriaezu.VSMAbsTick.Zero, (toriaezu.VSMAbsTick)(int)tempo.RelPosition) - zeroMillisec) / 1000.0);
+                        tempoInfo[i].PosSec = ((sequence.GetMillisecFromTick(VSM.VSMAbsTick.Zero, (VSM.VSMAbsTick)(int)tempo.RelPosition) - zeroMillisec) / 1000.0);
                         tempoInfo[i].Tempo = tempo.Value;
                     }
                 }

@@ -1,6 +1,6 @@
 using System;
 
-using toriaezu = Ralleria.VOCALOID.VSM;
+using VSM = Ralleria.VOCALOID.VSM;
 
 namespace Ralleria.VOCALOID.VEM
 {
