@@ -84,6 +84,24 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
         {
             base.OnDetaching();
         }
+        /// <summary>
+        /// Ends a part-edge press that was released without moving: the song position jumps to the
+        /// release point, unless recording, and the ruler returns to Idle.
+        /// </summary>
+        protected void JumpSongPositionOnRelease(MouseButtonEventArgs args)
+        {
+            var model = this.AssociatedObject.DataContext as MusicalEditorViewModel;
+            if (model != null && model.Sequence != null && !model.IsRecording())
+            {
+                VSMAbsTick absolutTick = (VSMAbsTick)model.CalcViewPositionToTick(args.GetPosition(this.AssociatedObject).X, false);
+                model.SongPosition = absolutTick;
+                var millisec = model.Sequence.GetMillisecFromTick(VSMAbsTick.Zero, absolutTick);
+                App.AudioEngine.CurrentTime = millisec / 1000.00;
+            }
+            this.AssociatedObject.Cursor = null;         // None
+            this.Mode = BehaviorMode.Idle;
+            this.AssociatedObject.ReleaseMouseCapture();
+        }
     }
     /// <summary>
     /// Entry point of every gesture: it picks the next mode from modifiers and hit testing, and the
@@ -468,17 +486,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
             if (_s_targetPart != null)
             {
                 // A release without moving jumps the playback position here, and the gesture ends.
-                var model = this.AssociatedObject.DataContext as MusicalEditorViewModel;
-                if (model != null && model.Sequence != null && !model.IsRecording())
-                {
-                    VSMAbsTick absolutTick = (VSMAbsTick)model.CalcViewPositionToTick(args.GetPosition(this.AssociatedObject).X, false);
-                    model.SongPosition = absolutTick;
-                    var millisec = model.Sequence.GetMillisecFromTick(VSMAbsTick.Zero, absolutTick);
-                    App.AudioEngine.CurrentTime = millisec / 1000.00;
-                }
-                this.AssociatedObject.Cursor = null;         // None
-                this.Mode = BehaviorMode.Idle;
-                this.AssociatedObject.ReleaseMouseCapture();
+                JumpSongPositionOnRelease(args);
                 return;
             }
             else
@@ -644,17 +652,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
             if (_s_targetPart != null)
             {
                 // A release without moving jumps the playback position here, and the gesture ends.
-                var model = this.AssociatedObject.DataContext as MusicalEditorViewModel;
-                if (model != null && model.Sequence != null && !model.IsRecording())
-                {
-                    VSMAbsTick absolutTick = (VSMAbsTick)model.CalcViewPositionToTick(args.GetPosition(this.AssociatedObject).X, false);
-                    model.SongPosition = absolutTick;
-                    var millisec = model.Sequence.GetMillisecFromTick(VSMAbsTick.Zero, absolutTick);
-                    App.AudioEngine.CurrentTime = millisec / 1000.00;
-                }
-                this.AssociatedObject.Cursor = null;         // None
-                this.Mode = BehaviorMode.Idle;
-                this.AssociatedObject.ReleaseMouseCapture();
+                JumpSongPositionOnRelease(args);
                 return;
             }
             else
