@@ -932,16 +932,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
                 }
                 else
                 {
-                    bool hasZeroVolume = false;
-                    foreach (var volume in dupTrack.Volumes)
-                    {
-                        if (volume.RelPosition == 0)
-                        {
-                            hasZeroVolume = true;
-                            break;
-                        }
-                    }
-                    if (!hasZeroVolume)
+                    if (!dupTrack.Volumes.Any(volume => volume.RelPosition == 0))
                     {
                         if (dupTrack.InsertVolume(VSMRelTick.Zero, WIVSMVolume.DefaultValue) == null)
                         {
@@ -961,16 +952,7 @@ namespace Ralleria.VOCALOID.VOCALOID5
                 }
                 else
                 {
-                    bool hasZeroPanpot = false;
-                    foreach (var panpot in dupTrack.Panpots)
-                    {
-                        if (panpot.RelPosition == 0)
-                        {
-                            hasZeroPanpot = true;
-                            break;
-                        }
-                    }
-                    if (!hasZeroPanpot)
+                    if (!dupTrack.Panpots.Any(panpot => panpot.RelPosition == 0))
                     {
                         if (dupTrack.InsertPanpot(VSMRelTick.Zero, WIVSMPanpot.DefaultValue) == null)
                         {
