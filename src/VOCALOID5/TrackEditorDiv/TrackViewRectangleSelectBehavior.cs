@@ -34,7 +34,7 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
         {
             if (Mode != BehaviorMode.RectangleSelect) return;
             var ptDragTo = args.GetPosition(AssociatedObject.xGuideCanvas);
-            AssociatedObject.UpdateRectangleSelection(ptDragTo, AssociatedObject.TranslatePoint(_s_PtDownTrackView, AssociatedObject.xGuideCanvas));
+            AssociatedObject.UpdateRectangleSelection(ptDragTo, _s_PtDownTrackViewGuideCanvas);
             ptDragTo = args.GetPosition(AssociatedObject);
             // The pointer position drives auto-scroll while the band is dragged near the view's
             // edges.
