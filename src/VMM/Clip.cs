@@ -101,14 +101,14 @@ namespace Ralleria.VOCALOID.VMM
       return VIS_VMM_Clip_readPart(_cppObjPtr);
     }
     /// <summary>
-    /// The argument is converted to its native pointer through the EffectBase explicit conversion
+    /// The argument is converted to its native pointer through the PartBase explicit conversion
     /// before the call.
     /// </summary>
-    public bool HasAudioPart(MidiEffect audioPart) {
-      return VIS_VMM_Clip_hasAudioPart(_cppObjPtr, (IntPtr)(EffectBase)audioPart);
+    public bool HasAudioPart(AudioPart audioPart) {
+      return VIS_VMM_Clip_hasAudioPart(_cppObjPtr, (IntPtr)(PartBase)audioPart);
     }
-    public bool HasMidiPart(MidiEffect midiPart) {
-      return VIS_VMM_Clip_hasMidiPart(_cppObjPtr, (IntPtr)(EffectBase)midiPart);
+    public bool HasMidiPart(MidiPart midiPart) {
+      return VIS_VMM_Clip_hasMidiPart(_cppObjPtr, (IntPtr)(PartBase)midiPart);
     }
     #endregion
   };
