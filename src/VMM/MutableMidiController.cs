@@ -66,10 +66,10 @@ namespace Ralleria.VOCALOID.VMM
         }
 
         /// <summary>
-        /// The copy takes the handle of a read-only MidiController and wraps it as mutable; both
-        /// objects then refer to the same native controller.
+        /// The copy shares the handle of another MutableMidiController; both objects then refer to
+        /// the same native controller.
         /// </summary>
-        public MutableMidiController(MidiController mutableMidiController)
+        public MutableMidiController(MutableMidiController mutableMidiController)
             : base(mutableMidiController)
         {
         }
