@@ -12,9 +12,9 @@ namespace Ralleria.VOCALOID.VOCALOID5
     {
         public object Convert(object[] values, Type targetType, object paramter, System.Globalization.CultureInfo culture)
         {
-            // Aggregate keeps the accumulated first value, so the result is values[0] as text, or
-            // an empty string if it is null; an empty array throws.
-            return values.Aggregate((first, second) => string.Format("{0}", first ?? ""));
+            // Aggregate joins the bound values in order with " - ", a null one as an empty string;
+            // an empty array throws.
+            return values.Aggregate((first, second) => string.Format("{0} - {1}", first ?? "", second ?? ""));
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object paramter, System.Globalization.CultureInfo culture)
