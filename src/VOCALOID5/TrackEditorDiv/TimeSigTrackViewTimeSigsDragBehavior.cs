@@ -92,6 +92,12 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
 			{
 				// 移動可能量（Bar）に制限をかける
 				_posbardiff = LimitOfMovementDragTimeSigs(_posbardiff);
+				// A selection already against bar 0 or the song end has nowhere to go.
+				if (_posbardiff == 0)
+				{
+					lfinish();
+					return;
+				}
 				// in order of duplicating
 				using (Transaction transaction = new Transaction(_vm.Sequence))
 				{
