@@ -129,11 +129,11 @@ namespace Ralleria.VOCALOID.VOCALOID5.MusicalEditorDiv
 
             this._vm.UpdateViewEvent += UpdateView;
 
-            // The index is set from the view model before the items are replaced, so the cast
-            // assumes enum values start at 0 and are sequential.
-            this.xQuantizeComboBox.SelectedIndex = (ushort)this._vm.Quantize;
             this.xQuantizeComboBox.Items.Clear();
             this.xQuantizeComboBox.ItemsSource = Enum.GetValues(typeof(QuantizeTypeEnum));
+            // The index is set from the view model once the items are in place, as an empty list
+            // would drop it; the cast assumes enum values start at 0 and are sequential.
+            this.xQuantizeComboBox.SelectedIndex = (ushort)this._vm.Quantize;
 
             var TimerCallback = new TimerCallback(TimerProcedureAltKey);
             // Fires immediately and then every 30 ms for the lifetime of the control; nothing

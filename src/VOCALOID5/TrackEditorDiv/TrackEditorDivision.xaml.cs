@@ -18,12 +18,12 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv {
         }
         public TrackEditorDivision() {
             this.InitializeComponent();
-            // SelectedIndex is set from the enum's numeric value before ItemsSource is assigned.
-            // This relies on QuantizeTypeEnum values running 0, 1, 2… in declaration order,
-            // matching the list from Enum.GetValues.
-            this.xQuantizeComboBox.SelectedIndex = ((global::System.UInt16)(this._vm.Quantize));
             this.xQuantizeComboBox.Items.Clear();
 			this.xQuantizeComboBox.ItemsSource = global::System.Enum.GetValues(typeof(QuantizeTypeEnum));
+            // SelectedIndex is set from the enum's numeric value once ItemsSource is assigned, as an
+            // empty list would drop it. This relies on QuantizeTypeEnum values running 0, 1, 2… in
+            // declaration order, matching the list from Enum.GetValues.
+            this.xQuantizeComboBox.SelectedIndex = ((global::System.UInt16)(this._vm.Quantize));
         }
         
         /// <summary>
