@@ -964,9 +964,8 @@ namespace Ralleria.VOCALOID.VOCALOID5.TrackEditorDiv
                                     break;
                                 }
 
-                                // X is truncated through Int16, so sub-pixel positions collapse
-                                // and values beyond 32767 wrap.
-                                pt1.X = pt2.X = (Int16)(left + (right - left) * i / gran);
+                                // X is truncated through Int32, so sub-pixel positions collapse.
+                                pt1.X = pt2.X = (Int32)(left + (right - left) * i / gran);
                                 pt1.Y = (double)val_max;
                                 pt2.Y = (double)val_min;
                                 convertedWave.PointBuffer[track].Add(Tuple.Create(pt1, pt2));
